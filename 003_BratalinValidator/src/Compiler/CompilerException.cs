@@ -1,0 +1,9 @@
+using System;
+
+namespace Bratalin.Validator.Compiler
+{
+	public class CompilerException : Exception
+	{
+		public ScriptLocation Location { get; set; }
+	}
+}

@@ -1,0 +1,72 @@
+namespace Bratalin.Validator.Supplemental.FY2018
+{
+    using Bratalin.Validator.Supplemental.FY2019;
+
+    /// <summary>
+    /// Supplies the 1098 field names to the shared 1099 checks, with a single state and no state
+    /// ID.
+    /// </summary>
+    public class Ten991098SupplementaryValidator : Ten99SupplementaryValidator
+    {
+        public override string Type
+        {
+            get
+            {
+                return "1098";
+            }
+        }
+        public override string State
+        {
+            get
+            {
+                return "1098 State";
+            }
+        }
+        /// <summary>
+        /// The state ID column name is empty, so this form has no state ID column to read.
+        /// </summary>
+        public override string StateId
+        {
+            get
+            {
+                return "";
+            }
+        }
+        public override bool HasSecondState
+        {
+            get
+            {
+                return false;
+            }
+        }
+        /// <summary>
+        /// Overridden because this form stores the recipient address under "RecptAddress".
+        /// </summary>
+        public override string RecptAddressString
+        {
+            get
+            {
+                return "RecptAddress";
+            }
+        }
+        public override string StateWithholding
+        {
+            get
+            {
+                return "10981 State Withheld";
+            }
+        }
+        /// <summary>
+        /// Only WI, LA, NC, VT and MT count as checkable. The match is exact and case-sensitive.
+        /// </summary>
+        protected override bool IsCheckableState(string state)
+        {
+            if (state == "WI") return true;
+            if (state == "LA") return true;
+            if (state == "NC") return true;
+            if (state == "VT") return true;
+            if (state == "MT") return true;
+            return false;
+        }
+    }
+}

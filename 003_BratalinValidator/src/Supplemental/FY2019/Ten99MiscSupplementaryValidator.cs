@@ -1,0 +1,58 @@
+namespace Bratalin.Validator.Supplemental.FY2019
+{
+
+    /// <summary>
+    /// Supplies the 1099-MISC field names to the shared 1099 checks. Its state fields use the
+    /// spaced "State ID" and "State WH" spellings.
+    /// </summary>
+    public class Ten99MiscSupplementaryValidator : Ten99SupplementaryValidator
+    {
+        public override string Type
+        {
+            get
+            {
+                return "misc";
+            }
+        }
+        public override string State
+        {
+            get
+            {
+                return "Misc1 State";
+            }
+        }
+        public override string StateId
+        {
+            get
+            {
+                return "Misc1 State ID";
+            }
+        }
+        public override bool HasSecondState
+        {
+            get
+            {
+                return true;
+            }
+        }
+        public override string StateWithholding
+        {
+            get
+            {
+                return "Misc1 State WH";
+            }
+        }
+        /// <summary>
+        /// Only WI, LA, NC, VT and MT count as checkable. The match is exact and case-sensitive.
+        /// </summary>
+        protected override bool IsCheckableState(string state)
+        {
+            if (state == "WI") return true;
+            if (state == "LA") return true;
+            if (state == "NC") return true;
+            if (state == "VT") return true;
+            if (state == "MT") return true;
+            return false;
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using Bratalin.Validator.Execution;
+using Bratalin.Validator.TransportProviders;
+
+using OutputBase = Bratalin.Validator.OutputProviders.OutputBase;
+
+namespace Bratalin.Validator.Supplemental.FY2020
+{
+    /// <summary>
+    /// Per-form settings for the gambling winnings form; one state block only, so HasSecondState is
+    /// false.
+    /// </summary>
+    public class Ten99W2gSupplementaryValidator : Ten99SupplementaryValidator
+    {
+        public override string Type
+        {
+            get {return "w2g";}
+        }
+        public override string State
+        {
+            get { return "G State State"; }
+        }
+        public override string StateId
+        {
+            get { return "G StateID"; }
+        }
+        public override bool HasSecondState
+        {
+            get { return false; }
+        }
+        public override string StateWithholding
+        {
+            get { return "G State Withheld"; }
+        }
+
+        /// <summary>
+        /// Only WI, LA, NC, VT and MT are checked; the match is exact and case-sensitive.
+        /// </summary>
+        protected override bool IsCheckableState(string state)
+        {
+            if (state == "WI" || state == "LA" || state == "NC" || state == "VT" || state == "MT")
+                return true;
+            return false;
+        }
+    }
+}

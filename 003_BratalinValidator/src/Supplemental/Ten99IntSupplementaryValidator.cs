@@ -1,0 +1,14 @@
+namespace Bratalin.Validator.Supplemental
+{
+	public class Ten99IntSupplementaryValidator : Ten99SupplementaryValidator
+	{
+		public override string Type { get { return "int"; } }
+		public override string State { get { return "INT1 State"; } }
+		public override string StateId { get { return "INT1 StateID"; } }
+		public override bool HasSecondState { get { return true; } }
+		/// <summary>
+		/// Overrides the recipient address column name used by the base class.
+		/// </summary>
+		public override string RecptAddressString { get { return "RecptAddress"; } }
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Bratalin.Validator.TransportProviders;
+
+namespace Bratalin.Validator
+{
+    public abstract class TransportProviderBase
+    {
+        /// <summary>
+        /// Order matters: Load returns the first type that recognises the path. Each type needs a
+        /// constructor taking path, ein and aesKey, or Activator throws.
+        /// </summary>
+        internal static readonly List<Type> Providers = new List<Type>
+        {
+            typeof (XmlFolderTransportProvider),
+            typeof (EncryptedCompundFileTransportProvider),
+            typeof (FolderWithTransportXmlTransportProvider),
+            typeof (AfhFileTransportProvider),
+            typeof (ZipTransportProvider)
+        };
+
+        public abstract bool IsCorrectProvider(string path);
+
+        public abstract Transport Load(string aesKey);
+
+        public static TransportProviderBase Load(string path, string ein, string aesKey = "")
+        {
+            if (path == null) { throw new ArgumentNullException("path"); }
+            // Select is lazy, so providers are only created until one matches.
+            var providers = Providers.Select(x => Activator.CreateInstance(x, path, ein, aesKey) as TransportProviderBase);
+            foreach (var provider in providers)
+            {
+                if(provider.IsCorrectProvider(path))
+                    return provider;
+            }
+
+            // Null means no known format recognised the path.
+            return null;
+        }
+
+        public string Path { get; private set; }
+        public string Ein { get; private set; }
+        public string AesKey { get; private set; }
+
+        protected TransportProviderBase(string path, string ein, string aesKey)
+        {
+            if (path == null) { throw new ArgumentNullException("path"); }
+
+            Path = path;
+            Ein = ein;
+            AesKey = aesKey;
+        }
+
+        /// <summary>
+        /// The count is in decoded characters, not bytes. A file shorter than that throws.
+        /// </summary>
+        protected static String _getFileBytes(string pSFilePath, int pIByteCount)
+        {
+            using (FileStream fileStream = new FileStream(pSFilePath, FileMode.Open,
+                    FileAccess.Read, FileShare.ReadWrite, pIByteCount, FileOptions.SequentialScan))
+            {
+                using (StreamReader sr = new StreamReader(fileStream))
+                {
+                    Char[] buffer = new char[pIByteCount];
+                    if (sr.Read(buffer, 0, buffer.Length) != buffer.Length)
+                    {
+                        throw new Exception(
+                            string.Format("Malformed file - unable to read {0} chars from file", buffer.Length));
+                    }
+                    return new String(buffer);
+                }
+            }
+        }
+
+        protected static String _getFileBytesStream(FileStream stream, int count)
+        {
+            // The reader is left undisposed so the caller's stream stays open.
+            StreamReader sr = new StreamReader(stream);
+            Char[] buffer = new char[count];
+            if (stream.Position != 0)
+            {
+                stream.Position = 0;
+            }
+            if (sr.Read(buffer, 0, buffer.Length) != buffer.Length)
+            {
+                throw new Exception(
+                    string.Format("Malformed file - unable to read {0} chars from file", buffer.Length));
+            }
+
+            // The reader buffers ahead, so the stream is rewound for the caller to read again from
+            // the start.
+            stream.Position = 0;
+            return new String(buffer);
+        }
+
+        public abstract void SetHeader(string path);
+    }
+}
