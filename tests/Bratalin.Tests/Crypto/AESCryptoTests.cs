@@ -85,7 +85,7 @@ namespace Bratalin.Tests.Crypto
         public void GetKeyAndDecryptFileToBufferReadTheKeyBlockAtTheOffset()
         {
             const string key = "0123456789ABCDEF";
-            const string text = "<AtrxReport><Form Name=\"W-2_SSA\"/></AtrxReport>";
+            const string text = "<AtrxReport><Form Name=\"W-2_SSA\" EName=\"Jos\u00e9\"/></AtrxReport>";
             byte[] prefix = Encoding.ASCII.GetBytes("plain header\r\n");
             string file = Path.Combine(_dir, "block.bin");
             using (var rsa = new RSACryptoServiceProvider())
