@@ -200,7 +200,7 @@ namespace Bratalin.Forms.Readers
 		{
 			m_oForm.IsMultiForm							= _getImportValueBool(p_sFields, 1, false);
 			m_oForm.MultiForm.ItemsPerPage				= _getImportValueInt(p_sFields, 2, 0);
-			m_oForm.MultiForm.PageHeight				= _getImportValueInt(p_sFields, 3, 8);
+			m_oForm.MultiForm.PageHeight				= _getImportValueDouble(p_sFields, 3, 8);
 			m_oForm.MultiForm.SubtotalCount				= _getImportValueInt(p_sFields, 4, 0);
 			m_oForm.Behavior.DoMonthlyBreakout			= _getImportValueBool(p_sFields, 5, false);
 			m_oForm.Behavior.DoReorderVertically		= _getImportValueBool(p_sFields, 6, false);
@@ -249,7 +249,7 @@ namespace Bratalin.Forms.Readers
 
 		private void _importCRY(string[] p_sFields)
 		{
-			for(int i = 0; i < p_sFields.Length; i++)
+			for(int i = 1; i < p_sFields.Length; i++)
 			{
 				m_oForm.Behavior.CarryFields.Add(p_sFields[i]);
 			}
@@ -323,7 +323,7 @@ namespace Bratalin.Forms.Readers
 			rule.DiscontinueFormPath = _getImportValueBool(p_sFields, 4, false);
 			rule.FormName		= _getImportValueString(p_sFields, 5, "");
 			rule.DialogType		= (EnumDialogType)_getImportValueInt(p_sFields, 6, (int)EnumDialogType.None);
-			rule.DialogMessage	= _getImportValueString(p_sFields, 6, "");
+			rule.DialogMessage	= _getImportValueString(p_sFields, 7, "");
 
 			m_oForm.PageRules.Add(rule);
 		}

@@ -236,7 +236,7 @@ namespace Bratalin.Forms.Readers
 		{
 			m_oForm.IsMultiForm = this._getImportValueBool(p_sFields, 1, false);
 			m_oForm.MultiForm.ItemsPerPage = this._getImportValueInt(p_sFields, 2, 0);
-			m_oForm.MultiForm.PageHeight = this._getImportValueInt(p_sFields, 3, 8);
+			m_oForm.MultiForm.PageHeight = this._getImportValueDouble(p_sFields, 3, 8);
 			m_oForm.MultiForm.SubtotalCount = this._getImportValueInt(p_sFields, 4, 0);
 			m_oForm.Behavior.DoMonthlyBreakout = this._getImportValueBool(p_sFields, 5, false);
 			m_oForm.Behavior.DoReorderVertically = this._getImportValueBool(p_sFields, 6, false);
@@ -282,11 +282,11 @@ namespace Bratalin.Forms.Readers
 		}
 
 		/// <summary>
-		/// Every element of the array is added in order.
+		/// Every column after the tag is added in order.
 		/// </summary>
 		private void _importCRY(string[] p_sFields)
 		{
-			for(int i = 0; i < p_sFields.Length; i++)
+			for(int i = 1; i < p_sFields.Length; i++)
 				m_oForm.Behavior.CarryFields.Add(p_sFields[i]);
 		}
 
@@ -379,7 +379,7 @@ namespace Bratalin.Forms.Readers
 			oRule.DiscontinueFormPath = this._getImportValueBool(p_sFields, 4, false);
 			oRule.FormName = this._getImportValueString(p_sFields, 5, "");
 			oRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, 0);
-			oRule.DialogMessage = this._getImportValueString(p_sFields, 6, "");
+			oRule.DialogMessage = this._getImportValueString(p_sFields, 7, "");
 
 			m_oForm.PageRules.Add(oRule);
 		}
@@ -443,7 +443,7 @@ namespace Bratalin.Forms.Readers
 			oItem.HideOnClientPrintout = this._getImportValueBool(p_sFields, 20, false);
 			oItem.HideOnServerPrintout = this._getImportValueBool(p_sFields, 21, false);
 			oItem.FontName = this._getImportValueString(p_sFields, 22, "Arial");
-			oItem.Text = this._getImportValueString(p_sFields, 26, "");
+			oItem.Text = this._getImportValueString(p_sFields, 24, "");
 
 			m_oForm.AddFormItem(oItem);
 		}

@@ -255,7 +255,7 @@ namespace Bratalin.Forms.Readers
 		{
 			m_oForm.IsMultiForm = _getImportValueBool(p_sFields, 1, false);
 			m_oForm.MultiForm.ItemsPerPage = _getImportValueInt(p_sFields, 2, 0);
-			m_oForm.MultiForm.PageHeight = _getImportValueInt(p_sFields, 3, 8);
+			m_oForm.MultiForm.PageHeight = _getImportValueDouble(p_sFields, 3, 8);
 			m_oForm.MultiForm.SubtotalCount = _getImportValueInt(p_sFields, 4, 0);
 			m_oForm.Behavior.DoMonthlyBreakout = _getImportValueBool(p_sFields, 5, false);
 			m_oForm.Behavior.DoReorderVertically = _getImportValueBool(p_sFields, 6, false);
@@ -390,7 +390,7 @@ namespace Bratalin.Forms.Readers
 			pr.DiscontinueFormPath = _getImportValueBool(p_sFields, 4, false);
 			pr.FormName = _getImportValueString(p_sFields, 5, "");
 			pr.DialogType = (EnumDialogType)_getImportValueInt(p_sFields, 6, 0);
-			pr.DialogMessage = _getImportValueString(p_sFields, 6, "");
+			pr.DialogMessage = _getImportValueString(p_sFields, 7, "");
 			m_oForm.PageRules.Add(pr);
 		}
 		private void _importLNS(string[] p_sFields)
@@ -450,7 +450,7 @@ namespace Bratalin.Forms.Readers
 			item.HideOnClientPrintout = _getImportValueBool(p_sFields, 20, false);
 			item.HideOnServerPrintout = _getImportValueBool(p_sFields, 21, false);
 			item.FontName = _getImportValueString(p_sFields, 22, "Arial");
-			item.Text = _getImportValueString(p_sFields, 26, "");
+			item.Text = _getImportValueString(p_sFields, 24, "");
 			m_oForm.AddFormItem(item);
 		}
 		private void _importFLD(string[] p_sFields)

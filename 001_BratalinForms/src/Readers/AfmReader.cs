@@ -289,11 +289,11 @@ namespace Bratalin.Forms.Readers
 		}
 		
 		/// <summary>
-		/// Every column is added to CarryFields, starting at index 0.
+		/// Every column after the record type is added to CarryFields.
 		/// </summary>
 		private void _importCRY(string [] p_sFields)
 		{
-			for(int i_iPos = 0; i_iPos < p_sFields.Length; i_iPos++)
+			for(int i_iPos = 1; i_iPos < p_sFields.Length; i_iPos++)
 			{
 				m_oForm.Behavior.CarryFields.Add(p_sFields[i_iPos]);
 			}
@@ -394,7 +394,7 @@ namespace Bratalin.Forms.Readers
 			o_oPageRule.DiscontinueFormPath = this._getImportValueBool(p_sFields, 4, false);
 			o_oPageRule.FormName = this._getImportValueString(p_sFields, 5, "");
 			o_oPageRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, 0);
-			o_oPageRule.DialogMessage = this._getImportValueString(p_sFields, 6, "");
+			o_oPageRule.DialogMessage = this._getImportValueString(p_sFields, 7, "");
 
 			m_oForm.PageRules.Add(o_oPageRule);
 		}
