@@ -546,8 +546,8 @@ namespace Bratalin.Forms
             for( int index = collection.Count - 1; index > 0; --index )
                 if( collection.IndexOf( collection[index] ) < index )
                     throw new ArgumentException(
-                        "collection",
-                        "Argument cannot contain duplicate elements."
+                        "Argument cannot contain duplicate elements.",
+                        "collection"
                     );
             return new UniqueList( collection );
         }
