@@ -11,14 +11,20 @@ using Xunit;
 
 namespace Bratalin.Tests.Forms
 {
-	public class AfmReaderTests
+	public class AfmReaderTests : IDisposable
 	{
+		readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 		static readonly string FullAfm = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "forms", "full.afm");
 
 		public AfmReaderTests()
 		{
 			// DCN dates are parsed in the current culture (MM/DD/YY).
 			Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+		}
+
+		public void Dispose()
+		{
+			Thread.CurrentThread.CurrentCulture = culture;
 		}
 
 		static Form Read(string how)
