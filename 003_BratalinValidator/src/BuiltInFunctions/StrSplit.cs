@@ -60,8 +60,8 @@ namespace Bratalin.Validator.BuiltInFunctions
         /// null becomes "".
         /// </summary>
         private object GetValue(Bratalin.Validator.Execution.Scope scope, object derp) {
-						if (derp is Bratalin.Validator.FunctionCall) {
-							object r = (derp as Bratalin.Validator.FunctionCall).Execute(scope);
+						if (derp is FunctionCall) {
+							object r = (derp as FunctionCall).Execute(scope);
 							return GetValue(scope, r);
 						}
 						if (derp is Variable) {

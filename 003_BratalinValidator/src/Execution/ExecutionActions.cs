@@ -7,7 +7,6 @@ using Bratalin.Validator.BuiltInFunctions;
 using Bratalin.Validator.BuiltInFunctions.TypeDefinitions;
 using Bratalin.Validator.Parser;
 using Bratalin.Validator.TransportProviders;
-using ICSharpCode.SharpZipLib.Zip;
 
 namespace Bratalin.Validator.Execution
 {
@@ -147,7 +146,8 @@ namespace Bratalin.Validator.Execution
         [SuppressMessage("ReSharper", "HeapView.ObjectAllocation.Evident")]
         void CreateError(Scope scope, ValidationException ex)
         {
-            var err = new ValidationError(ex.Location, ex.HelpUrl, CreateMessage(scope, ex), ErrorMode, scope.SourceFormFields);
+            // The help url is the one the validate statement gives.
+            var err = new ValidationError(ex.Location, GetValue(scope, HelpUrl).ToString(), CreateMessage(scope, ex), ErrorMode, scope.SourceFormFields);
             scope.AsExecution().Errors.Add(err);
         }
 
@@ -196,7 +196,7 @@ namespace Bratalin.Validator.Execution
         public object Right { get; set; }
         public string Operator { get; set; }
 
-        public EquationAction(ScriptLocation location, object left, object right, string op) : base(location)
+        public EquationAction(ScriptLocation location, object left = null, object right = null, string op = null) : base(location)
         {
             Left = left;
             Right = right;
@@ -501,7 +501,7 @@ namespace Bratalin.Validator.Execution
             // Numbers count as booleans only when they are 0 or 1; any other number falls through
             // to the error.
             if (obj is decimal || obj is int) {
-                var v = obj.As<decimal>().As<int>();
+                var v = Convert.ToDecimal(obj);
                 if (v == 0) return false;
                 if (v == 1) return true;
             }

@@ -50,7 +50,7 @@ namespace Bratalin.Validator.Execution
 		/// Names starting with F_ are form variables whose value falls back to a form in the
 		/// transport.
 		/// </summary>
-		public Variable(string name) : this(name, name.StartsWith("F_"))
+		public Variable(string name) : this(name, name.TrimStart('$').StartsWith("F_"))
         {
         }
 
@@ -149,9 +149,9 @@ namespace Bratalin.Validator.Execution
 
         /// <summary>
         /// Functions, equations and variable references are evaluated at assignment, so the stored
-        /// value is a snapshot.
+        /// value is a snapshot. Without a value it declares the name, as the compiler does.
         /// </summary>
-        public void Set(Scope scope, object val)
+        public void Set(Scope scope, object val = null)
         {
             if (val is Variable)
             {

@@ -198,4 +198,28 @@ namespace JetBrains.Annotations
     internal sealed class RazorSectionAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// The marked element's value may be null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Delegate | AttributeTargets.Field, AllowMultiple = false, Inherited = true)]
+    internal sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// The marked element's value is never null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Delegate | AttributeTargets.Field, AllowMultiple = false, Inherited = true)]
+    internal sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// The marked parameter or method names a path; the view attributes derive from it.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    internal class PathReferenceAttribute : Attribute
+    {
+    }
 }
