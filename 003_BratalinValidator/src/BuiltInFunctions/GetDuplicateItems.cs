@@ -48,7 +48,7 @@ namespace Bratalin.Validator.BuiltInFunctions
             var field_name_obj = args[1];
 
             if (field_name_obj.Not<string>())
-                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `get-duplicate-items`");
+                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `get-duplicate-items`", field_name_obj);
 
             var field_name = field_name_obj.As<string>();
 

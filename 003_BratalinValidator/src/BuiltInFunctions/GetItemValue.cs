@@ -51,7 +51,7 @@ namespace Bratalin.Validator.BuiltInFunctions
             var field_name_obj = args[1];
 
             if (field_name_obj.Not<string>())
-                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `get-item-value`");
+                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `get-item-value`", field_name_obj);
             if(field_name_obj is string)
             {
                 string field_name = field_name_obj.As<string>();

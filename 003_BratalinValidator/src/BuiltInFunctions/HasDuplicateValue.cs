@@ -47,13 +47,13 @@ namespace Bratalin.Validator.BuiltInFunctions
             var field_name_obj = args[1];
 
             if (field_name_obj.Not<string>())
-                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `has-duplicate-value`");
+                throw new Execution.RuntimeException(Location, "`{0}` is not a valid argument for `has-duplicate-value`", field_name_obj);
             if (field_name_obj is string)
             {
                 var idstr = field_name_obj.As<string>();
 
                 // Fails only when no row has the item at all; rows lacking it are skipped below.
-                if (!form.Rows.Any(x => x.HasCell(idstr)))
+                if (!form.Rows.Any(x => x != null && x.HasCell(idstr)))
                 {
                     throw new Execution.RuntimeException(Location, "There is no field named `{0}`.", idstr);
 
@@ -63,6 +63,8 @@ namespace Bratalin.Validator.BuiltInFunctions
 
                 foreach (var row in form.Rows)
                 {
+                    // Rows are indexed by item number, so gaps are null.
+                    if (row == null) continue;
                     var cell = row[idstr];
 
                     if (cell != null)

@@ -47,7 +47,7 @@ namespace Bratalin.Validator.BuiltInFunctions
                     throw new RuntimeException(Location, "List {0} doesn't exist.", listName);
                 return res;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex.Not<RuntimeException>())
             {
                 throw new RuntimeException(Location, "Error loading list \n{0}", ex);
             }

@@ -135,6 +135,8 @@ return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Mult
 		private static string _likeToRegex(string likePattern)
 		{
 			string temp = Regex.Escape(likePattern);
+			if (temp.Length == 0)
+				return temp;
 
 			int i = 0;
 

@@ -34,8 +34,8 @@ namespace Bratalin.Validator.Parser
 		/// <inheritdoc/>
 		public override bool IsMatch(TokenLine tokens, Stack<ScriptLine> scopeStack)
 		{
-			//only match at the top level, or within loops and ifs.
-			if (scopeStack.Count > 0 && scopeStack.Peek().Not<Script_LoopStart>() && scopeStack.Peek().Not<Script_IfStart>())
+			//only match at the top level, or within loops, ifs and elses.
+			if (scopeStack.Count > 0 && scopeStack.Peek().Not<Script_LoopStart>() && scopeStack.Peek().Not<Script_IfStart>() && scopeStack.Peek().Not<Script_Else>())
 				return false;
 
 			// Whitespace is dropped before counting, so the minimum of 7 counts only real tokens:

@@ -62,8 +62,8 @@ namespace Bratalin.Validator.Parser
 			TokenBase[] list = new TokenBase[1024];
 			int index = 0;
 			// Stays true while a line has only whitespace, so blank lines are skipped. Comment
-			// tokens are never stored, so a comment-only line leaves index at 0 and is skipped
-			// too.
+			// tokens are never stored and leave it as it is, so a comment-only line is skipped
+			// too, indented or not.
 			bool isComment = true;
 
 			while (token != null)
@@ -82,7 +82,6 @@ namespace Bratalin.Validator.Parser
 				}
 				else if (token is LineCommentToken)
 				{
-					isComment = false;
 				}
 				else
 				{

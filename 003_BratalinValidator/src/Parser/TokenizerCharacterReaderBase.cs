@@ -12,7 +12,7 @@ namespace Bratalin.Validator.Parser
 	{
 		private int _i;
 		private TokenBase _previous;
-		private int _curLine;
+		private int _curLine = 1;
 		private int _lineIndex;
 		private int _totalIndex;
 		public override int LineCount { get; set; }
@@ -77,9 +77,9 @@ namespace Bratalin.Validator.Parser
 
 			if (endToken.Not<WhitespaceToken>())
 			{
-				// Newline and comment tokens reset _previous and the column, so context never
-				// carries across lines.
-				if (endToken is NewLineToken || endToken is LineCommentToken)
+				// Newline tokens reset _previous and the column, so context never carries across
+				// lines. A comment stops before the newline that ends its line.
+				if (endToken is NewLineToken)
 				{
 					this._previous = null;
 					this._lineIndex = 0;

@@ -205,6 +205,11 @@ namespace Bratalin.Validator.TransportProviders
             _cellColumnMap.Add(cell.ColumnName, Length);
             Length++;
             _cells.Add(cell);
+            // As in the constructor: a row with a non-blank cell isn't empty.
+            if (!string.IsNullOrEmpty((cell.Value ?? "").Trim()))
+            {
+                IsEmpty = false;
+            }
         }
 
         public bool HasCell(string name)
