@@ -1,16 +1,89 @@
 using System;
+using System.IO;
+using Bratalin.Validator.Compiler;
+using Bratalin.Validator.Execution;
+using Bratalin.Validator.Parser;
+using Bratalin.Validator.TransportProviders;
 
 namespace Bratalin.Validator
 {
     /// <summary>
-    /// The validator's start.
+    /// The validator's start: runs a script on a transport, prints what the script prints and
+    /// then its errors. Exit code 0 when the result is not fatal, 1 when it is, 2 for wrong
+    /// arguments, 3 when the script or the transport can't be read, compiled or run.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            Console.Error.WriteLine("usage: Bratalin.Validator <script> <transport>");
-            return 2;
+            return Run(args, Console.Out, Console.Error);
+        }
+
+        internal static int Run(string[] args, TextWriter stdout, TextWriter stderr)
+        {
+            if (args.Length != 3)
+            {
+                stderr.WriteLine("usage: Bratalin.Validator <script> <transport-folder> <ein>");
+                return 2;
+            }
+
+            var scriptPath = Path.GetFullPath(args[0]);
+            var output = new ConsoleOutput(stdout);
+            var debugger = new Debugger();
+            try
+            {
+                var transport = LoadTransport(args[1], args[2]);
+                var resources = new FolderResourceProvider(Path.GetDirectoryName(scriptPath), transport);
+                var plan = resources.LoadCompiledScript(debugger, output, resources, resources.LoadTransport(), Path.GetFileName(scriptPath));
+                if (plan == null)
+                {
+                    stderr.WriteLine("Unable to find script `{0}`", scriptPath);
+                    return 3;
+                }
+
+                plan.Run(debugger, output, transport);
+                var result = new ExecutionResult(plan);
+                foreach (var error in result.Errors)
+                {
+                    stdout.WriteLine("{0}[{1}] {2}{3}", error.Mode, error.Location, error.Message, string.IsNullOrEmpty(error.HelpUrl) ? "" : " - " + error.HelpUrl);
+                }
+                return result.IsFatal ? 1 : 0;
+            }
+            catch (ParserException ex)
+            {
+                return Fail(stderr, "Parse error", ex.Location, ex.Message);
+            }
+            catch (CompilerException ex)
+            {
+                return Fail(stderr, "Compile error", ex.Location, ex.Message);
+            }
+            catch (RuntimeException ex)
+            {
+                return Fail(stderr, "Runtime error", ex.Location, ex.Message);
+            }
+            catch (ValidationException ex)
+            {
+                return Fail(stderr, "Validation error", ex.Location, ex.OriginalMessage);
+            }
+            catch (Exception ex) when (ex is UnsupportedTransportException || ex is IOException)
+            {
+                stderr.WriteLine("Transport error: {0}", ex.Message);
+                return 3;
+            }
+        }
+
+        /// <summary>
+        /// The transport provider for the path: the one place the start picks one.
+        /// </summary>
+        internal static TransportProvider LoadTransport(string path, string ein)
+        {
+            return new XmlFolderTransportProvider(path, ein);
+        }
+
+        private static int Fail(TextWriter stderr, string kind, ScriptLocation location, string message)
+        {
+            stderr.WriteLine("{0}[{1}] {2}", kind, location, message);
+            return 3;
         }
     }
 }

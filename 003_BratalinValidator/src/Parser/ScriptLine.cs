@@ -147,10 +147,17 @@ namespace Bratalin.Validator.Parser
 
             var line = kind.Construct(tokens, scopeStack);
             line.Location = tokens.Location;
-            // The source text, strings quoted again, for messages.
-            line._text = string.Join(" ", Parts(tokens).Select(x => x is StringToken ? "\"" + x.Token + "\"" : x.Token).ToArray())
-                               .Replace("( ", "(").Replace(" )", ")");
+            line._text = Text(tokens);
             return line;
+        }
+
+        /// <summary>
+        /// The source text of tokens for messages, strings quoted again.
+        /// </summary>
+        protected static string Text(IEnumerable<TokenBase> tokens)
+        {
+            return string.Join(" ", Parts(tokens).Select(x => x is StringToken ? "\"" + x.Token + "\"" : x.Token).ToArray())
+                         .Replace("( ", "(").Replace(" )", ")");
         }
     }
 }

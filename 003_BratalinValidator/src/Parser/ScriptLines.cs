@@ -100,7 +100,7 @@ namespace Bratalin.Validator.Parser
             {
                 var arg = FromTokenLine(element, scopeStack, typeof(Script_Variable), typeof(Script_FunctionCall), typeof(Script_ConstantValue));
                 if (arg == null)
-                    throw new ParserException(tokens.Location, "`{0}` isn't valid as an argument", element);
+                    throw new ParserException(tokens.Location, "`{0}` isn't valid as an argument", Text(element));
                 args.Add(arg);
             }
 
@@ -148,7 +148,7 @@ namespace Bratalin.Validator.Parser
             var valueTokens = new TokenLine(parts.Skip(2), tokens.Location);
             var value = FromTokenLine(valueTokens, scopeStack, typeof(Script_Equation), typeof(Script_Variable), typeof(Script_ConstantValue), typeof(Script_FunctionCall));
             if (value == null)
-                throw new ParserException(tokens.Location, "Can't figure out `{0}`", valueTokens);
+                throw new ParserException(tokens.Location, "Can't figure out `{0}`", Text(valueTokens));
 
             return new Script_VariableAsignment { VariableName = parts[0].Token, Value = value };
         }
@@ -188,7 +188,7 @@ namespace Bratalin.Validator.Parser
             walker.TakeAny();
             var item = walker.TakeAny() as VariableToken;
             if (sources.Count == 0 || item == null || walker.Peek() != null)
-                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `loop $list as $item` or `loop 1 to 10 as $item`", tokens);
+                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `loop $list as $item` or `loop 1 to 10 as $item`", Text(tokens));
 
             var start = new Script_LoopStart { Array = sources.ToArray(), AsVariableName = item.Token };
             scopeStack.Push(start);
@@ -262,7 +262,7 @@ namespace Bratalin.Validator.Parser
         {
             var parts = Parts(tokens);
             if (parts.Length != 2 || parts[1].Not<WordToken>())
-                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `define type-name`", tokens);
+                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `define type-name`", Text(tokens));
 
             return new Script_DefineStart { TypeName = parts[1].Token };
         }
@@ -340,7 +340,7 @@ namespace Bratalin.Validator.Parser
         {
             var parts = Parts(tokens);
             if (parts.Length != 3 || (parts[2].Not<StringToken>() && parts[2].Not<WordToken>()))
-                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `@include \"script-name\"`", tokens);
+                throw new ParserException(tokens.Location, "`{0}` isn't valid, use `@include \"script-name\"`", Text(tokens));
 
             return new Include_PreprocessorScriptLine { ScriptName = parts[2].Token };
         }
