@@ -52,7 +52,10 @@ namespace Bratalin.Validator
                     return null;
 
                 var plan = new ScriptPlanGenerator(resourceProvider, debugger, output).Generate(script);
+                var compiled = plan.Scope;
                 plan.SetScope(ScopeMode.Execution, output, debugger, resourceProvider, transportProvider);
+                // The defined types stay known while it runs (list-types).
+                plan.Scope.Consume(compiled);
                 return plan;
             }
         }
