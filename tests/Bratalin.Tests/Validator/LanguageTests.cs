@@ -20,6 +20,8 @@ namespace Bratalin.Tests.Validator
         [InlineData("loop 1 to 5 as $i\nif $i is equal to 2\ncontinue\nend if\nif $i is equal to 4\nbreak\nend if\nprint $i\nend loop", "1\n3")]
         [InlineData("$l = str-split \"a,b\" \",\"\nloop $l 7 to 8 as $s\nprint $s\nend loop", "a\nb\n7\n8")]
         [InlineData("loop $F_W3_SSA as $row\nprint (get-item-value $row \"State Wages\")\nend loop", "999.00")]
+        // an unassigned $F_ variable is the transport's form, also for validate
+        [InlineData("validate $F_W3_SSA is not-empty error \"u\" \"m\"\nprint $F_W3_SSA", "Form: W-3_SSA")]
         // comments, blank lines, end script
         [InlineData("# a comment\n\n    # indented\nprint \"a\" # trailing\nend script\nprint \"b\"", "a")]
         public void ScriptPrints(string script, string printed)
