@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
 using Bratalin.Validator;
 using Bratalin.Validator.Execution;
@@ -43,7 +42,7 @@ namespace Bratalin.Tests.Validator
         }
 
         [Fact]
-        public void DebuggerSeesEachLocationAndPausesResumesAndStops()
+        public async Task DebuggerSeesEachLocationAndPausesResumesAndStops()
         {
             using (var run = new ValidatorRun("print 1\nloop 1 to 2 as $i\nprint $i\nend loop"))
             {
@@ -55,10 +54,10 @@ namespace Bratalin.Tests.Validator
 
                 debugger.Pause();
                 var running = Task.Run(() => plan.Run(debugger, null, null));
-                Thread.Sleep(300);
+                await Task.Delay(300);
                 Assert.Equal(("", DebuggerRunState.Paused), (output.ToString(), debugger.RunState));
                 debugger.Resume();
-                running.Wait();
+                await running;
                 Assert.Equal("1\n1\n2\n", output.ToString().Replace("\r\n", "\n"));
                 Assert.Equal(new[] { "test.vs:1", "test.vs:4", "test.vs:4", "test.vs:3", "test.vs:3" }, locations);
 
