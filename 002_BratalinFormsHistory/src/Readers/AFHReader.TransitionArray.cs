@@ -482,7 +482,7 @@ namespace Bratalin.Forms.History.Readers
                 for (int index = count - 1; index > 0; index--)
                 {
                     if (collection.IndexOf(collection[index]) < index) // NOTE: safe because index will always be valid
-                        throw new ArgumentException("collection", "Argument cannot contain duplicate elements.");
+                        throw new ArgumentException("Argument cannot contain duplicate elements.", "collection");
                 }
                 return new UniqueList(collection);
             }
