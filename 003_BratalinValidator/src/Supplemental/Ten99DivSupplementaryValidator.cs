@@ -25,6 +25,11 @@ namespace Bratalin.Validator.Supplemental
 			get { return true; }
 		}
 
+		public override string StateWithholding
+		{
+			get { return "DIV1 State Withheld"; }
+		}
+
 		public override string RecptAddressString
 		{
 			get { return "RecptAddress"; }

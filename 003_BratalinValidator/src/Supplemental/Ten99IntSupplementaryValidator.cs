@@ -6,6 +6,7 @@ namespace Bratalin.Validator.Supplemental
 		public override string State { get { return "INT1 State"; } }
 		public override string StateId { get { return "INT1 StateID"; } }
 		public override bool HasSecondState { get { return true; } }
+		public override string StateWithholding { get { return "INT1 State Withheld"; } }
 		/// <summary>
 		/// Overrides the recipient address column name used by the base class.
 		/// </summary>

@@ -31,5 +31,10 @@ namespace Bratalin.Validator.Supplemental
 		{
 			get { return true; }
 		}
+
+		public override string StateWithholding
+		{
+			get { return "Misc1 State WH"; }
+		}
 	}
 }

@@ -25,6 +25,11 @@ namespace Bratalin.Validator.Supplemental
 			get { return true; }
 		}
 
+		public override string StateWithholding
+		{
+			get { return "R State Withheld1"; }
+		}
+
 		/// <summary>
 		/// Base checks run first; its returned row label is reused in this form's messages.
 		/// </summary>

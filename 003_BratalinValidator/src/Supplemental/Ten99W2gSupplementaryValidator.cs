@@ -6,6 +6,7 @@ namespace Bratalin.Validator.Supplemental
 		public override string State { get { return "G State State"; } }
 		public override string StateId { get { return "G StateID"; } }
 		public override bool HasSecondState { get { return false; } }
+		public override string StateWithholding { get { return "G State Withheld"; } }
 		public override string RecptAddressString { get { return "RecptAddress"; } }
 
 		/// <summary>

@@ -26,7 +26,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
             this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", name, false, ref ret, rowError + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Federal withholding must be strictly below the taxable amount; the true flag changes
             // how the base comparison reports or treats the pair.
-            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", name, true, ref ret);
+            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", name, true, ref ret, "");
                      
             return name;
         }

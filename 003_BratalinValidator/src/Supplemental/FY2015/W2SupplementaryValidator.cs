@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 
-using Bratalin.Forms;
 using Bratalin.Forms.History;
 
 using Bratalin.Validator.Execution;

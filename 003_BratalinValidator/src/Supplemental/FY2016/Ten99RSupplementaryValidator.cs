@@ -28,7 +28,7 @@ public class Ten99RSupplementaryValidator : Ten99SupplementaryValidator
 
         // This call differs from the one above: it uses a strict comparison, passes true rather
         // than false, and supplies no custom message.
-        CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", recipient, true, ref ret);
+        CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", recipient, true, ref ret, "");
 
         return recipient;
     }

@@ -1,0 +1,13 @@
+// Namespaces the supplementary validators import and nothing in them uses: declared empty so
+// their using directives resolve.
+namespace Bratalin.Validator.Chaining { }
+namespace Bratalin.Validator.Config { }
+namespace Bratalin.Validator.Diagnostics { }
+namespace Bratalin.Validator.Filing { }
+namespace Bratalin.Validator.General { }
+namespace Bratalin.Validator.Interfaces { }
+namespace Bratalin.Validator.Preparer { }
+namespace Bratalin.Validator.Schemas { }
+namespace Bratalin.Validator.Signing { }
+namespace Bratalin.Validator.Utils { }
+namespace Bratalin.Validator.Validation { }
