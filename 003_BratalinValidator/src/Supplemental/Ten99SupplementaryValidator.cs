@@ -166,11 +166,11 @@ namespace Bratalin.Validator.Supplemental
         protected virtual string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             // get rin first
-            string rin = row["RIN"].Value ?? "";
+            string rin = row["RIN"]?.Value ?? "";
             // Dashes are removed only for the blank test, so "--" counts as a blank TIN.
             string rinNoDashes = rin.Replace("-", "");
 
-            string empName = row["RecptName1"].Value ?? "";
+            string empName = row["RecptName1"]?.Value ?? "";
 
             if (!row.HasCell("RIN") || string.IsNullOrEmpty(rinNoDashes))
             {
@@ -289,8 +289,8 @@ namespace Bratalin.Validator.Supplemental
         {
             // A null value becomes "0", while an empty or whitespace value becomes "" and is set
             // to zero below. A missing side alone is therefore compared as zero.
-            string myLeft = (row[left].Value ?? "0").Trim();
-            string myRight = (row[right].Value ?? "0").Trim();
+            string myLeft = (row[left]?.Value ?? "0").Trim();
+            string myRight = (row[right]?.Value ?? "0").Trim();
 
             // Both sides blank counts as nothing reported, so there is no comparison.
             if (string.IsNullOrEmpty(myLeft) && string.IsNullOrEmpty(myRight))

@@ -58,7 +58,7 @@ namespace Bratalin.Validator.Supplemental.FY2014
             // message.
             var instate = base.ValidateRow(row, header, ref ret);
 
-            var rn = row["RecptName1"].Value + ": " + instate;
+            var rn = row["RecptName1"]?.Value + ": " + instate;
 
             // Total dividends below qualified dividends is reported, and equal amounts pass.
             CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", instate, false, ref ret, rn + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");

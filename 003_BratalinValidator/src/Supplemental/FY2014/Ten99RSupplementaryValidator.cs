@@ -50,7 +50,7 @@ namespace Bratalin.Validator.Supplemental.FY2014
         {
             var instate = base.ValidateRow(row, header, ref ret);
 
-            var rn = row["RecptName1"].Value + ": " + instate;
+            var rn = row["RecptName1"]?.Value + ": " + instate;
 
             // Gross distribution below taxable amount is reported, and equal amounts pass.
             CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", instate, false, ref ret, rn + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");

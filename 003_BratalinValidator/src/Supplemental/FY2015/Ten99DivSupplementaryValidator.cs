@@ -19,7 +19,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
         {
             string name = base.ValidateRow(row, header, ref ret);
 
-            var rowError = row["RecptName1"].Value + ": " + name;
+            var rowError = row["RecptName1"]?.Value + ": " + name;
             
             // Box 1a total dividends must be at least box 1b qualified dividends.
             this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", name, false, ref ret, rowError + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");            

@@ -20,7 +20,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
         {
             string name = base.ValidateRow(row, header, ref ret);
 
-            string rowError = row["RecptName1"].Value + ": " + name;
+            string rowError = row["RecptName1"]?.Value + ": " + name;
 
             // Box 1 gross distribution must be at least box 2a taxable amount.
             this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", name, false, ref ret, rowError + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");

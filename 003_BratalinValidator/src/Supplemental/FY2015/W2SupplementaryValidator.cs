@@ -34,7 +34,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
 
             // include_empcounts is computed from the transport header but is not read again in
             // this method.
-            var include_empcounts = transport.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            var include_empcounts = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (var w2 in w2s)
             {
                 // Company fields are shared, so they are checked against the first W2 only. This

@@ -20,7 +20,7 @@ public class Ten99DivSupplementaryValidator : Ten99SupplementaryValidator
         var recipient = base.ValidateRow(row, header, ref ret);
         // Error text leads with the recipient's name, then the identifier the base row check
         // returns.
-        var description = row["RecptName1"].Value + ": " + recipient;
+        var description = row["RecptName1"]?.Value + ": " + recipient;
 
         // Total dividends must be at least qualified dividends; equal amounts pass.
         CompareDecimals(

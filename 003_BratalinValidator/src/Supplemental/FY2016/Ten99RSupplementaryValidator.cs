@@ -19,7 +19,7 @@ public class Ten99RSupplementaryValidator : Ten99SupplementaryValidator
     protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
     {
         var recipient = base.ValidateRow(row, header, ref ret);
-        var description = row["RecptName1"].Value + ": " + recipient;
+        var description = row["RecptName1"]?.Value + ": " + recipient;
 
         // Gross distribution must be at least the taxable amount; equal values pass.
         CompareDecimals(

@@ -34,7 +34,7 @@ namespace Bratalin.Validator.Supplemental.FY2016
             bool done = false;
             // Computed from either header layout, but nothing below reads it;
             // ValidateLocalForIndiana is not called from Run.
-            bool indiana = transport.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            bool indiana = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (W2 w2 in w2s)
             {
                 // Every W2 shares the same company dictionary, so company fields and EIN only need

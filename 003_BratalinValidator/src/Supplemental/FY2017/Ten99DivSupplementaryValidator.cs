@@ -23,7 +23,7 @@ namespace Bratalin.Validator.Supplemental.FY2017 {
 
             // The recipient name prefixes every message, so the error identifies which return
             // failed.
-            string errorMessage = row["RecptName1"].Value + ": " + s;
+            string errorMessage = row["RecptName1"]?.Value + ": " + s;
 
             // Box 1a must be at least Box 1b; for example 500 total against 600 qualified is
             // reported.

@@ -30,7 +30,7 @@ namespace Bratalin.Validator.Supplemental.FY2017 {
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret) {
             string s = base.ValidateRow(row, header, ref ret);
 
-            string errorMessage = row["RecptName1"].Value + ": " + s;
+            string errorMessage = row["RecptName1"]?.Value + ": " + s;
             
             // Box 1 must be at least Box 2a; for example a 1,000 gross distribution with a 1,200
             // taxable amount is reported.

@@ -25,7 +25,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
             // Company fields are the same on every W2, so they are checked once, against the first
             // employee only; with no employees, no company checks run.
             bool doneCompanyRules = false;
-            var hasExtendedData = tran.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || tran.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            var hasExtendedData = tran.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || tran.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (var w2 in w2s)
             {
                 if (!doneCompanyRules)

@@ -27,7 +27,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
 
             // The message prefix leads with the recipient name. The row must therefore have a
             // RecptName1 cell.
-            var prefix = row["RecptName1"].Value + ": " + module;
+            var prefix = row["RecptName1"]?.Value + ": " + module;
 
             // Box 1a must be at least Box 1b. For example, 100.00 total against 120.00 qualified
             // adds this error, while 120.00 against 120.00 passes.
@@ -213,7 +213,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
         {
             var mod = base.ValidateRow(row, header, ref ret);
 
-            var prefix = row["RecptName1"].Value + ": " + mod;
+            var prefix = row["RecptName1"]?.Value + ": " + mod;
 
             // Box 1 must be at least Box 2a. For example, 5000 gross against 6000 taxable adds
             // this error.

@@ -54,7 +54,7 @@ namespace Bratalin.Validator.Supplemental.FY2019
         {
             string ValidateDiv = base.ValidateRow(row, header, ref ret);
             // The recipient name is prefixed so the error names the payee row it came from.
-            string name = row["RecptName1"].Value + ": " + ValidateDiv;
+            string name = row["RecptName1"]?.Value + ": " + ValidateDiv;
             this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", ValidateDiv, false, ref ret, name + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
             return ValidateDiv;
         }

@@ -65,7 +65,7 @@ namespace Bratalin.Validator.Supplemental.FY2019
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             string ValidateR = base.ValidateRow(row, header, ref ret);
-            string name = row["RecptName1"].Value + ": " + ValidateR;
+            string name = row["RecptName1"]?.Value + ": " + ValidateR;
             // Gross Distribution (Box 1) may equal Taxable Amount (Box 2a), but it may not be
             // below it.
             this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", ValidateR, false, ref ret, name + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");

@@ -25,7 +25,7 @@ namespace Bratalin.Validator.Supplemental.FY2019
             List<W2> w2s = _coolateW2s(forms, ref ret);
 
             bool companyValidated = false;
-            bool hasEmpCount = (t.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || t.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
+            bool hasEmpCount = (t.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || t.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
             foreach (var w2 in w2s)
             {
                 // Company fields are shared by every W2, so they are checked once, using the first

@@ -47,7 +47,7 @@ namespace Bratalin.Validator.Supplemental.FY2020
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             string mess = base.ValidateRow(row, header, ref ret);
-            string prefix = row["RecptName1"].Value + ": " + mess;
+            string prefix = row["RecptName1"]?.Value + ": " + mess;
             CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", mess, false, ref ret, prefix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // This call passes true and an empty message, unlike the gross-versus-taxable check
             // above, so its reporting differs from that rule.

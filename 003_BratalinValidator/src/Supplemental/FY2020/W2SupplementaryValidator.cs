@@ -41,8 +41,8 @@ namespace Bratalin.Validator.Supplemental.FY2020
             bool hasDoneCompany = false; //we only need to do company once
 
             // Computed but not read later in this method.
-            bool hasEmpCount = (transport.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || //this will look for it
-                                transport.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null); //this will look for it in the concatenated xml
+            bool hasEmpCount = (transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || //this will look for it
+                                transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null); //this will look for it in the concatenated xml
 
             foreach (W2 w2 in w2s)
             {

@@ -48,7 +48,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             string ad = base.ValidateRow(row, header, ref ret);
-            string postfix = row["RecptName1"].Value + ": " + ad;
+            string postfix = row["RecptName1"]?.Value + ": " + ad;
             // Box 1a must be at least box 1b; the receiving name and the value returned by the
             // base check label the message.
             CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", ad, false, ref ret, postfix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
@@ -333,7 +333,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             string ad = base.ValidateRow(row, header, ref ret);
-            string postfix = row["RecptName1"].Value + ": " + ad;
+            string postfix = row["RecptName1"]?.Value + ": " + ad;
             // Box 1 must be at least box 2a; the second comparison requires the taxable amount to
             // be strictly greater than federal withholding, and passes an empty message.
             CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", ad, false, ref ret, postfix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");

@@ -28,7 +28,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
       List<W2> w2s = this._coolateW2s(forms, ref ret);
       bool companyValidated = false;
       // hasEmployeeCount is computed but nothing in this method reads it.
-      bool hasEmployeeCount = transport.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+      bool hasEmployeeCount = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
       foreach (W2 w2 in w2s)
       {
         // Company fields come from the first company row and every W2 shares that same dictionary,

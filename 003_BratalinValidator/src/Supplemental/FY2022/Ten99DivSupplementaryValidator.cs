@@ -23,7 +23,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
       // The base checks run first, and their return string is both passed into the extra
       // comparison and returned unchanged.
       var retString = base.ValidateRow(row, header, ref ret);
-      var locationOfError = row["RecptName1"].Value + ": " + retString;
+      var locationOfError = row["RecptName1"]?.Value + ": " + retString;
 
       // A row whose Total Dividends is below Qualified Dividends gets an error; for example, 500
       // total against 600 qualified fails.
@@ -204,7 +204,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
     protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
     {
       var retString = base.ValidateRow(row, header, ref ret);
-      var locationOfError = row["RecptName1"].Value + ": " + retString;
+      var locationOfError = row["RecptName1"]?.Value + ": " + retString;
 
       // Gross Distribution must be at least the Taxable Amount; for example, 1000 gross with 1200
       // taxable is flagged.

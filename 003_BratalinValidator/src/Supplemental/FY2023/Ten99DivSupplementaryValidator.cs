@@ -19,7 +19,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             var val = base.ValidateRow(row, header, ref ret);
-            string fileLoc = row["RecptName1"].Value + ": " + val;
+            string fileLoc = row["RecptName1"]?.Value + ": " + val;
 
             // Box 1a must be at least Box 1b, so equal values pass and 100 total against 120
             // qualified fails.

@@ -28,7 +28,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             var val = base.ValidateRow(row, header, ref ret);
-            string fileLoc = row["RecptName1"].Value + ": " + val;
+            string fileLoc = row["RecptName1"]?.Value + ": " + val;
 
             // Box 1 must be at least Box 2a; equal amounts pass.
             CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", val, false, ref ret, fileLoc + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");

@@ -33,8 +33,8 @@ namespace Bratalin.Validator.Supplemental.FY2023
 
             bool first = false;
             // Computed but not read in the rest of this method.
-            bool iOnEmpRun = transport.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null ||
-                             transport.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            bool iOnEmpRun = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null ||
+                             transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
 
             foreach (var w2 in w2s)
             {

@@ -22,7 +22,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 		protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
 		{
 			var ssn = base.ValidateRow(row, header, ref ret);
-			var name = row["RecptName1"].Value + ": " + ssn;
+			var name = row["RecptName1"]?.Value + ": " + ssn;
 			// Box 1a must be at least Box 1b; for example 500 total against 600 qualified raises
 			// the error.
 			CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", ssn, false, ref ret, name + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");

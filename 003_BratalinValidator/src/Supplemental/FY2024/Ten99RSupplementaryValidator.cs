@@ -27,7 +27,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
             var ssn = base.ValidateRow(row, header, ref ret);
-			var name = row["RecptName1"].Value + ": " + ssn;
+			var name = row["RecptName1"]?.Value + ": " + ssn;
             // Box 1 must be at least Box 2a; a gross of 100 with 150 taxable is rejected.
             CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", ssn, false, ref ret, name + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Taxable amount must exceed federal withholding; with an empty message this rule is

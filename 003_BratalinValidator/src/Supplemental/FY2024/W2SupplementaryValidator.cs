@@ -31,7 +31,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			// state, local and extended boxes.
 			var w2s = _coolateW2s(forms, ref ret);
 			bool companyDone = false;
-			bool isOmit = (thetrans.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || thetrans.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
+			bool isOmit = (thetrans.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || thetrans.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
 
 			//Required Field tests
 			foreach (W2 w2 in w2s)
@@ -259,7 +259,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				if ((wages == 0m) && (with == 0m)) continue;
 
 				if (wages <= with)
-					ValidationHelper.AddError(ref exe, with.ToString() + ">=" + wages.ToString(), "ERRORMESSAGE", pair.Value + " > " + pair.Key, w2.Ssn, w2.EmpIndex);
+					ValidationHelper.AddError(ref exe, with.ToString() + ">=" + wages.ToString(), "ERRORMESSAGE", pair.Value + " > " + pair.Key, w2.Ssn, w2.EmpIndex, true);
 			}
 
 			foreach (StateBox sb in w2.States)
@@ -275,7 +275,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				if ((wages == 0m) && (with == 0m)) continue;
 
 				if (wages <= with)
-					ValidationHelper.AddError(ref exe, wages.ToString() + " <= " + with.ToString() + sb.State, "ERRORMESSAGE", "State wages > state withholding", w2.Ssn, w2.EmpIndex);
+					ValidationHelper.AddError(ref exe, wages.ToString() + " <= " + with.ToString() + sb.State, "ERRORMESSAGE", "State wages > state withholding", w2.Ssn, w2.EmpIndex, true);
 			}
 		}
 
@@ -308,10 +308,10 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				{
 					ValidationHelper.VerifyFieldIsValidState(ref ret, "state", sb.State, w2.Ssn, w2.EmpIndex);
 					if (string.IsNullOrEmpty(sb.StateId))
-						ValidationHelper.AddError(ref ret, "State=" + sb.State, "ERRORMESSAGE", "StateID must have a value if State has a value ", w2.Ssn, w2.EmpIndex);
+						ValidationHelper.AddError(ref ret, "State=" + sb.State, "ERRORMESSAGE", "StateID must have a value if State has a value ", w2.Ssn, w2.EmpIndex, true);
 
 					if (string.IsNullOrEmpty(sb.StateWages))
-						ValidationHelper.AddError(ref ret, "State=" + sb.State, "ERRORMESSAGE", "StateWages must have a value if State has a value ", w2.Ssn, w2.EmpIndex);
+						ValidationHelper.AddError(ref ret, "State=" + sb.State, "ERRORMESSAGE", "StateWages must have a value if State has a value ", w2.Ssn, w2.EmpIndex, true);
 				}
 			}
 
@@ -320,7 +320,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				if (!string.IsNullOrEmpty(lb.Local))
 				{
 					if (string.IsNullOrEmpty(lb.LocalWages))
-						ValidationHelper.AddError(ref ret, "Local=" + lb.Local, "ERRORMESSAGE", "LocalWages must have a value if Local has a value ", w2.Ssn, w2.EmpIndex);
+						ValidationHelper.AddError(ref ret, "Local=" + lb.Local, "ERRORMESSAGE", "LocalWages must have a value if Local has a value ", w2.Ssn, w2.EmpIndex, true);
 				}
 			}
 		}

@@ -44,7 +44,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 			// The base checks run first and return the recipient SSN, which is used to key every
 			// error added below.
 			String ssn=base.ValidateRow(row,header,ref ret);
-			String prefix = row["RecptName1"].Value+": "+ssn;
+			String prefix = row["RecptName1"]?.Value+": "+ssn;
 			
 			
 			// Box 1a must not be below Box 1b, so a row with 100 total and 120 qualified is

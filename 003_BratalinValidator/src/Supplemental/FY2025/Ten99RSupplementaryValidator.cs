@@ -57,7 +57,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 			// The base validation runs first and returns the SSN that keys every error added
 			// below.
 			String ssn=base.ValidateRow(row,header,ref ret);
-			String prefix = row["RecptName1"].Value+": "+ssn;
+			String prefix = row["RecptName1"]?.Value+": "+ssn;
 			
 			
 		    
