@@ -1,15 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Bratalin.Validator.Compiler;
 using Bratalin.Validator.Execution;
 using Bratalin.Validator.Parser;
+using Bratalin.Validator.Supplemental;
 using Bratalin.Validator.TransportProviders;
 
 namespace Bratalin.Validator
 {
     /// <summary>
-    /// The validator's start: runs a script on a transport, prints what the script prints and
-    /// then its errors. Exit code 0 when the result is not fatal, 1 when it is, 2 for wrong
+    /// The validator's start: runs a script on a transport, then, with <c>--fy &lt;year&gt;</c>, the
+    /// supplementary validators of that fiscal year; prints what the script prints and then all
+    /// errors. Exit code 0 when the result is not fatal, 1 when it is, 2 for wrong
     /// arguments, 3 when the script or the transport can't be read, compiled or run.
     /// </summary>
     public static class Program
@@ -21,9 +24,15 @@ namespace Bratalin.Validator
 
         internal static int Run(string[] args, TextWriter stdout, TextWriter stderr)
         {
+            var fiscalYear = TakeOption(ref args, "--fy");
             if (args.Length != 3)
             {
-                stderr.WriteLine("usage: Bratalin.Validator <script> <transport-folder> <ein>");
+                stderr.WriteLine("usage: Bratalin.Validator <script> <transport-folder> <ein> [--fy <year>]");
+                return 2;
+            }
+            if (fiscalYear != null && !SupplementaryValidator.HasFiscalYear(fiscalYear))
+            {
+                stderr.WriteLine("No supplementary validators for fiscal year `{0}`", fiscalYear);
                 return 2;
             }
 
@@ -43,9 +52,22 @@ namespace Bratalin.Validator
 
                 plan.Run(debugger, output, transport);
                 var result = new ExecutionResult(plan);
+                if (fiscalYear != null)
+                {
+                    result.Errors.AddRange(SupplementaryValidator.RunAll(fiscalYear, transport, output));
+                }
                 foreach (var error in result.Errors)
                 {
-                    stdout.WriteLine("{0}[{1}] {2}{3}", error.Mode, error.Location, error.Message, string.IsNullOrEmpty(error.HelpUrl) ? "" : " - " + error.HelpUrl);
+                    var location = error.Location?.ToString();
+                    var message = error.Message;
+                    if (error is SupplementaryValidationError supplementary)
+                    {
+                        // No script line but the transport row (none for whole-form checks); a
+                        // hidden error's message is a placeholder, so the rule and its values.
+                        location = supplementary.EmpIndex < 0 ? "" : "row " + supplementary.EmpIndex;
+                        message = supplementary.HiddenInClient ? supplementary.Error.Trim() + " (" + supplementary.ErrorData + ")" : message;
+                    }
+                    stdout.WriteLine("{0}[{1}] {2}{3}", error.Mode, location, message, string.IsNullOrEmpty(error.HelpUrl) ? "" : " - " + error.HelpUrl);
                 }
                 return result.IsFatal ? 1 : 0;
             }
@@ -78,6 +100,24 @@ namespace Bratalin.Validator
         internal static TransportProvider LoadTransport(string path, string ein)
         {
             return new XmlFolderTransportProvider(path, ein);
+        }
+
+        /// <summary>
+        /// Removes an option and its value from after the three positional arguments; returns the
+        /// value, or null when the option isn't there.
+        /// </summary>
+        private static string TakeOption(ref string[] args, string name)
+        {
+            var list = new List<string>(args);
+            var i = list.IndexOf(name, Math.Min(3, list.Count));
+            if (i < 0 || i + 1 >= list.Count)
+            {
+                return null;
+            }
+            var value = list[i + 1];
+            list.RemoveRange(i, 2);
+            args = list.ToArray();
+            return value;
         }
 
         private static int Fail(TextWriter stderr, string kind, ScriptLocation location, string message)
