@@ -141,7 +141,9 @@ namespace Bratalin.Forms
 	public enum EnumJustification
 	{
 		Left = 1,
-		LeftJustify = Left
+		LeftJustify = Left,
+		Center = 2,
+		Right = 3
 	}
 
 	/// <summary>

@@ -41,26 +41,25 @@ namespace Bratalin.Forms.Rendering
         /// <param name="p_hDC">The DC to render to.</param>
         public static void Render(FormItemBase p_oItem, IntPtr p_hDC, int p_iOrigX, int p_iOrigY, int p_iZoom, int p_iFormPPIX, int p_iFormPPIY, string p_sText)
         {
-            RECT rect;
-            GDI.GetClipBox(p_hDC, out rect);
-
-            // GetClipBox gives left/top/right/bottom edges; Rectangle wants a width and height.
-            // Example: Left 10, Right 110 gives Width 100.
-            System.Drawing.Rectangle dcClipBox = new System.Drawing.Rectangle(rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top);
-            System.Drawing.Rectangle itemRectangle = FormUnitsToDCUnits(p_oItem, p_iOrigX, p_iOrigY, p_iZoom, p_iFormPPIX, p_iFormPPIY);
-            // Skip items whose converted rectangle misses the DC's clip box, so off-screen items
-            // cost one conversion and no drawing. The clip box is in DC logical units, so the item
-            // rectangle must be converted with the same origin, zoom and PPI before the test.
-            if (!dcClipBox.IntersectsWith(itemRectangle)) return;
-
-            // This runs only after the visibility test, so invisible items never touch the DC's
-            // scaling.
-            Scaling.SetPPI(p_hDC);
-
             try
             {
+                // The item is converted with this DC's PPI, for the clip test as for drawing.
+                Scaling.SetPPI(p_hDC);
+
+                RECT rect;
+                GDI.GetClipBox(p_hDC, out rect);
+
+                // GetClipBox gives left/top/right/bottom edges; Rectangle wants a width and height.
+                // Example: Left 10, Right 110 gives Width 100.
+                System.Drawing.Rectangle dcClipBox = new System.Drawing.Rectangle(rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top);
+                System.Drawing.Rectangle itemRectangle = FormUnitsToDCUnits(p_oItem, p_iOrigX, p_iOrigY, p_iZoom, p_iFormPPIX, p_iFormPPIY);
+                // Skip items whose converted rectangle misses the DC's clip box, so off-screen items
+                // cost one conversion and no drawing. The clip box is in DC logical units, so the item
+                // rectangle must be converted with the same origin, zoom and PPI before the test.
+                if (!dcClipBox.IntersectsWith(itemRectangle)) return;
+
                 // The lookup uses ItemType as an exact, case-sensitive key. An unregistered type
-                // makes GetByKey return null, and the Render call then throws a
+                // makes GetByKey return null, and the conversion above then throws a
                 // NullReferenceException, which the catch below swallows, so the item is silently
                 // not drawn. A null ItemType makes IndexOfKey throw ArgumentNullException, also
                 // swallowed here.
@@ -92,8 +91,7 @@ namespace Bratalin.Forms.Rendering
         public static System.Drawing.Rectangle FormUnitsToDCUnits(FormItemBase p_oItem, int p_iOrigX, int p_iOrigY, int p_iZoom, int p_iFormPPIX, int p_iFormPPIY)
         {
             // There is no try/catch here, unlike Render. An unregistered ItemType gives a null
-            // drawer and throws a NullReferenceException to the caller, and Render itself calls
-            // this before its own try block.
+            // drawer and throws a NullReferenceException to the caller.
             return m_oRenderers.GetByKey(p_oItem.ItemType).FormUnitsToDCUnits(p_oItem.Rectangle, p_iOrigX, p_iOrigY, p_iZoom, p_iFormPPIX, p_iFormPPIY);
         }
 
