@@ -25,8 +25,8 @@ namespace Bratalin.Forms
 
 		#region Public Methods
 		/// <summary>
-		/// Keeps the form, origin and visibility in fields and adds new handlers on every call.
-		/// Reusing one print document means each page is drawn once per earlier call as well.
+		/// Keeps the form, origin and visibility in fields and prints it through the document; the
+		/// handlers added for this call are removed again, so the document can be reused.
 		/// </summary>
 		public void Render( PrintDocument p_oPrintDocument, Form p_oForm, EnumVisibilityMode p_iVisibility, int p_iOrigX, int p_iOrigY )
 		{
@@ -41,6 +41,10 @@ namespace Bratalin.Forms
 			// Print runs the page event, which reads the fields set above, so they must be
 			// assigned before this call.
 			p_oPrintDocument.Print();
+			p_oPrintDocument.BeginPrint -= new PrintEventHandler( _onBeginPrint );
+			p_oPrintDocument.EndPrint -= new PrintEventHandler( _onEndPrint );
+			p_oPrintDocument.PrintPage -= new PrintPageEventHandler( _onPrintPage );
+			p_oPrintDocument.QueryPageSettings -= new QueryPageSettingsEventHandler( _onQueryPageSettings );
 		}
 		#endregion
 
