@@ -51,8 +51,8 @@ namespace Bratalin.Forms.Controls
 		}
 
 		/// <summary>
-		/// A growable Page list that keeps each page's PageIndex equal to its position after Add,
-		/// AddRange, Insert, Remove, RemoveAt and the indexer setter.
+		/// A growable Page list that keeps each page's PageIndex equal to its position after every
+		/// change.
 		/// </summary>
 		[Serializable()]
 		public class PageArray : IPageList, System.Collections.IList, ICloneable
@@ -1015,8 +1015,7 @@ namespace Bratalin.Forms.Controls
 				_count++;
 				_renumberPages();
 
-				// Returns the new Count, which is one more than the index of the added page.
-				return _count;
+				return _count - 1;
 			}
 
 			public virtual void AddRange(PageArray collection)
@@ -1227,6 +1226,7 @@ namespace Bratalin.Forms.Controls
 				}
 
 				Array.Clear(_array, _count, count);
+				_renumberPages();
 			}
 
 			public virtual void Reverse()
@@ -1238,6 +1238,7 @@ namespace Bratalin.Forms.Controls
 
 				_version++;
 				Array.Reverse(_array, 0, _count);
+				_renumberPages();
 			}
 
 			public virtual void Reverse(int index, int count)
@@ -1264,6 +1265,7 @@ namespace Bratalin.Forms.Controls
 
 				_version++;
 				Array.Reverse(_array, index, count);
+				_renumberPages();
 			}
 
 			public virtual void Sort()
@@ -1275,6 +1277,7 @@ namespace Bratalin.Forms.Controls
 
 				_version++;
 				Array.Sort(_array, 0, _count);
+				_renumberPages();
 			}
 
 			#region CollectionBase
@@ -1353,6 +1356,7 @@ namespace Bratalin.Forms.Controls
 
 				_version++;
 				Array.Sort(_array, index, count, comparer);
+				_renumberPages();
 			}
 
 			public virtual void Sort(System.Collections.IComparer comparer)
@@ -1364,6 +1368,7 @@ namespace Bratalin.Forms.Controls
 
 				_version++;
 				Array.Sort(_array, 0, _count, comparer);
+				_renumberPages();
 			}
 
 			public virtual Page[] ToArray()
@@ -1823,19 +1828,20 @@ namespace Bratalin.Forms.Controls
 		{
 			int zValue = vsbScroll.Value + p_iNotches;
 
-			// The result is kept between 0 and Maximum - LargeChange - 1, below the largest Value
-			// the bar itself allows.
+			// The result is kept between 0 and Maximum - LargeChange + 1, the largest Value the bar
+			// itself allows.
 			if (zValue < 0)
 				zValue = 0;
-			else if (zValue > vsbScroll.Maximum - vsbScroll.LargeChange)
-				zValue = vsbScroll.Maximum - vsbScroll.LargeChange - 1;
+			else if (zValue > vsbScroll.Maximum - vsbScroll.LargeChange + 1)
+				zValue = vsbScroll.Maximum - vsbScroll.LargeChange + 1;
 
 			vsbScroll.Value = zValue;
 		}
 
 		private void _recalibrateScrollbars()
 		{
-			Rectangle rRect = ClientRectangle;
+			// The bars are measured against the full area, whether or not they show now.
+			Rectangle rRect = base.ClientRectangle;
 
 			// recalculate whether horizontal scroll bar visibility has changed
 			bool bHSBVisChange = false;
@@ -1859,7 +1865,7 @@ namespace Bratalin.Forms.Controls
 				rRect.Height -= hsbScroll.Height;
 
 			// recalibrate scroll bar
-			if (!_recalibrateVScroll(rRect) || !_recalibrateHScroll(rRect))
+			if (!_recalibrateVScroll(rRect) | !_recalibrateHScroll(rRect))
 				_invalidate();
 
 			_resetScrollSizes();
@@ -2067,9 +2073,9 @@ namespace Bratalin.Forms.Controls
 				{
 					// The offset of page i is the sum of spacing plus height for every earlier
 					// page. Using it as the scroll value puts that page's top one spacing below
-					// the view's top edge. An index outside the list leaves the scroll position
-					// unchanged.
-					vsbScroll.Value = zPageOffset;
+					// the view's top edge, as far as the bar reaches (not at all while hidden). An
+					// index outside the list leaves the scroll position unchanged.
+					vsbScroll.Value = vsbScroll.Visible ? Math.Min(zPageOffset, vsbScroll.Maximum - vsbScroll.LargeChange + 1) : 0;
 					break;
 				}
 
