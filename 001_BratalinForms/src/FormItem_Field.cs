@@ -1,5 +1,7 @@
 using System.Collections;
 using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Drawing.Design;
 
 namespace Bratalin.Forms
 {
@@ -101,6 +103,7 @@ namespace Bratalin.Forms
 		/// <summary>
 		/// Gets the names of the fields associated with this one.
 		/// </summary>
+		[Editor(typeof(AssociatedFieldsEditor), typeof(UITypeEditor))]
 		public StringCollection AssociatedFields { get{ return m_oAssociatedFields; } }
 
 		/// <summary>
