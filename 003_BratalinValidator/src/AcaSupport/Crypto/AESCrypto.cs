@@ -68,14 +68,14 @@ namespace AcaSupport.Crypto
         }
 
         /// <summary>
-        /// Returns a string that contains the encrypted data.
+        /// Returns the encrypted data, as EncryptToFile writes it, in base64.
         /// </summary>
         public static string Encrypt(string data, byte[] key)
         {
             using (MemoryStream stream = new MemoryStream())
             {
                 _encrypt(data, key, stream);
-                return stream.ToString();
+                return Convert.ToBase64String(stream.ToArray());
             }
         }
 
@@ -131,7 +131,7 @@ namespace AcaSupport.Crypto
         /// <returns>Encrypted bytes.</returns>
         public static byte[] EncryptStringFixedIV(string data, byte[] key)
         {
-            return _encryptAesString(data, key, GetBytes("BRATALIN SOFTWARE" + "\0"));
+            return _encryptAesString(data, key, GetBytes("BRATALIN SOFTWARE" + "\0").Take(16).ToArray());
         }
 
         /// <summary>
@@ -364,7 +364,7 @@ namespace AcaSupport.Crypto
                 // Seek to the beginning of the stream.
                 stream.Seek(0, SeekOrigin.Begin);
 
-                // Read the first 8 bytes; they should contain the file's signature.
+                // Read the first bytes; they should contain the file's signature.
                 stream.Read(signature, 0, lSignature);
                 if (!signature.SequenceEqual(GetBytes(Signature05)))
                 {
@@ -415,7 +415,7 @@ namespace AcaSupport.Crypto
         /// <returns>Decrypted value.</returns>
         private static string _decryptOldFile(string filePath, byte[] key)
         {
-            byte[] iv = GetBytes("BRATALIN SOFTWARE" + "\0");
+            byte[] iv = GetBytes("BRATALIN SOFTWARE" + "\0").Take(16).ToArray();
 
             int lSignature = GetBytes(Signature04).Length;
 
@@ -427,7 +427,7 @@ namespace AcaSupport.Crypto
                 // Seek to the beginning of the stream.
                 stream.Seek(0, SeekOrigin.Begin);
 
-                // Read the first 8 bytes; they should contain the file's signature.
+                // Read the first bytes; they should contain the file's signature.
                 stream.Read(signature, 0, lSignature);
                 if (signature.SequenceEqual(GetBytes(Signature04)))
                 {

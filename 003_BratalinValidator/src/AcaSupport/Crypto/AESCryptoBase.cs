@@ -40,7 +40,7 @@ namespace AcaSupport.Crypto
         //********************************************/
         public static string DecryptFile(string filePath, Uri privateKeyPath = null)
         {
-            StreamReader keyReader = new StreamReader(privateKeyPath == null ? AESCrypto.GlobalPrivateKeyFile : privateKeyPath.AbsolutePath);
+            StreamReader keyReader = new StreamReader(privateKeyPath == null ? AESCrypto.GlobalPrivateKeyFile : privateKeyPath.LocalPath);
             return AESCrypto.DecryptFile(filePath, GetKey(filePath, keyReader.ReadToEnd()), keyReader.ReadToEnd());
         }
 
@@ -52,7 +52,7 @@ namespace AcaSupport.Crypto
         /// <returns></returns>
         public static string GetKey(string filePath, Uri privateKeyPath = null)
         {
-            StreamReader keyReader = new StreamReader(privateKeyPath == null ? AESCrypto.GlobalPrivateKeyFile : privateKeyPath.AbsolutePath);
+            StreamReader keyReader = new StreamReader(privateKeyPath == null ? AESCrypto.GlobalPrivateKeyFile : privateKeyPath.LocalPath);
             return _getKey(filePath, keyReader.ReadToEnd());
         }
 
@@ -84,8 +84,8 @@ namespace AcaSupport.Crypto
             // Open the encrypted file and extract the encrypted key
             using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                byte[] signature = new byte[8];
-                stream.Read(signature, 0, 8);
+                byte[] signature = new byte[Signature05.Length];
+                stream.Read(signature, 0, signature.Length);
                 int len = 128;
 
                 if (Encoding.Default.GetString(signature) == Signature05)
