@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
 using Bratalin.Validator.Compiler;
 using Bratalin.Validator.Execution;
 using Bratalin.Validator.Parser;
@@ -25,9 +26,10 @@ namespace Bratalin.Validator
         internal static int Run(string[] args, TextWriter stdout, TextWriter stderr)
         {
             var fiscalYear = TakeOption(ref args, "--fy");
+            var aesKey = TakeOption(ref args, "--aes-key");
             if (args.Length != 3)
             {
-                stderr.WriteLine("usage: Bratalin.Validator <script> <transport-folder> <ein> [--fy <year>]");
+                stderr.WriteLine("usage: Bratalin.Validator <script> <transport> <ein> [--fy <year>] [--aes-key <key or key file>]");
                 return 2;
             }
             if (fiscalYear != null && !SupplementaryValidator.HasFiscalYear(fiscalYear))
@@ -35,13 +37,17 @@ namespace Bratalin.Validator
                 stderr.WriteLine("No supplementary validators for fiscal year `{0}`", fiscalYear);
                 return 2;
             }
+            if (aesKey != null && File.Exists(aesKey))
+            {
+                aesKey = File.ReadAllText(aesKey).TrimEnd('\r', '\n');
+            }
 
             var scriptPath = Path.GetFullPath(args[0]);
             var output = new ConsoleOutput(stdout);
             var debugger = new Debugger();
             try
             {
-                var transport = LoadTransport(args[1], args[2]);
+                var transport = LoadTransport(args[1], args[2], aesKey);
                 var resources = new FolderResourceProvider(Path.GetDirectoryName(scriptPath), transport);
                 var plan = resources.LoadCompiledScript(debugger, output, resources, resources.LoadTransport(), Path.GetFileName(scriptPath));
                 if (plan == null)
@@ -95,11 +101,30 @@ namespace Bratalin.Validator
         }
 
         /// <summary>
-        /// The transport provider for the path: the one place the start picks one.
+        /// The transport provider for the path (the first of TransportProviderBase.Providers that
+        /// recognises it), with its transport read; aesKey decrypts encrypted transports. Whatever
+        /// keeps the transport from being read is thrown as an UnsupportedTransportException.
         /// </summary>
-        internal static TransportProvider LoadTransport(string path, string ein)
+        internal static TransportProvider LoadTransport(string path, string ein, string aesKey = null)
         {
-            return new XmlFolderTransportProvider(path, ein);
+            try
+            {
+                var provider = TransportProviderBase.Load(path, ein, aesKey) as TransportProvider;
+                if (provider == null)
+                {
+                    throw new UnsupportedTransportException(path, "not a transport folder, transport.xml, folder holding transport.xml, AFH history file or zip archive");
+                }
+                provider.Load();
+                return provider;
+            }
+            catch (CryptographicException ex)
+            {
+                throw new UnsupportedTransportException(path, "the AES key does not decrypt it (" + ex.Message + ")");
+            }
+            catch (Exception ex) when (!(ex is UnsupportedTransportException || ex is IOException))
+            {
+                throw new UnsupportedTransportException(path, ex.Message);
+            }
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 using Bratalin.Validator.TransportProviders;
 
 namespace Bratalin.Validator
@@ -29,15 +31,36 @@ namespace Bratalin.Validator
         {
             if (path == null) { throw new ArgumentNullException("path"); }
             // Select is lazy, so providers are only created until one matches.
-            var providers = Providers.Select(x => Activator.CreateInstance(x, path, ein, aesKey) as TransportProviderBase);
+            var providers = Providers.Select(x => _create(x, path, ein, aesKey));
             foreach (var provider in providers)
             {
-                if(provider.IsCorrectProvider(path))
+                if(provider != null && provider.IsCorrectProvider(path))
                     return provider;
             }
 
             // Null means no known format recognised the path.
             return null;
+        }
+
+        /// <summary>
+        /// Null when the provider's constructor throws UnsupportedTransportException: the path is not in
+        /// its format. Anything else the constructor throws is thrown as it is.
+        /// </summary>
+        private static TransportProviderBase _create(Type type, string path, string ein, string aesKey)
+        {
+            try
+            {
+                return Activator.CreateInstance(type, path, ein, aesKey ?? "") as TransportProviderBase;
+            }
+            catch (TargetInvocationException ex) when (ex.InnerException is UnsupportedTransportException)
+            {
+                return null;
+            }
+            catch (TargetInvocationException ex)
+            {
+                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                throw;
+            }
         }
 
         public string Path { get; private set; }

@@ -7,6 +7,7 @@ using Bratalin.Validator.BuiltInFunctions;
 using Bratalin.Validator.BuiltInFunctions.TypeDefinitions;
 using Bratalin.Validator.Parser;
 using Bratalin.Validator.TransportProviders;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace Bratalin.Validator.Execution
 {

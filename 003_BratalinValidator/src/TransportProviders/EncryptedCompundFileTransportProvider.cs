@@ -18,10 +18,14 @@ namespace Bratalin.Validator.TransportProviders
             get;
         }
 
+        public EncryptedCompundFileTransportProvider(string path, string ein, string aesKey)
+                : this(path, ein, new DecryptionKey(aesKey))
+        {
+        }
+
         public EncryptedCompundFileTransportProvider(string path, string ein, DecryptionKey decryptionKey)
                 : base(path, ein)
         {
-            decryptionKey.VerifyIsValid();
             _decryptionKey = decryptionKey;
 
             if (File.GetAttributes(path).HasFlag(FileAttributes.Directory))
@@ -40,6 +44,7 @@ namespace Bratalin.Validator.TransportProviders
                 throw new UnsupportedTransportException(Path, "Invalid transport file header");
             }
 
+            decryptionKey.VerifyIsValid();
             WorkingDirectory = fileInfo.Directory.FullName;
         }
         private void _loadHeader()
@@ -89,7 +94,7 @@ namespace Bratalin.Validator.TransportProviders
                 string data = atrxReportElem.GetAttribute("data");
                 if (string.IsNullOrWhiteSpace(data))
                 {
-                    string dataLine = ((IXmlLineInfo)atrxReportElem)?.LineNumber.ToString() ?? "UNKNOWN";
+                    string dataLine = (atrxReportElem as IXmlLineInfo)?.LineNumber.ToString() ?? "UNKNOWN";
                     throw new InvalidOperationException("Transport file " + Path + ": Data is empty on line " + dataLine);
                 }
 
@@ -109,13 +114,19 @@ namespace Bratalin.Validator.TransportProviders
             //Write these bytes to a temporary file to be decripted
             File.WriteAllBytes(dataTempPath, buffer);
 
-            //Here's where we finally decrypt!
-            string realKey = _decryptionKey.GetKey(dataTempPath);
-            clearText = CryptoEntry.DecryptFile(dataTempPath, realKey, null, false);
-            //Now we can delete the temporary file
-            X.Retry(() => File.Delete(dataTempPath), 5, false);
+            try
+            {
+                //Here's where we finally decrypt!
+                string realKey = _decryptionKey.GetKey(dataTempPath);
+                clearText = CryptoEntry.DecryptFile(dataTempPath, realKey, null, false);
+            }
+            finally
+            {
+                //Now we can delete the temporary file, also when the key does not decrypt it
+                X.Retry(() => File.Delete(dataTempPath), 5, false);
+            }
             //Verify that we can read the form's xml
-            if (clearText.Substring(0, 11) != "<AtrxReport")
+            if (!clearText.StartsWith("<AtrxReport", StringComparison.Ordinal))
             {
                 throw new UnsupportedTransportException(Path, "Unencrypted transport data is invalid.");
             }

@@ -12,11 +12,14 @@ namespace Bratalin.Validator.TransportProviders
         }
 
         private readonly EncryptedCompundFileTransportProvider _cached;
+        public FolderWithTransportXmlTransportProvider(string path, string ein, string aesKey)
+                : this(path, ein, new DecryptionKey(aesKey))
+        {
+        }
+
         public FolderWithTransportXmlTransportProvider(string path, string ein, DecryptionKey decryptionKey)
                 : base(path, ein)
         {
-            decryptionKey.VerifyIsValid();
-
             var attr = File.GetAttributes(path);
             if (!attr.HasFlag(FileAttributes.Directory))
             {
@@ -30,6 +33,7 @@ namespace Bratalin.Validator.TransportProviders
                 throw new UnsupportedTransportException(path, "No transport file found");
             }
 
+            decryptionKey.VerifyIsValid();
             _cached = new EncryptedCompundFileTransportProvider(TransportPath, Ein, decryptionKey);
         }
 

@@ -12,6 +12,11 @@ namespace Bratalin.Validator.TransportProviders
         private bool _loaded;
         private readonly bool _isMacTransport;
         private readonly IEnumerable<string> _transportPaths;
+        public XmlFolderTransportProvider(string path, string ein, string aesKey)
+                : this(path, ein)
+        {
+        }
+
         public XmlFolderTransportProvider(string path, string ein)
                 : base(path, ein)
         {

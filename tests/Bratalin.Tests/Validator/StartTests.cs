@@ -25,7 +25,7 @@ namespace Bratalin.Tests.Validator
         }
 
         [Theory]
-        [InlineData(new[] { "a.vs" }, 2, "usage: Bratalin.Validator <script> <transport-folder> <ein> [--fy <year>]\n")]
+        [InlineData(new[] { "a.vs" }, 2, "usage: Bratalin.Validator <script> <transport> <ein> [--fy <year>] [--aes-key <key or key file>]\n")]
         [InlineData(new[] { "missing.vs", "data/validator/sample_win", "1" }, 3, "Unable to find script")]
         [InlineData(new[] { "data/validator/w2.vs", "data/validator", "1" }, 3, "Transport error: ")]
         public void BadArgumentsAndPathsExitNonZero(string[] args, int code, string message)
