@@ -74,21 +74,26 @@ namespace Bratalin.Validator
                 file.Flush();
             }
 
-            var output = CryptoEntry.DecryptFile(temp, aesKey, null, false);
-
-            _reader = new StringReader(output.ToString());
-
-            // Deletion is retried with throwing off, so a locked file is left behind rather than
-            // failing the read.
-            X.Retry(() =>
+            try
             {
-                File.Delete(temp);
-            }, 5, false);
+                var output = CryptoEntry.DecryptFile(temp, aesKey, null, false);
 
-            X.Retry(() =>
+                _reader = new StringReader(output.ToString());
+            }
+            finally
             {
-                File.Delete(keyPath);
-            }, 5, false);
+                // Deletion is retried with throwing off, so a locked file is left behind rather than
+                // failing the read; it is done also when the key does not decrypt the file.
+                X.Retry(() =>
+                {
+                    File.Delete(temp);
+                }, 5, false);
+
+                X.Retry(() =>
+                {
+                    File.Delete(keyPath);
+                }, 5, false);
+            }
         }
     }
 }

@@ -102,6 +102,7 @@ namespace Bratalin.Tests.Transports
         [Theory]
         [InlineData("sample_enc", "0123456789ABCDEX", "sample_enc: the AES key does not decrypt it")]
         [InlineData("sample_enc", null, "sample_enc: No AES key given to decrypt the transport.")]
+        [InlineData("afh-aes", "0123456789ABCDEX", "w2.afh: ")]
         [InlineData("empty-data", Key, "Data is empty on line UNKNOWN")]
         [InlineData("old.afh", null, "old.afh: Unable to read versions previous to 1.72")]
         [InlineData("empty-folder", null, ": not a transport folder, transport.xml, folder holding transport.xml, AFH history file or zip archive")]
