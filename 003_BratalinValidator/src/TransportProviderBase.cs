@@ -50,6 +50,7 @@ namespace Bratalin.Validator
         {
             try
             {
+                // "" rather than null, which would match the DecryptionKey constructors as well
                 return Activator.CreateInstance(type, path, ein, aesKey ?? "") as TransportProviderBase;
             }
             catch (TargetInvocationException ex) when (ex.InnerException is UnsupportedTransportException)

@@ -14,24 +14,22 @@ namespace Bratalin.Validator.TransportProviders
     /// </summary>
     public sealed class AfhFileTransportProvider : TransportProvider
     {
-        private readonly string _aesKey;
         private XmlDocument _header;
         private readonly List<Form> _forms = new List<Form>();
         private bool _loaded;
 
         public AfhFileTransportProvider(string path, string ein, string aesKey)
-                : base(path, ein)
+                : base(path, ein, aesKey)
         {
             if (!File.Exists(path) || !System.IO.Path.GetExtension(path).Equals(".afh", StringComparison.OrdinalIgnoreCase))
             {
                 throw new UnsupportedTransportException(path, "Not an AFH history file");
             }
-            _aesKey = aesKey;
         }
 
         private void LoadForms()
         {
-            var history = new AFHReader().Load(Path, string.IsNullOrEmpty(_aesKey) ? null : new AesDecryptReader(_aesKey));
+            var history = new AFHReader().Load(Path, string.IsNullOrEmpty(AesKey) ? null : new AesDecryptReader(AesKey));
             if (history == null)
             {
                 throw new UnsupportedTransportException(Path, "No AtrxReport section in the history file.");

@@ -8,8 +8,8 @@ namespace Bratalin.Validator.TransportProviders
     /// </summary>
     public abstract class TransportProvider : TransportProviderBase
     {
-        protected TransportProvider(string path, string ein)
-            : base(path, ein, null)
+        protected TransportProvider(string path, string ein, string aesKey = null)
+            : base(path, ein, aesKey)
         {
         }
 

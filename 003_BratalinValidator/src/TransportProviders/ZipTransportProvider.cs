@@ -11,18 +11,26 @@ namespace Bratalin.Validator.TransportProviders
     /// </summary>
     public sealed class ZipTransportProvider : TransportProvider
     {
-        private readonly string _aesKey;
         private XmlDocument _header;
         private Transport _transport;
 
         public ZipTransportProvider(string path, string ein, string aesKey)
-                : base(path, ein)
+                : base(path, ein, aesKey)
         {
-            if (!File.Exists(path) || _getFileBytes(path, 2) != "PK")
+            if (!File.Exists(path))
+            {
+                throw new UnsupportedTransportException(path, "Not a file");
+            }
+            try
+            {
+                using (new ZipFile(path))
+                {
+                }
+            }
+            catch (ZipException)
             {
                 throw new UnsupportedTransportException(path, "Not a zip archive");
             }
-            _aesKey = aesKey;
         }
 
         public override Transport Load()
@@ -33,7 +41,7 @@ namespace Bratalin.Validator.TransportProviders
                 try
                 {
                     new FastZip().ExtractZip(Path, folder, null);
-                    var provider = TransportProviderBase.Load(folder, Ein, _aesKey) as TransportProvider;
+                    var provider = TransportProviderBase.Load(folder, Ein, AesKey) as TransportProvider;
                     if (provider == null)
                     {
                         throw new UnsupportedTransportException(Path, "The archive holds no transport.");
