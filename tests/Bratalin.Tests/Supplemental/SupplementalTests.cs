@@ -155,7 +155,7 @@ namespace Bratalin.Tests.Supplemental
 
         [Theory]
         [InlineData(new[] { "--fy", "2013" }, "No supplementary validators for fiscal year `2013`\n")]
-        [InlineData(new[] { "--fy" }, "usage: Bratalin.Validator <script> <transport-folder> <ein> [--fy <year>]\n")]
+        [InlineData(new[] { "--fy" }, "usage: Bratalin.Validator <script> <transport> <ein> [--fy <year>] [--aes-key <key or key file>]\n")]
         public void UnknownFiscalYearIsAnArgumentError(string[] option, string message)
         {
             var run = new ValidatorRun("").Run(new[] { "test.vs", Data, "1" }.Concat(option).ToArray());
