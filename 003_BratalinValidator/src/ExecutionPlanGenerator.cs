@@ -1,8 +1,12 @@
 using System;
+using Bratalin.Crypto.External;
 using Bratalin.Forms;
+using Bratalin.Forms.FileSystem;
 using Bratalin.Forms.Readers;
 using Bratalin.Validator;
+using Bratalin.Validator.Error;
 using Bratalin.Validator.Execution;
+using Bratalin.Validator.Log;
 using Bratalin.Validator.Parser;
 
 namespace Bratalin.Validator

@@ -42,7 +42,7 @@ namespace Bratalin.Validator.Supplemental
 		                                      ref ExecutionResult ret)
 		{
 			string rowNum = base.ValidateRow(row, header, ref ret);
-			string name = row["RecptName1"]?.Value;
+			string name = row["RecptName1"].Value;
 			string checkId = name + ": " + rowNum;
 
 			// Qualified dividends are part of total dividends, so a total below the qualified

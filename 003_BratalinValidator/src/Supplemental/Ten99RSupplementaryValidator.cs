@@ -37,7 +37,7 @@ namespace Bratalin.Validator.Supplemental
 		                                      ref ExecutionResult ret)
 		{
 			string rowNum = base.ValidateRow(row, header, ref ret);
-			string name = row["RecptName1"]?.Value;
+			string name = row["RecptName1"].Value;
 			string checkId = name + ": " + rowNum;
 
 			// Box 1 must be at least Box 2a; a smaller gross distribution adds the message to ret.

@@ -37,7 +37,7 @@ namespace Bratalin.Validator.Supplemental
             bool calledOnce = false;
             // Set only from header nodes naming IN_EMPCOUNT, in either of the two header layouts.
             bool isAS400 = false;
-            if (t.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || t.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null)
+            if (t.Header.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || t.Header.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null)
             {
                 isAS400 = true;
             }

@@ -17,6 +17,8 @@ namespace Bratalin.Tests.Validator
 
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "bratalin-" + Guid.NewGuid().ToString("N"));
 
+        private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
         public int Code;
         public string Out;
         public string Err;
@@ -65,6 +67,7 @@ namespace Bratalin.Tests.Validator
 
         public void Dispose()
         {
+            CultureInfo.CurrentCulture = _culture;
             if (Directory.Exists(Folder))
                 Directory.Delete(Folder, true);
         }

@@ -25,8 +25,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
         {
             var module = base.ValidateRow(row, header, ref ret);
 
-            // The message prefix leads with the recipient name. The row must therefore have a
-            // RecptName1 cell.
+            // The message prefix leads with the recipient name.
             var prefix = row["RecptName1"]?.Value + ": " + module;
 
             // Box 1a must be at least Box 1b. For example, 100.00 total against 120.00 qualified
