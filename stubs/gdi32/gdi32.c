@@ -6,9 +6,13 @@
  *
  * Under Mono an HDC from Graphics.GetHdc() is libgdiplus's GpGraphics*, which refuses to draw
  * while the HDC is held; GdipCreateFromHDC(hdc) gives a second graphics on the same surface,
- * and every drawing call here works on such a graphics and deletes it again. Device units are
- * pixels (the MM_TEXT mapping). Pens, brushes and fonts are objects made here; each DC's
- * selected objects, current position and text settings are kept here, keyed by the HDC.
+ * and every drawing call here works on such a graphics and deletes it again. On a real printer
+ * surface (StandardPrintController, e.g. PrintToFile) libgdiplus hands back the HDC's own
+ * graphics instead, which refuses to draw (and to be deleted) while the HDC is held, so the
+ * printer gets a blank page: under Mono FormPrinter draws into a PreviewPrintController page
+ * only. Device units are pixels (the MM_TEXT mapping). Pens, brushes and fonts are objects
+ * made here; each DC's selected objects, current position and text settings are kept here,
+ * keyed by the HDC.
  *
  * The build of 001_BratalinForms compiles this into libgdi32.so next to Bratalin.Forms.dll, and
  * the <dllmap> in Bratalin.Forms.dll.config points "gdi32.dll" at it. On Windows the real
@@ -144,7 +148,7 @@ static DcState *dc_state(void *hdc)
 	return dc;
 }
 
-/* The graphics to draw on for an HDC; release it with end_draw. */
+/* The graphics to draw on for an HDC; delete it with GdipDeleteGraphics. */
 static void *begin_draw(void *hdc)
 {
 	void *g = NULL;
@@ -152,13 +156,6 @@ static void *begin_draw(void *hdc)
 	if (hdc == NULL || GdipCreateFromHDC(hdc, &g) != 0)
 		return NULL;
 	return g;
-}
-
-static void end_draw(void *hdc, void *g)
-{
-	/* libgdiplus hands back the HDC's own graphics for a printer surface: that one is not ours */
-	if (g != NULL && g != hdc)
-		GdipDeleteGraphics(g);
 }
 
 static uint32_t argb(COLORREF c)
@@ -203,7 +200,7 @@ int GetDeviceCaps(void *hdc, int index)
 		GdipGetDpiX(g, &dpi);
 	else if (index == LOGPIXELSY)
 		GdipGetDpiY(g, &dpi);
-	end_draw(hdc, g);
+	GdipDeleteGraphics(g);
 	return (int)(dpi + 0.5f);
 }
 
@@ -220,7 +217,7 @@ int GetClipBox(void *hdc, RECT *rect)
 	status = GdipGetVisibleClipBounds(g, &r);
 	if (status == 0 && (r.Width <= 0 || r.Height <= 0))
 		status = GdipGetClipBounds(g, &r);
-	end_draw(hdc, g);
+	GdipDeleteGraphics(g);
 	if (status != 0)
 		return 0;
 	rect->left = (int32_t)r.X;
@@ -353,7 +350,7 @@ BOOL LineTo(void *hdc, int x, int y)
 		GdipDrawLineI(g, pen, dc->x, dc->y, x, y);
 		GdipDeletePen(pen);
 	}
-	end_draw(hdc, g);
+	GdipDeleteGraphics(g);
 	dc->x = x;
 	dc->y = y;
 	return 1;
@@ -378,7 +375,7 @@ BOOL Rectangle(void *hdc, int left, int top, int right, int bottom)
 		GdipDrawRectangleI(g, pen, left, top, right - left - 1, bottom - top - 1);
 		GdipDeletePen(pen);
 	}
-	end_draw(hdc, g);
+	GdipDeleteGraphics(g);
 	return 1;
 }
 
@@ -469,6 +466,6 @@ BOOL ExtTextOut(void *hdc, int x, int y, uint32_t options, const RECT *rect, con
 		}
 		GdipDeleteStringFormat(format);
 	}
-	end_draw(hdc, g);
+	GdipDeleteGraphics(g);
 	return 1;
 }
