@@ -61,9 +61,6 @@ GpStatus GdipSetStringFormatAlign(void *format, int align);
 GpStatus GdipDeleteStringFormat(void *format);
 GpStatus GdipDrawString(void *graphics, const WCHAR *string, int length, void *font,
 	const RectF *layoutRect, void *format, void *brush);
-GpStatus GdipMeasureString(void *graphics, const WCHAR *string, int length, void *font,
-	const RectF *layoutRect, void *format, RectF *boundingBox, int *codepointsFitted,
-	int *linesFilled);
 
 /* ---- Win32 types and values ---- */
 
@@ -76,7 +73,6 @@ typedef struct { uint32_t lopnStyle; POINT lopnWidth; COLORREF lopnColor; } LOGP
 #define PS_SOLID 0
 #define PS_DASH 1
 #define PS_DOT 2
-#define PS_NULL 5
 #define NULL_BRUSH 5
 #define LOGPIXELSX 88
 #define LOGPIXELSY 90
@@ -85,7 +81,6 @@ typedef struct { uint32_t lopnStyle; POINT lopnWidth; COLORREF lopnColor; } LOGP
 #define TA_LEFT 0
 #define TA_RIGHT 2
 #define TA_CENTER 6
-#define TRANSPARENT 1
 #define OPAQUE 2
 #define ETO_OPAQUE 2
 #define ETO_CLIPPED 4
@@ -104,7 +99,8 @@ typedef struct {
 	void *font;         /* OBJ_FONT: GpFont*, in pixels */
 } GdiObject;
 
-/* A new DC holds a black pen, a white brush and a sans-serif font, as a Windows DC does. */
+/* A new DC holds a black pen, a white brush and a font, as a Windows DC does; the renderers
+   select their own font before any text, so that font has no face here. */
 static GdiObject s_oBlackPen = { OBJ_PEN, 1, { PS_SOLID, { 0, 0 }, 0 }, 0, 0, NULL };
 static GdiObject s_oWhiteBrush = { OBJ_BRUSH, 1, { 0, { 0, 0 }, 0 }, 0, 0x00FFFFFF, NULL };
 static GdiObject s_oNullBrush = { OBJ_BRUSH, 1, { 0, { 0, 0 }, 0 }, 1, 0, NULL };
@@ -163,28 +159,19 @@ static uint32_t argb(COLORREF c)
 	return 0xFF000000u | ((c & 0xFF) << 16) | (c & 0xFF00) | ((c >> 16) & 0xFF);
 }
 
-/* A GDI+ pen for a GDI pen, or NULL for PS_NULL; width 0 draws one pixel wide. */
+/* A GDI+ pen for a GDI pen; width 0 draws one pixel wide. */
 static void *make_pen(const GdiObject *p)
 {
 	void *pen = NULL;
 	int width = p->pen.lopnWidth.x > 0 ? p->pen.lopnWidth.x : 1;
 
-	if (p->pen.lopnStyle == PS_NULL || GdipCreatePen1(argb(p->pen.lopnColor), (float)width, UnitPixel, &pen) != 0)
+	if (GdipCreatePen1(argb(p->pen.lopnColor), (float)width, UnitPixel, &pen) != 0)
 		return NULL;
 	if (p->pen.lopnStyle == PS_DASH)
 		GdipSetPenDashStyle(pen, DashStyleDash);
 	else if (p->pen.lopnStyle == PS_DOT)
 		GdipSetPenDashStyle(pen, DashStyleDot);
 	return pen;
-}
-
-static void *default_font(void)
-{
-	void *family = NULL;
-
-	if (s_oSystemFont.font == NULL && GdipGetGenericFontFamilySansSerif(&family) == 0)
-		GdipCreateFont(family, 16.0f, 0, UnitPixel, &s_oSystemFont.font);
-	return s_oSystemFont.font;
 }
 
 /* ---- the GDI calls ---- */
@@ -263,10 +250,10 @@ void *CreateFont(int height, int width, int escapement, int orientation, int wei
 {
 	GdiObject *o;
 	void *family = NULL;
-	int style = (weight >= FW_SEMIBOLD ? 1 : 0) | (italic ? 2 : 0) | (underline ? 4 : 0) | (strikeOut ? 8 : 0);
+	int style = (weight >= FW_SEMIBOLD ? 1 : 0) | (italic ? 2 : 0) | (underline ? 4 : 0);
 	float size = (float)(height < 0 ? -height : height);
 
-	(void)width; (void)escapement; (void)orientation; (void)charSet;
+	(void)width; (void)escapement; (void)orientation; (void)strikeOut; (void)charSet;
 	(void)outPrecision; (void)clipPrecision; (void)quality; (void)pitchAndFamily;
 	if (size == 0)
 		size = 16.0f;
@@ -328,10 +315,7 @@ BOOL MoveToEx(void *hdc, int x, int y, POINT *previous)
 {
 	DcState *dc = dc_state(hdc);
 
-	if (previous != NULL) {
-		previous->x = dc->x;
-		previous->y = dc->y;
-	}
+	(void)previous;
 	dc->x = x;
 	dc->y = y;
 	return 1;
@@ -417,16 +401,16 @@ int SetBkMode(void *hdc, int mode)
 
 /* One line of text whose top edge is at y and which starts at, is centred on or ends at x as the
    DC's text alignment says (TA_LEFT, TA_CENTER, TA_RIGHT). ETO_OPAQUE fills rect with the
-   background colour first, ETO_CLIPPED keeps the text inside rect; in OPAQUE background mode the
-   text's own box is filled with the background colour as well. Per-character spacing (dx) is
-   not used. */
+   background colour first, ETO_CLIPPED keeps the text inside rect. The renderer sets the
+   TRANSPARENT background mode for its text, so the mode is kept but not read here. Per-character
+   spacing (dx) is not used. */
 BOOL ExtTextOut(void *hdc, int x, int y, uint32_t options, const RECT *rect, const WCHAR *text,
 	uint32_t count, const int *dx)
 {
 	DcState *dc = dc_state(hdc);
 	void *g, *font, *format = NULL, *brush = NULL;
 	uint32_t align = dc->textAlign & TA_CENTER;
-	RectF layout, box;
+	RectF layout;
 
 	(void)dx;
 	g = begin_draw(hdc);
@@ -436,7 +420,7 @@ BOOL ExtTextOut(void *hdc, int x, int y, uint32_t options, const RECT *rect, con
 		GdipFillRectangleI(g, brush, rect->left, rect->top, rect->right - rect->left, rect->bottom - rect->top);
 		GdipDeleteBrush(brush);
 	}
-	font = dc->font->font != NULL ? dc->font->font : default_font();
+	font = dc->font->font;
 	if (count > 0 && text != NULL && font != NULL && GdipCreateStringFormat(StringFormatFlagsNoWrap, 0, &format) == 0) {
 		if (rect != NULL && (options & ETO_CLIPPED))
 			GdipSetClipRectI(g, rect->left, rect->top, rect->right - rect->left, rect->bottom - rect->top, CombineModeReplace);
@@ -453,12 +437,6 @@ BOOL ExtTextOut(void *hdc, int x, int y, uint32_t options, const RECT *rect, con
 		} else {
 			layout.X = (float)x;
 			GdipSetStringFormatAlign(format, StringAlignmentNear);
-		}
-		if (dc->bkMode == OPAQUE
-			&& GdipMeasureString(g, text, (int)count, font, &layout, format, &box, NULL, NULL) == 0
-			&& GdipCreateSolidFill(argb(dc->bkColor), &brush) == 0) {
-			GdipFillRectangleI(g, brush, (int)box.X, (int)box.Y, (int)(box.Width + 0.5f), (int)(box.Height + 0.5f));
-			GdipDeleteBrush(brush);
 		}
 		if (GdipCreateSolidFill(argb(dc->textColor), &brush) == 0) {
 			GdipDrawString(g, text, (int)count, font, &layout, format, brush);
