@@ -4,7 +4,8 @@ namespace Bratalin.Data
 {
 	/// <summary>
 	/// Turns the text columns of the form and history files into numbers. Numbers are read with
-	/// the invariant culture (a dot for decimals); empty or unreadable text gives 0.
+	/// the invariant culture (a dot for decimals, no group separators: "8,5" gives 0); empty or
+	/// unreadable text gives 0.
 	/// </summary>
 	public static class Conversion
 	{
@@ -24,7 +25,7 @@ namespace Bratalin.Data
 		{
 			double nValue;
 
-			if(double.TryParse(p_sValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out nValue))
+			if(double.TryParse(p_sValue, NumberStyles.Float, CultureInfo.InvariantCulture, out nValue))
 				return nValue;
 
 			return 0;

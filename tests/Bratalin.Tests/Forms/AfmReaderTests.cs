@@ -200,9 +200,10 @@ namespace Bratalin.Tests.Forms
 		{
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 
-			Form f = Lines("PGP\t8.5\t11\tjunk\t");
+			Form f = Lines("PGP\t8.5\t8,5\tjunk\t");
 
 			Assert.Equal(8.5, f.PhysicalCharacteristics.PageWidth);
+			Assert.Equal(0, f.PhysicalCharacteristics.PageHeight);
 			Assert.Equal(0, f.PhysicalCharacteristics.PPIX);
 			Assert.Equal(0, f.PhysicalCharacteristics.PPIY);
 		}
