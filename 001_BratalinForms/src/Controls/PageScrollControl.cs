@@ -1412,7 +1412,7 @@ namespace Bratalin.Forms.Controls
 				{
 					if (collection.IndexOf(collection[i]) < i)
 					{
-						throw new ArgumentException("collection", "Argument cannot contain duplicate elements.");
+						throw new ArgumentException("Argument cannot contain duplicate elements.", "collection");
 					}
 				}
 
