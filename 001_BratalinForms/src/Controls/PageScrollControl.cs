@@ -52,7 +52,8 @@ namespace Bratalin.Forms.Controls
 
 		/// <summary>
 		/// A growable Page list that keeps each page's PageIndex equal to its position after every
-		/// change.
+		/// change. Page has no IComparable, so only the Sort overloads that take a comparer can sort
+		/// two or more pages; Sort() without one fails.
 		/// </summary>
 		[Serializable()]
 		public class PageArray : IPageList, System.Collections.IList, ICloneable
