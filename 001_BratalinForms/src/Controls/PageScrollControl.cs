@@ -1936,10 +1936,10 @@ namespace Bratalin.Forms.Controls
 			p_oScroll.LargeChange = p_iLargeChange;
 			p_oScroll.Maximum = iMaximum;
 
-			// A Value past the last full-window position is reported as Maximum - LargeChange, so
-			// the caller pulls the view back.
-			if (p_oScroll.Value > (iMaximum - p_iLargeChange))
-				return (p_oScroll.Maximum - p_oScroll.LargeChange);
+			// A Value past the last full-window position is reported as Maximum - LargeChange + 1,
+			// the largest Value the bar allows, so the caller pulls the view back to it.
+			if (p_oScroll.Value > (iMaximum - p_iLargeChange + 1))
+				return (p_oScroll.Maximum - p_oScroll.LargeChange + 1);
 
 			return p_oScroll.Value;
 		}

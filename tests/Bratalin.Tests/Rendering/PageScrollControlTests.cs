@@ -75,7 +75,7 @@ namespace Bratalin.Tests.Rendering
 		}
 
 		[Fact]
-		public void WheelStopsWithTheLastPageInView()
+		public void WheelAndResizeStopWithTheLastPageInView()
 		{
 			viewer.Pages = Letters(2);
 			for (int i = 0; i < 30; i++)
@@ -83,6 +83,7 @@ namespace Bratalin.Tests.Rendering
 			Assert.Equal(viewer.ClientRectangle.Height, viewer.Pages[1].Bounds.Bottom + 20);
 
 			viewer.Wheel(-120);
+			viewer.Width = 399;
 			Assert.Equal(viewer.ClientRectangle.Height, viewer.Pages[1].Bounds.Bottom + 20);
 			Assert.Equal(1, viewer.CurrPage);
 		}
