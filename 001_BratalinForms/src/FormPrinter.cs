@@ -26,7 +26,8 @@ namespace Bratalin.Forms
 		#region Public Methods
 		/// <summary>
 		/// Keeps the form, origin and visibility in fields and prints it through the document; the
-		/// handlers added for this call are removed again, so the document can be reused.
+		/// handlers added for this call are removed again, also when printing throws, so the
+		/// document can be reused.
 		/// </summary>
 		public void Render( PrintDocument p_oPrintDocument, Form p_oForm, EnumVisibilityMode p_iVisibility, int p_iOrigX, int p_iOrigY )
 		{
@@ -40,11 +41,17 @@ namespace Bratalin.Forms
 			p_oPrintDocument.QueryPageSettings += new QueryPageSettingsEventHandler( _onQueryPageSettings );
 			// Print runs the page event, which reads the fields set above, so they must be
 			// assigned before this call.
-			p_oPrintDocument.Print();
-			p_oPrintDocument.BeginPrint -= new PrintEventHandler( _onBeginPrint );
-			p_oPrintDocument.EndPrint -= new PrintEventHandler( _onEndPrint );
-			p_oPrintDocument.PrintPage -= new PrintPageEventHandler( _onPrintPage );
-			p_oPrintDocument.QueryPageSettings -= new QueryPageSettingsEventHandler( _onQueryPageSettings );
+			try
+			{
+				p_oPrintDocument.Print();
+			}
+			finally
+			{
+				p_oPrintDocument.BeginPrint -= new PrintEventHandler( _onBeginPrint );
+				p_oPrintDocument.EndPrint -= new PrintEventHandler( _onEndPrint );
+				p_oPrintDocument.PrintPage -= new PrintPageEventHandler( _onPrintPage );
+				p_oPrintDocument.QueryPageSettings -= new QueryPageSettingsEventHandler( _onQueryPageSettings );
+			}
 		}
 		#endregion
 
