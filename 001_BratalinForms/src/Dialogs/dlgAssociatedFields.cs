@@ -28,8 +28,9 @@ namespace Bratalin.Forms.Dialogs
 		#region Public Methods
 
 		/// <summary>
-		/// Shows the field's associated fields; on OK they become the lines entered, blank lines
-		/// left out.
+		/// Shows the field's associated fields; on OK they become the lines as entered (empty ones
+		/// too, as the readers keep empty AFS columns), less a last empty line, the text box's
+		/// trailing newline.
 		/// </summary>
 		public DialogResult ShowDialog(FormItem_Field p_oField)
 		{
@@ -42,11 +43,10 @@ namespace Bratalin.Forms.Dialogs
 			if (iResult == DialogResult.OK)
 			{
 				p_oField.AssociatedFields.Clear();
-				foreach (string sLine in txtFields.Lines)
-				{
-					if (sLine.Trim().Length > 0)
-						p_oField.AssociatedFields.Add(sLine.Trim());
-				}
+				p_oField.AssociatedFields.AddRange(txtFields.Lines);
+				int iLast = p_oField.AssociatedFields.Count - 1;
+				if (iLast >= 0 && p_oField.AssociatedFields[iLast].Length == 0)
+					p_oField.AssociatedFields.RemoveAt(iLast);
 			}
 			return iResult;
 		}

@@ -40,7 +40,7 @@ namespace Bratalin.Tests.Rendering
 		}
 
 		[Theory]
-		[InlineData(true, new[] { "Box 3", "Box 4" })]
+		[InlineData(true, new[] { "Box 3", "", "Box 4" })]
 		[InlineData(false, new[] { "Box 2" })]
 		public void EditorOpensTheDialogAndReturnsTheFieldsAssociatedFields(bool ok, string[] expected)
 		{
