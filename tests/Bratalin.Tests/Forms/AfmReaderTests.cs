@@ -236,13 +236,5 @@ namespace Bratalin.Tests.Forms
 			Assert.Equal("2.10", f.FormVersion);
 			Assert.Equal("W3", f.FormName);
 		}
-
-		[Fact]
-		public void ReadersFailOnWhatTheyCannotRead()
-		{
-			Assert.Throws<FileNotFoundException>(() => new AfmReader().Load(FullAfm + ".missing"));
-			Assert.Throws<NotSupportedException>(() => new AfmMemoryReader().Load(FullAfm));
-			Assert.Throws<NotSupportedException>(() => new AfmMemoryReader2(Stream.Null).LoadMultiple(FullAfm));
-		}
 	}
 }

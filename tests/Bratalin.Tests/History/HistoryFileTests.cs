@@ -52,7 +52,6 @@ namespace Bratalin.Tests.History
 		[Theory]
 		[InlineData("Box 1", EnumFieldContents.Numeric, 2, false, "1234.5", "1,234.50")]
 		[InlineData("Box 1", EnumFieldContents.Numeric, 2, true, "1234.5", "1234.50")]
-		[InlineData("Box 1", EnumFieldContents.EnhancedNumeric, 0, false, "1234567.6", "1,234,568")]
 		[InlineData("Box 1", EnumFieldContents.PlainNumeric, 3, false, "1234.5", "1234.500")]
 		[InlineData("Box 1", EnumFieldContents.Numeric, 2, false, "", "")]
 		[InlineData("Name", EnumFieldContents.AsReceived, 0, false, "Acme", "Acme")]

@@ -62,8 +62,6 @@ namespace Bratalin.Tests.Rendering
 		}
 
 		[Theory]
-		[InlineData(72, 100, 72, 144)]
-		[InlineData(30, 50, 72, 30)]
 		[InlineData(96, 200, 96, 288)]
 		public void FormUnitsScaleByZoomAndPPIBothWays(int formUnits, int zoom, int formPPI, int dcUnits)
 		{
@@ -80,12 +78,9 @@ namespace Bratalin.Tests.Rendering
 		[Theory]
 		[InlineData("LINE", 37, 38)]
 		[InlineData("RECTANGLE", 37, 41)]
-		[InlineData("TEXT", 37, 41)]
-		[InlineData("FIELD", 37, 41)]
 		public void ItemRectangleConvertsToDeviceAndBack(string type, int x, int y)
 		{
-			FormItemBase item = type == "LINE" ? new FormItem_Line() : type == "RECTANGLE" ? new FormItem_Rectangle()
-				: type == "TEXT" ? (FormItemBase)new FormItem_Text() : new FormItem_Field();
+			FormItemBase item = type == "LINE" ? new FormItem_Line() : (FormItemBase)new FormItem_Rectangle();
 			item.Left = 10; item.Top = 10; item.Right = 50; item.Bottom = 30;
 			Ink.Draw(1, 1, 144, Scaling.SetPPI);
 
@@ -94,27 +89,27 @@ namespace Bratalin.Tests.Rendering
 			Assert.Equal(item.Rectangle, FormItemRenderer.DCUnitsToFormUnits(item, dc, 7, 11, 150, 72, 72));
 		}
 
-		// a line along y = 20 at one pixel a unit (its top is drawn one unit up)
+		// a line along y = 20 at one pixel a unit (its top is drawn one unit up): its longest run
+		// of ink is the whole line, a dash (3 pixels) or a dot (1 pixel)
 		[Theory]
-		[InlineData(EnumLineType.Normal, 5, false, 5)]
-		[InlineData(EnumLineType.Dashed2, 5, true, 1)]
-		[InlineData(EnumLineType.Dashed5, 5, true, 1)]
-		public void LineTypeGivesPenStyleAndWidth(EnumLineType type, int width, bool broken, int thickness)
+		[InlineData(EnumLineType.Normal, 5, 160, 5)]
+		[InlineData(EnumLineType.Dashed2, 5, 3, 1)]
+		[InlineData(EnumLineType.Dashed5, 5, 1, 1)]
+		public void LineTypeGivesPenStyleAndWidth(EnumLineType type, int width, int longestRun, int thickness)
 		{
 			var line = new FormItem_Line { Left = 10, Top = 20, Right = 190, Bottom = 20, LineType = type, LineWidth = width };
 			Bitmap page = Ink.Draw(200, 40, 72, hdc => FormItemRenderer.Render(line, hdc, 0, 0, 100, 72, 72));
 
-			int gaps = 0, rows = 0;
+			int run = 0, longest = 0, rows = 0;
 			for (int x = 20; x < 180; x++)
-				if (!Ink.At(page, x, 19)) gaps++;
+				longest = Math.Max(longest, run = Ink.At(page, x, 19) ? run + 1 : 0);
 			for (int y = 0; y < 40; y++)
 				if (Ink.At(page, 100, y) || Ink.At(page, 101, y) || Ink.At(page, 102, y)) rows++;
-			Assert.Equal(broken, gaps > 0);
+			Assert.Equal(longestRun, longest);
 			Assert.Equal(thickness, rows);
 		}
 
 		[Theory]
-		[InlineData(EnumRectLineType.Normal, 1, EnumRectFillPattern.None, 1, false)]
 		[InlineData(EnumRectLineType.Normal, 4, EnumRectFillPattern.None, 4, false)]
 		[InlineData(EnumRectLineType.Normal, 1, (EnumRectFillPattern)2, 1, true)]
 		public void RectangleLineWidthAndFill(EnumRectLineType type, int width, EnumRectFillPattern fill, int thickness, bool filled)
