@@ -8,41 +8,8 @@ namespace Bratalin.Forms.Rendering
 	/// Draws a text item: its text in its font, size and style, justified within its rectangle
 	/// (cut at its maximum width), white on black when inverted.
 	/// </summary>
-	public class FormItemRenderer_Text : FormItemRendererBase
+	public class FormItemRenderer_Text : FormItemRendererRectBase
 	{
-		#region Conversion
-
-		public override Rectangle FormUnitsToDCUnits(Rectangle p_oFormRect,
-													int p_iOrigX,
-													int p_iOrigY,
-													int p_iZoom,
-													int p_iFormPPIX,
-													int p_iFormPPIY)
-		{
-			var oDCRect = p_oFormRect;
-			oDCRect.X = p_iOrigX + Scaling.FormUnitsToDCUnitsX(p_oFormRect.Left, p_iZoom, p_iFormPPIX);
-			oDCRect.Y = p_iOrigY + Scaling.FormUnitsToDCUnitsY(p_oFormRect.Top, p_iZoom, p_iFormPPIY);
-			oDCRect.Width = Scaling.FormUnitsToDCUnitsX(p_oFormRect.Width, p_iZoom, p_iFormPPIX);
-			oDCRect.Height = Scaling.FormUnitsToDCUnitsY(p_oFormRect.Height, p_iZoom, p_iFormPPIY);
-			return oDCRect;
-		}
-
-		public override Rectangle DCUnitsToFormUnits(Rectangle p_oDCRect,
-													int p_iOrigX,
-													int p_iOrigY,
-													int p_iZoom,
-													int p_iFormPPIX,
-													int p_iFormPPIY)
-		{
-			var oRect = p_oDCRect;
-			oRect.Y -= p_iOrigY;
-			oRect.X -= p_iOrigX;
-			Scaling.DCUnitsToFormUnits(ref oRect, p_iZoom, p_iFormPPIX, p_iFormPPIY);
-			return oRect;
-		}
-
-		#endregion
-
 		#region Render
 
 		public override void Render(FormItemBase p_oItem,
