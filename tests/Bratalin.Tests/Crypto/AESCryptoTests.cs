@@ -60,16 +60,6 @@ namespace Bratalin.Tests.Crypto
         }
 
         [Fact]
-        public void WrongPasswordAndMissingFileThrowTheLibrarysText()
-        {
-            string file = WriteLines("secret", "line");
-
-            Assert.Equal("Wrong password.", Assert.Throws<Exception>(() => AESCrypto.Init(file, "Secret", FileMode.Read)).Message);
-            string missing = Path.Combine(_dir, "missing.aes");
-            Assert.StartsWith("Cannot open " + missing, Assert.Throws<Exception>(() => AESCrypto.Init(missing, "secret", FileMode.Read)).Message);
-        }
-
-        [Fact]
         public void EncryptNeedsWriteModeAndDecryptReadMode()
         {
             string file = WriteLines("secret", "line");

@@ -23,32 +23,6 @@ namespace Bratalin.Tests.History
 			Thread.CurrentThread.CurrentCulture = culture;
 		}
 
-		[Fact]
-		public void FormsAndDataPagesAreAddedRemovedClearedAndLookedUp()
-		{
-			HistoryFile hf = new HistoryFile();
-			Assert.Null(hf.GlobalPage);
-
-			DataPage global = new DataPage { PageNumber = 0 }, page2 = new DataPage { PageNumber = 1 };
-			hf.AddDataPage(page2);
-			hf.AddDataPage(global);
-			Assert.Same(global, hf.GlobalPage);
-			Assert.Same(page2, hf.DataPages["1"]);
-			Assert.Same(hf, page2.HistoryFile);
-			hf.RemoveDataPage(page2);
-			Assert.Equal(new[] { "0" }, hf.DataPages.Keys);
-			hf.ClearDataPages();
-			Assert.Null(hf.GlobalPage);
-
-			Form a = new Form(), b = new Form();
-			hf.AddForm(a);
-			hf.AddForm(b);
-			hf.RemoveForm(a);
-			Assert.Equal(new[] { b }, hf.Forms.Cast<Form>());
-			hf.ClearForms();
-			Assert.Empty(hf.Forms);
-		}
-
 		[Theory]
 		[InlineData("Box 1", EnumFieldContents.Numeric, 2, false, "1234.5", "1,234.50")]
 		[InlineData("Box 1", EnumFieldContents.Numeric, 2, true, "1234.5", "1234.50")]

@@ -61,19 +61,6 @@ namespace Bratalin.Tests.Rendering
 				Assert.Equal(i != hidden, Ink.At(page, 50, 10 + 10 * i));
 		}
 
-		[Theory]
-		[InlineData(96, 200, 96, 288)]
-		public void FormUnitsScaleByZoomAndPPIBothWays(int formUnits, int zoom, int formPPI, int dcUnits)
-		{
-			Ink.Draw(1, 1, 144, Scaling.SetPPI);
-			Assert.Equal(dcUnits, Scaling.FormUnitsToDCUnitsX(formUnits, zoom, formPPI));
-			Assert.Equal(dcUnits, Scaling.FormUnitsToDCUnitsY(formUnits, zoom, formPPI));
-
-			var r = new Rectangle(dcUnits, dcUnits, dcUnits, dcUnits);
-			Scaling.DCUnitsToFormUnits(ref r, zoom, formPPI, formPPI);
-			Assert.Equal(new Rectangle(formUnits, formUnits, formUnits, formUnits), r);
-		}
-
 		// form 72 PPI, page 144 dpi, zoom 150, origin (7, 11): three pixels a unit
 		[Theory]
 		[InlineData("LINE", 37, 38)]

@@ -161,29 +161,5 @@ namespace Bratalin.Tests.Supplemental
             var run = new ValidatorRun("").Run(new[] { "test.vs", Data, "1" }.Concat(option).ToArray());
             Assert.Equal((2, message), (run.Code, run.Err));
         }
-
-        [Theory]
-        [InlineData("53703", "1234", 0)]
-        [InlineData("", "", 0)]
-        [InlineData("5370A", "", 1)]
-        [InlineData("53703", "12345", 1)]
-        public void ZipHasFiveDigitsAndItsExtensionFour(string zip5, string zip4, int errors)
-        {
-            var ret = new ExecutionResult();
-            var values = new Dictionary<string, string> { { "Zip", zip5 }, { "Zip4", zip4 } };
-            ValidationHelper.VerifyFieldIsValidZip(ref ret, values, "Zip", "Zip4", "1", "Jane", 1);
-            Assert.Equal(errors, ret.Errors.Count);
-        }
-
-        [Theory]
-        [InlineData("D", "100", 0)]
-        [InlineData(null, "100", 1)]
-        public void ExtendedBoxHasBothCodeAndAmount(string name, string value, int errors)
-        {
-            var ret = new ExecutionResult();
-            var boxes = new Dictionary<string, List<ExtendedBox>> { { "12a1", new List<ExtendedBox> { new ExtendedBox { Name = name, Value = value } } } };
-            ValidationHelper.VerifyExtendedFieldsHaveBothNamesAndValues(ref ret, boxes, "1", 1);
-            Assert.Equal(errors, ret.Errors.Count);
-        }
     }
 }

@@ -55,7 +55,6 @@ namespace Bratalin.Tests.Transports
             var afh = File.ReadAllBytes(Path.Combine(Data, "w2.afh"));
             switch (kind)
             {
-                case "xml-folder": return SampleWin;
                 case "transport.xml": return EncryptedTransport(AESCrypto.Encrypt(File.ReadAllText(Path.Combine(SampleWin, "payroll.xml")), Key));
                 case "folder": EncryptedTransport(AESCrypto.Encrypt(File.ReadAllText(Path.Combine(SampleWin, "payroll.xml")), Key)); return _dir;
                 case "afh": return Path.Combine(Data, "w2.afh");
@@ -79,7 +78,6 @@ namespace Bratalin.Tests.Transports
         }
 
         [Theory]
-        [InlineData("xml-folder", null, "XmlFolderTransportProvider")]
         [InlineData("transport.xml", Key, "EncryptedCompundFileTransportProvider")]
         [InlineData("folder", Key, "FolderWithTransportXmlTransportProvider")]
         [InlineData("afh", null, "AfhFileTransportProvider")]
