@@ -1800,8 +1800,9 @@ namespace Bratalin.Forms.Controls
 		private void _resizePages()
 		{
 			// Pages are stacked with m_iPageSpacing above each one. With spacing 20 and pages 1000
-			// high, the tops are 20 and 1040. The size is FormWidth or FormHeight times the page
-			// PPI, truncated to int, then scaled by Scaling with the zoom percentage.
+			// high, the tops are 20 and 1040 before the scroll values shift them up and left. The
+			// size is FormWidth or FormHeight times the page PPI, truncated to int, then scaled by
+			// Scaling with the zoom percentage.
 			int zTop = 0;
 			int zLeft = m_iPageSpacing;
 			int zPageIndex = 0;
@@ -1809,8 +1810,8 @@ namespace Bratalin.Forms.Controls
 			foreach (Page page in m_oPages)
 			{
 				zTop += m_iPageSpacing;
-				page.Left = zLeft;
-				page.Top = zTop;
+				page.Left = zLeft - hsbScroll.Value;
+				page.Top = zTop - vsbScroll.Value;
 				page.Width  = Scaling.FormUnitsToDCUnitsX((int)(page.FormWidth * page.PPIX),  m_iZoom, page.PPIX);
 				page.Height = Scaling.FormUnitsToDCUnitsY((int)(page.FormHeight * page.PPIY), m_iZoom, page.PPIY);
 				zTop += page.Height;
@@ -1827,6 +1828,9 @@ namespace Bratalin.Forms.Controls
 
 		private void _mouseWheelScroll(int p_iNotches)
 		{
+			// With the bar hidden all pages fit, so the view stays where it is.
+			if (!vsbScroll.Visible) return;
+
 			int zValue = vsbScroll.Value + p_iNotches;
 
 			// The result is kept between 0 and Maximum - LargeChange + 1, the largest Value the bar

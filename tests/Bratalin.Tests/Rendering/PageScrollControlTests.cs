@@ -89,11 +89,26 @@ namespace Bratalin.Tests.Rendering
 		}
 
 		[Fact]
-		public void CurrentPageOfPagesThatAllFitLeavesThemInPlace()
+		public void LayoutAgainKeepsThePagesWhereTheBarIs()
+		{
+			viewer.Pages = Letters(3);
+			for (int i = 0; i < 30; i++)
+				viewer.Wheel(-120);
+
+			viewer.ResetDisplay();
+			Assert.Equal(viewer.ClientRectangle.Height, viewer.Pages[2].Bounds.Bottom + 20);
+			viewer.Wheel(120);
+			Assert.Equal(viewer.ClientRectangle.Height + 120, viewer.Pages[2].Bounds.Bottom + 20);
+		}
+
+		[Fact]
+		public void CurrentPageOrWheelOfPagesThatAllFitLeavesThemInPlace()
 		{
 			viewer.Zoom = 5;
 			viewer.Pages = Letters(3);
 			viewer.CurrPage = 2;
+			Assert.Equal(20, viewer.Pages[0].Top);
+			viewer.Wheel(-120);
 			Assert.Equal(20, viewer.Pages[0].Top);
 		}
 
