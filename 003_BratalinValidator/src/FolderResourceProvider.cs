@@ -31,8 +31,9 @@ namespace Bratalin.Validator
         public IEnumerable<FormToScriptMap> LoadMap(string name)
         {
             var path = Path.Combine(_folder, name + ".map");
+            // A missing map is a map with no entries.
             if (!File.Exists(path))
-                return null;
+                return new FormToScriptMap[0];
 
             return File.ReadAllLines(path)
                        .Where(x => x.Contains("="))

@@ -81,14 +81,14 @@ namespace Bratalin.Validator.BuiltInFunctions
                 if(row != null)
                 {
                     var newCell = new List<FormCell>();
+                    foreach (var key in dic.Keys.ToList())
+                        dic[key] = "";
                     // Cells are indexed from 1, hence row[i+1].
                     for(int i = 0; i < row.Length; ++i)
                     {
                         var cell = new FormCell(row[i+1].Value, row[i+1].ColumnName);
                         if(dic.ContainsKey(cell.ColumnName))
                         {
-                            // dic is shared across rows and never cleared, so a row lacking an
-                            // item reuses that item's value from an earlier row.
                             dic[cell.ColumnName] = cell.Value;
                         }
 

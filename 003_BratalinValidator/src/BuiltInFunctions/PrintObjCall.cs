@@ -30,13 +30,13 @@ namespace Bratalin.Validator.BuiltInFunctions
 
         public override object Execute(Scope scope, object[] args, object[] rawArgs)
         {
-            // Uses rawArgs, so a function call argument is executed here again and any side
-            // effects happen a second time.
-            foreach (var arg in rawArgs)
+            // A function call argument prints the value it already gave in args.
+            for (int i = 0; i < rawArgs.Length; i++)
             {
+                var arg = rawArgs[i];
                 if (arg is FunctionCall)
                 {
-                    scope.Out.WriteLine((arg as FunctionCall).Execute(scope));
+                    scope.Out.WriteLine(args[i]);
                 }
                 else if (arg is Variable)
                 {

@@ -31,6 +31,8 @@ namespace Bratalin.Tests.Validator
         [InlineData("list-forms", "---------Forms---------\nW-2_SSA\nW-3_SSA\n1099-R\n-----------------------")]
         [InlineData("$l = load-list \"states\"\nprint (get-at $l 1) ($l count)", "IL2")]
         [InlineData("$m = get-map-scripts \"forms\"\nprint (get-at $m 1) ($m count)", "r.vs2")]
+        [InlineData("$m = get-map-scripts \"none\"\nprint ($m count)", "0")]
+        [InlineData("print-obj (create-warn \"u\" \"once\")", "\nWarn[test.vs:1] once - u")]
         [InlineData("create-error \"u1\" \"e\"\ncreate-warn \"u2\" \"w\"\ncreate-fatal \"u3\" \"f\"", "Error[test.vs:1] e - u1\nWarn[test.vs:2] w - u2\nFatal[test.vs:3] f - u3")]
         public void BuiltInGives(string script, string printed)
         {
@@ -52,6 +54,14 @@ namespace Bratalin.Tests.Validator
                 "$d = get-duplicate-items $F_W2 \"SSN\"\n$c = combine-items $F_W2 \"Pair\" \"SSN\" \"SSN\"\n"
                 + "print (has-duplicate-value $F_W2 \"SSN\") ($d skip-empty count) (get-item-value (get-at $c 3) \"Pair\") (combine-forms \"both\" $F_W2 $F_W2)");
             Assert.Equal("12222-22-2222Form: both\n", run.Out);
+        }
+
+        [Fact]
+        public void CombineItemsJoinsOnlyTheRowsOwnItems()
+        {
+            var run = ValidatorRun.StartOn("dups", "$c = combine-items $F_Pay \"both\" \"Code\" \"Amount\"\n"
+                + "print (get-item-value (get-at $c 1) \"both\") \" \" (get-item-value (get-at $c 2) \"both\") \" \" (get-item-value (get-at $c 3) \"both\")");
+            Assert.Equal("A10 20 C30\n", run.Out);
         }
     }
 }
