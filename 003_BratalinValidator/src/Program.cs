@@ -45,6 +45,7 @@ namespace Bratalin.Validator
             var scriptPath = Path.GetFullPath(args[0]);
             var output = new ConsoleOutput(stdout);
             var debugger = new Debugger();
+            var scriptRan = false;
             try
             {
                 var transport = LoadTransport(args[1], args[2], aesKey);
@@ -57,6 +58,7 @@ namespace Bratalin.Validator
                 }
 
                 plan.Run(debugger, output, transport);
+                scriptRan = true;
                 var result = new ExecutionResult(plan);
                 if (fiscalYear != null)
                 {
@@ -96,6 +98,17 @@ namespace Bratalin.Validator
             catch (Exception ex) when (ex is UnsupportedTransportException || ex is IOException)
             {
                 stderr.WriteLine("Transport error: {0}", ex.Message);
+                return 3;
+            }
+            catch (Exception ex) when (!scriptRan)
+            {
+                // Anything else the script throws stops it at the line being run, on one line.
+                return Fail(stderr, "Runtime error", debugger.Location, ex.Message.Replace(Environment.NewLine, " "));
+            }
+            catch (Exception ex)
+            {
+                // A supplementary validator's exception, which names the validator.
+                stderr.WriteLine(ex.Message.Replace(Environment.NewLine, " "));
                 return 3;
             }
         }

@@ -23,7 +23,15 @@ namespace Bratalin.Validator.Compiler
         protected void TransitionTo<T>(ExecutionPlan plan, ScriptLine line) where T : BlockCompilerBase
         {
             plan.Scope.PushScope();
-            NextState = Activator.CreateInstance(typeof(T), plan, line) as T;
+            try
+            {
+                NextState = Activator.CreateInstance(typeof(T), plan, line) as T;
+            }
+            catch (System.Reflection.TargetInvocationException ex)
+            {
+                // The block's own error, such as a CompilerException from an if condition.
+                throw ex.InnerException;
+            }
             plan.Scope.AsCompiler().PushBlock(NextState);
         }
 

@@ -43,7 +43,8 @@ namespace Bratalin.Validator.Supplemental
 
         /// <summary>
         /// Runs the validators of the fiscal year, of Static and of NoTransport that accept the
-        /// transport, in the order of their names, and returns all their errors.
+        /// transport, in the order of their names, and returns all their errors. An exception a
+        /// validator throws is thrown on with the validator's name in its message.
         /// </summary>
         public static List<ValidationError> RunAll(string fiscalYear, TransportProvider provider, OutputBase output)
         {
@@ -55,7 +56,14 @@ namespace Bratalin.Validator.Supplemental
                 var validator = (SupplementaryValidator)Activator.CreateInstance(type);
                 if (validator.ShouldUseProvider(transport))
                 {
-                    errors.AddRange(validator.Run(provider, output).Errors);
+                    try
+                    {
+                        errors.AddRange(validator.Run(provider, output).Errors);
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new Exception(string.Format("Supplementary validator {0} failed: {1}", type.FullName.Substring(BaseNamespace.Length + 1), ex.Message), ex);
+                    }
                 }
             }
             return errors;

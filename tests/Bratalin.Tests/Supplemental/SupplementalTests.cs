@@ -64,6 +64,23 @@ namespace Bratalin.Tests.Supplemental
                          + "Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1000.00 != 999.00)\n", run.Out);
         }
 
+        [Fact]
+        public void Fy2021FindsAnSsnRepeatedOnALaterRow()
+        {
+            var run = Start(x => File.WriteAllText(Path.Combine(x, "w2.xml"), File.ReadAllText(Path.Combine(Data, "w2/w2.xml"))
+                .Replace("<RptField Name=\"SSN\" ItemNum=\"3\" Value=\"\"/>", "<RptField Name=\"SSN\" ItemNum=\"3\" Value=\"111-11-1111\"/><RptField Name=\"Employment Code\" ItemNum=\"3\" Value=\"\"/>")
+                .Replace("<RptField Name=\"SSN\" ItemNum=\"1\"", "<RptField Name=\"Employment Code\" ItemNum=\"1\" Value=\"\"/><RptField Name=\"SSN\" ItemNum=\"1\"")), year: "2021");
+            Assert.StartsWith("Error[row 3] Duplicate SSN's found for Jane Doe: 111-11-1111", run.Out);
+        }
+
+        [Fact]
+        public void ValidatorExceptionEndsTheRunWithItsName()
+        {
+            var run = Start(x => Copy(x, "t5018/t5018.xml"));
+            Assert.Equal(3, run.Code);
+            Assert.StartsWith("Supplementary validator Static.T5018SupplementaryValidator failed: ", run.Err);
+        }
+
         [Theory]
         [InlineData("1099-r", "R1 State=WI;R StateID1=;R State Withheld1=10;R Gross Distribution=100;R Taxable Amount=200;R Federal Withheld=250",
             WiNoStateId + WithheldNoStateId + "Error[row 1] Jane Doe: 123-45-6789 has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.\n"

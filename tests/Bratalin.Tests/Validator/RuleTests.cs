@@ -19,6 +19,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("$f = get-forms \"W-2\"", "Compile error[test.vs:1] Function get-forms is Obsolete. ")]
         [InlineData("foo 1", "Compile error[test.vs:1] Function foo doesn't exist.")]
         [InlineData("$q = 1\nvalidate $q is nothing error \"u\" \"m\"", "Compile error[test.vs:2] `nothing` Not recognized.")]
+        [InlineData("if nosuchfn 1\nend if", "Compile error[test.vs:1] Function nosuchfn doesn't exist.")]
         // blocks
         [InlineData("$a = 1\nif $a\nprint 1", "Compile error[:-1] Script does not end properly.")]
         [InlineData("$a = 1\nif $a\nelse\nelse\nend if", "Compile error[test.vs:4] `else` isn't valid here")]
@@ -39,6 +40,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("$a = 1\nif $a\ncontinue\nend if", "Runtime error[test.vs:3] Continue can not be used outside of a Loop")]
         [InlineData("$l = load-list \"none\"", "Runtime error[test.vs:1] List none doesn't exist.")]
         [InlineData("print (get-item-value (get-at $F_W2_SSA 0) 5)", "Runtime error[test.vs:1] `5` is not a valid argument for `get-item-value`")]
+        [InlineData("$l = 1\nprint (get-form-name 0)", "Runtime error[test.vs:2] Index was outside the bounds of the array.")]
         [InlineData("fail", "Validation error[test.vs:1] Validation Error")]
         public void ErrorStopsWithLocation(string script, string error)
         {

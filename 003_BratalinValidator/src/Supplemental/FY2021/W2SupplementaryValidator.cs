@@ -442,7 +442,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
               W2 w2 = (W2)null;
               // W2.Equals is called with the SSN string, so it decides whether this row continues
               // the previous employee.
-              if (w2Previous != null && w2Previous.Equals((object)ssn))
+              if (w2Previous != null && w2Previous.Equals(ssn))
                 w2 = w2Previous;
               bool isNew = false;
               // A repeated SSN that does not directly follow the previous row Id is treated as a
