@@ -64,9 +64,6 @@ namespace Bratalin.Validator
             // A fresh GUID per call keeps concurrent readers from sharing temp files.
             string baseFilePrefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             string temp = baseFilePrefix + ".tmp";
-            string keyPath = baseFilePrefix + "_key.tmp";
-
-            File.WriteAllText(keyPath, _key);
 
             using (FileStream file = File.Create(temp))
             {
@@ -87,11 +84,6 @@ namespace Bratalin.Validator
                 X.Retry(() =>
                 {
                     File.Delete(temp);
-                }, 5, false);
-
-                X.Retry(() =>
-                {
-                    File.Delete(keyPath);
                 }, 5, false);
             }
         }
