@@ -385,8 +385,9 @@ namespace Bratalin.Validator.Supplemental.FY2022
           }
         }
 
-        // Reads only the first row of the first W-3 form found. The name match ignores case.
-        var val = _getNum(w3Form.Rows[0][compare].Value) ?? 0;
+        // Reads only the first row of the first W-3 form found. The name match ignores case. Without
+        // a W-3 form its values count as 0.
+        var val = _getNum(w3Form?.Rows[0][compare].Value) ?? 0;
 
         // Amounts must match exactly; for example, W-2 wages of 100.00 and 250.50 must total
         // 350.50 on the W-3.
@@ -505,8 +506,8 @@ namespace Bratalin.Validator.Supplemental.FY2022
           wages = new decimal();
           tax = new decimal();
 
-          wages = decimal.Parse(w2.Values[a.Key]);
-          tax = decimal.Parse(w2.Values[a.Value]);
+          wages = decimal.Parse(w2.Values[a.Key], System.Globalization.NumberStyles.Currency);
+          tax = decimal.Parse(w2.Values[a.Value], System.Globalization.NumberStyles.Currency);
 
           // Zero wages with zero tax is allowed. Withholding equal to wages is flagged; for
           // example, 500 wages with 500 withheld fails.
@@ -525,12 +526,12 @@ namespace Bratalin.Validator.Supplemental.FY2022
         wages = new decimal();
         tax = new decimal();
 
-        // Unlike the federal pairs above, the state values are parsed without a blank-after-trim
-        // check, so whitespace makes Parse throw.
-        if (!string.IsNullOrEmpty(b.StateWages) && !string.IsNullOrEmpty(b.StateWithheld))
+        // As with the federal pairs above, blank or whitespace values are not checked, and amounts
+        // are read as the cross-form totals read them.
+        if (!string.IsNullOrWhiteSpace(b.StateWages) && !string.IsNullOrWhiteSpace(b.StateWithheld))
         {
-          wages = decimal.Parse(b.StateWages);
-          tax = decimal.Parse(b.StateWithheld);
+          wages = decimal.Parse(b.StateWages, System.Globalization.NumberStyles.Currency);
+          tax = decimal.Parse(b.StateWithheld, System.Globalization.NumberStyles.Currency);
 
           if (wages == new decimal() && tax == new decimal())
             continue;
