@@ -306,8 +306,13 @@ namespace Bratalin.Validator.Supplemental
                 myRight = "0";
             }
 
-            decimal lefty = decimal.Parse(myLeft);
-            decimal righty = decimal.Parse(myRight);
+            // Amounts may carry the culture's currency symbol and separators; one that is still not
+            // a number is not compared, as non-numeric withholding is not in ValidateStateWithheld.
+            if (!decimal.TryParse(myLeft, System.Globalization.NumberStyles.Currency, null, out decimal lefty)
+                || !decimal.TryParse(myRight, System.Globalization.NumberStyles.Currency, null, out decimal righty))
+            {
+                return;
+            }
 
             // if both are zero then we are ok
             if (lefty == decimal.Zero && righty == decimal.Zero)
