@@ -516,9 +516,9 @@ namespace AcaSupport.Crypto
                     // Just pad the key to 16 characters.
                     key1 = key.Concat(Encoding.ASCII.GetBytes(new string('*', KeyLengthLowerLimit - key.Length))).ToArray();
                 }
-                else if (key.Length < KeyLengthUpperLimit & forceLengthUpperLimit)
+                else if (key.Length < KeyLengthUpperLimit & (forceLengthUpperLimit || key.Length > KeyLengthLowerLimit && key.Length != 24))
                 {
-                    // Pad the key to 32 characters.
+                    // Pad the key to 32 characters; unforced, only a length that AES does not take (17 to 31, but 24).
                     key1 = key.Concat(Encoding.ASCII.GetBytes(new string('*', KeyLengthUpperLimit - key.Length))).ToArray();
                 }
                 else if (key.Length > KeyLengthUpperLimit)
