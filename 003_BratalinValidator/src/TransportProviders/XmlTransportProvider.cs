@@ -134,7 +134,7 @@ namespace Bratalin.Validator.TransportProviders
                     {
                         case "Form":
                             formName = reader["Name"];
-                            if (formName.Length == 15)
+                            if (formName.EndsWith("_Top_Pay"))
                             {
                                 formName = formName.Substring(0, formName.Length - 8);
                             }

@@ -159,9 +159,9 @@ namespace Bratalin.Validator.TransportProviders
                     {
                         case "Form":
                             instr = reader["Name"];
-                            // A 15-character name is cut by 8, e.g. "ABCDEFG_Top_Pay" becomes
-                            // "ABCDEFG", matching the suffix removal in the document reader.
-                            if (instr.Length == 15)
+                            // A name ending in "_Top_Pay" loses those 8 characters, e.g. "ABCDEFG_Top_Pay"
+                            // becomes "ABCDEFG", matching the suffix removal in the document reader.
+                            if (instr.EndsWith("_Top_Pay"))
                             {
                                 instr = instr.Substring(0, instr.Length - 8);
                             }

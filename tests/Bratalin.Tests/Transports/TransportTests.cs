@@ -97,6 +97,14 @@ namespace Bratalin.Tests.Transports
                          (run.Code, run.Out, run.Err));
         }
 
+        [Fact]
+        public void MacFolderFormNamesLoseTheTopPaySuffix()
+        {
+            Write("acme.transport.zip", Encoding.UTF8.GetBytes("<AtrxReports>\n  <AtrxReport>\n    <Form Name=\"W-2_Top_Pay\"/>\n    <RptPage>\n"
+                + "      <RptField Name=\"SSN\" ItemNum=\"1\" Value=\"123-45-6789\"/>\n    </RptPage>\n  </AtrxReport>\n</AtrxReports>\n"));
+            Assert.Equal(new[] { "W-2" }, TransportProviderBase.Load(_dir, Ein, null).Load(null).Forms.Select(x => x.Name));
+        }
+
         [Theory]
         [InlineData("sample_enc", "0123456789ABCDEX", "sample_enc: the AES key does not decrypt it")]
         [InlineData("sample_enc", null, "sample_enc: No AES key given to decrypt the transport.")]
