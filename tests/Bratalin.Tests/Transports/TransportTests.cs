@@ -135,6 +135,10 @@ namespace Bratalin.Tests.Transports
             // the fixed-IV string is what the old-file decryption reads after its 130-byte header
             Write("text.aes", new byte[130].Concat(AESCrypto.EncryptString(text, Key + Key)).ToArray());
             Assert.Equal(text, AESCrypto.DecryptFile(file, Key + Key));
+
+            // a key of a length AES does not take (20) is padded to 32
+            Write("text.aes", Convert.FromBase64String(AESCrypto.Encrypt(text, Key + "GHIJ")));
+            Assert.Equal(text, AESCrypto.DecryptFile(file, Key + "GHIJ"));
         }
 
         [Fact]
