@@ -41,7 +41,9 @@ namespace AcaSupport.Crypto
         public static string DecryptFile(string filePath, Uri privateKeyPath = null)
         {
             StreamReader keyReader = new StreamReader(privateKeyPath == null ? AESCrypto.GlobalPrivateKeyFile : privateKeyPath.LocalPath);
-            return AESCrypto.DecryptFile(filePath, GetKey(filePath, keyReader.ReadToEnd()), keyReader.ReadToEnd());
+            string privateKey = keyReader.ReadToEnd();
+            keyReader.Dispose();
+            return AESCrypto.DecryptFile(filePath, GetKey(filePath, privateKey), privateKey);
         }
 
         /// <summary>
