@@ -178,5 +178,22 @@ namespace Bratalin.Tests.Supplemental
             var run = new ValidatorRun("").Run(new[] { "test.vs", Data, "1" }.Concat(option).ToArray());
             Assert.Equal((2, message), (run.Code, run.Err));
         }
+
+        [Theory]
+        [InlineData("W-3_SSA", "W-3_XXX", "Error[] Federal Wages from W-3_SSA.xml must equal total of all Federal Wages on W-2_SSA.xml (1500.00 != 0)\n")]
+        [InlineData("\"E1StateWithheld\" ItemNum=\"1\" Value=\"40.00\"", "\"E1StateWithheld\" ItemNum=\"1\" Value=\" \"", "Error[] State Withheld from W-3_SSA.xml must equal total of all State Withheld on W-2_SSA.xml (0 != 40.00)\n")]
+        public void Fy2022W2WithoutAW3OrWithABlankStateAmountReportsTheTotals(string text, string replacement, string expected)
+        {
+            var run = Start(x => File.WriteAllText(Path.Combine(x, "w2.xml"), File.ReadAllText(Path.Combine(Data, "w2/w2.xml")).Replace(text, replacement)), year: "2022");
+            Assert.Equal((1, ""), (run.Code, run.Err));
+            Assert.Contains(expected, run.Out);
+        }
+
+        [Fact]
+        public void Ten99AmountThatIsNotANumberIsNotCompared()
+        {
+            var run = Start(x => { Copy(x, "acme.header.xml"); Ten99(x, "1099-div", "Div Total Dividends=N/A;Div Qualified Dividends=2"); });
+            Assert.Equal((0, "", ""), (run.Code, run.Out, run.Err));
+        }
     }
 }
