@@ -1096,16 +1096,28 @@ namespace Bratalin.Forms
             public override void AddRange( FormItemArray collection )
             {
                 // All items are checked before any is added, so a rejected range leaves the list
-                // unchanged.
-                foreach( FormItemBase obj in collection )
-                    this.CheckUnique( obj );
+                // unchanged. An item equal to an earlier one of the range is rejected too.
+                for( int index = 0; index < collection.Count; ++index )
+                {
+                    this.CheckUnique( collection[index] );
+                    if( collection.IndexOf( collection[index] ) < index )
+                        throw new NotSupportedException(
+                            "Unique collections cannot contain duplicate elements."
+                        );
+                }
                 m_collection.AddRange( collection );
             }
 
             public override void AddRange( FormItemBase[] array )
             {
-                foreach( FormItemBase obj in array )
-                    this.CheckUnique( obj );
+                for( int index = 0; index < array.Length; ++index )
+                {
+                    this.CheckUnique( array[index] );
+                    if( Array.IndexOf( array, array[index] ) < index )
+                        throw new NotSupportedException(
+                            "Unique collections cannot contain duplicate elements."
+                        );
+                }
                 m_collection.AddRange( array );
             }
 

@@ -86,6 +86,8 @@ namespace Bratalin.Tests.Forms
 
 			Assert.Throws<NotSupportedException>(() => view.Add(a));
 			Assert.Throws<NotSupportedException>(() => view.Insert(0, b));
+			Assert.Throws<NotSupportedException>(() => view.AddRange(new[] { c, c }));
+			Assert.Throws<NotSupportedException>(() => view.AddRange(List(c, c)));
 			view.Add(c);
 			Assert.Equal(3, list.Count);
 
