@@ -113,6 +113,18 @@ namespace Bratalin.Tests.Rendering
 		}
 
 		[Fact]
+		public void CurrentPagePastTheBarsReachStopsWithTheLastPageInView()
+		{
+			var pages = new PageScrollControl.PageArray();
+			pages.Add(new Page(8.5, 0.5, 72, 72));
+			pages.Add(new Page(8.5, 11, 72, 72));
+			pages.Add(new Page(8.5, 0.5, 72, 72));
+			viewer.Pages = pages;
+			viewer.CurrPage = 2;
+			Assert.Equal(viewer.ClientRectangle.Height, viewer.Pages[2].Bounds.Bottom + 20);
+		}
+
+		[Fact]
 		public void ScrollBarsHiddenWhenThePagesAreGone()
 		{
 			viewer.Pages = Letters(1);
