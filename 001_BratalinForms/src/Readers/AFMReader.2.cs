@@ -23,6 +23,7 @@ namespace Bratalin.Forms.Readers
 			// A fresh form is created per call, so the reader can be reused. Two loads running at
 			// once on one instance would share this field and the stream.
 			m_oForm = new Form();
+			m_oLastField = null;
 
 			OpenStream(p_sLoadPath, null);
 			_parseFile();
@@ -38,6 +39,7 @@ namespace Bratalin.Forms.Readers
 		public Form Load(ArrayList p_sLines)
 		{
 			m_oForm = new Form();
+			m_oLastField = null;
 
 			// Each element must already be a string[] split into columns. Any other element type
 			// makes the foreach cast throw.

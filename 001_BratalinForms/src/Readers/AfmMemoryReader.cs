@@ -23,6 +23,7 @@ namespace Bratalin.Forms.Readers
 		public Form Load(byte[] fileBytes)
 		{
 			m_oForm = new Form();
+			m_oLastField = null;
 
 			OpenStream(fileBytes, null);
 
@@ -40,6 +41,7 @@ namespace Bratalin.Forms.Readers
 		public Form Load(ArrayList p_sLines)
 		{
 			m_oForm = new Form();
+			m_oLastField = null;
 
 			foreach(string[] sFields in p_sLines)
 				this._parseLine(sFields);

@@ -13,8 +13,8 @@ namespace Bratalin.Forms.Readers
 		#region members...
 		Form m_oForm;
 		/// <summary>
-		/// Target of the field-level records. It is set only by _importFLD, so those records are
-		/// dropped while it is null.
+		/// Target of the field-level records. It is set only by _importFLD and cleared by each Load,
+		/// so those records are dropped while it is null.
 		/// </summary>
 		FormItem_Field m_oLastField;
 		#endregion
@@ -25,6 +25,7 @@ namespace Bratalin.Forms.Readers
 		public Form Load(string p_sLoadPath)
 		{
 			m_oForm = new Form();
+			m_oLastField = null;
 			this.OpenStream(p_sLoadPath, null);
 			this._parseFile();
 
@@ -40,6 +41,7 @@ namespace Bratalin.Forms.Readers
 		public Form Load(ArrayList p_sLines)
 		{
 			m_oForm = new Form();
+			m_oLastField = null;
 			foreach(string [] s_sFields in p_sLines)
 			{
 				this._parseLine(s_sFields);
