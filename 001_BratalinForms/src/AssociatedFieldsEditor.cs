@@ -13,8 +13,8 @@ namespace Bratalin.Forms
 			// Works only when the property grid's instance is a FormItem_Field; any other instance
 			// throws an invalid cast.
 			FormItem_Field fld = (FormItem_Field)context.Instance;
-			Dialogs.dlgAssociatedFields dlg = new Bratalin.Forms.Dialogs.dlgAssociatedFields();
-			dlg.ShowDialog( fld );
+			using( Dialogs.dlgAssociatedFields dlg = new Bratalin.Forms.Dialogs.dlgAssociatedFields() )
+				dlg.ShowDialog( fld );
 			// Ignores the incoming value and returns the field's list as the dialog left it.
 			return fld.AssociatedFields;
 		}
