@@ -1121,23 +1121,27 @@ namespace Bratalin.Forms.History.Readers
                 }
                 
                 /// <summary>
-                /// Every new element is checked against the current contents before any is added,
-                /// so a rejected batch adds nothing.
+                /// Every new element is checked against the current contents and the batch's earlier
+                /// elements before any is added, so a rejected batch adds nothing.
                 /// </summary>
                 public override void AddRange(TransitionArray collection)
                 {
-                    foreach (Transition value in collection)
+                    for (int index = 0; index < collection.Count; index++)
                     {
-                        CheckUnique(value);
+                        CheckUnique(collection[index]);
+                        if (collection.IndexOf(collection[index]) < index)
+                            throw new NotSupportedException("Unique collections cannot contain duplicate elements.");
                     }
                     _collection.AddRange(collection);
                 }
 
                 public override void AddRange(Transition[] array)
                 {
-                    foreach (Transition value in array)
+                    for (int index = 0; index < array.Length; index++)
                     {
-                        CheckUnique(value);
+                        CheckUnique(array[index]);
+                        if (Array.IndexOf(array, array[index]) < index)
+                            throw new NotSupportedException("Unique collections cannot contain duplicate elements.");
                     }
                     _collection.AddRange(array);
                 }
