@@ -174,10 +174,10 @@ namespace Bratalin.Forms.History.Readers
 
             public virtual void Push(FSMState value)
             {
-                // Doubles when full, e.g. 10 slots become 20.
+                // Doubles when full, e.g. 10 slots become 20; an empty array gets 10.
                 if (_count == _array.Length)
                 {
-                    FSMState[] tempArray = new FSMState[2 * _array.Length];
+                    FSMState[] tempArray = new FSMState[Math.Max(2 * _array.Length, _defaultCapacity)];
                     Array.Copy(_array, tempArray, _count);
                     _array = tempArray;
                 }
