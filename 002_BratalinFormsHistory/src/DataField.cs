@@ -321,22 +321,21 @@ namespace Bratalin.Forms.History
 						}
 						break;
 
-					// If this single piece is the whole bracket, the result ("M", "d" or "y") is
-					// read by .NET as a standard format. For example, "[D]" gives the short date
-					// pattern, not the day number.
+					// The "%" keeps a piece that is the whole bracket from being read by .NET as a
+					// standard format: "[D]" gives the day number, not the short date pattern.
 					case 1:
 						switch (sPart[0])
 						{
 							case 'M':
-								sResult = "M";
+								sResult = "%M";
 								break;
 
 							case 'D':
-								sResult = "d";
+								sResult = "%d";
 								break;
 
 							case 'Y':
-								sResult = "y";
+								sResult = "%y";
 								break;
 
 							case 'Q':
