@@ -195,5 +195,25 @@ namespace Bratalin.Tests.Supplemental
             var run = Start(x => { Copy(x, "acme.header.xml"); Ten99(x, "1099-div", "Div Total Dividends=N/A;Div Qualified Dividends=2"); });
             Assert.Equal((0, "", ""), (run.Code, run.Out, run.Err));
         }
+
+        /// <summary>The sample W-2 transport with an edit of its text.</summary>
+        private static ValidatorRun StartOnW2(string year, Func<string, string> edit)
+        {
+            return Start(x => File.WriteAllText(Path.Combine(x, "w2.xml"), edit(File.ReadAllText(Path.Combine(Data, "w2/w2.xml")))), year: year);
+        }
+
+        [Theory]
+        [InlineData("2020")]
+        [InlineData("2021")]
+        [InlineData("2023")]
+        [InlineData("2024")]
+        [InlineData("2025")]
+        public void W2WithoutW3ReportsTheMissingW3Once(string year)
+        {
+            var run = StartOnW2(year, x => x.Substring(0, x.IndexOf("<RptPage FrmPage=\"W-3_SSA\">")) + "</RptData></AtrxReport>");
+            Assert.Equal("", run.Err);
+            Assert.EndsWith("Error[] W-3_SSA.xml is missing from the transport.\n", run.Out);
+            Assert.DoesNotContain("must equal total", run.Out);
+        }
     }
 }

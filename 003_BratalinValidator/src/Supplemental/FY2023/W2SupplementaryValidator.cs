@@ -128,8 +128,8 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     }
                 }
 
-                // Takes the first form whose name matches "w-3_ssa" ignoring case; if none exists,
-                // reading rows below throws.
+                // Takes the first form whose name matches "w-3_ssa" ignoring case; a missing or empty
+                // one is reported once before these comparisons run.
                 Form w3 = null;
                 foreach (Form form in forms)
                 {
@@ -148,6 +148,13 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     ValidationHelper.AddError(ref rret, "" + sum + " != " + w3val, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
                 }
             };
+
+            Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
 
             validate("Federal Wages", "Federal Wages");
             validate("SS Wages", "SS Wages");

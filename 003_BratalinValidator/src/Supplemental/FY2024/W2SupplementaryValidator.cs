@@ -137,7 +137,8 @@ namespace Bratalin.Validator.Supplemental.FY2024
 					}
 				}
 
-				// Only the first W-3 row is read; a missing W-3 form would throw here.
+				// Only the first W-3 row is read; a missing or empty W-3 is reported once before
+				// these comparisons run.
 				decimal secondTotal = _getNum(w3.Rows[0][compare].Value) ?? 0;
 
 				// Amounts must match exactly; for example, employee amounts of 1000.00 and 250.50
@@ -146,6 +147,13 @@ namespace Bratalin.Validator.Supplemental.FY2024
 					ValidationHelper.AddError(ref tmp, total.ToString() + " != " + secondTotal.ToString(), "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
 			};
 
+
+			Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+			if (firstW3 == null || firstW3.Rows.Length == 0)
+			{
+				ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+				return;
+			}
 
 			checker("Federal Wages", "Federal Wages");	//FA000025
 			checker("SS Wages", "SS Wages");			//FA000023

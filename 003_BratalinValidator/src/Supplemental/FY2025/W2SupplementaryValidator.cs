@@ -141,8 +141,8 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 			
 						
 						Form w3=null;
-						// The lookup takes the first form named w-3_ssa, ignoring case. If no such
-						// form exists, w3 stays null and the next line throws.
+						// The lookup takes the first form named w-3_ssa, ignoring case. A missing or
+						// empty one is reported once before these comparisons run.
 						foreach(Form f in forms)
 						{
 							if(f.Name.Equals("w-3_ssa",StringComparison.InvariantCultureIgnoreCase))
@@ -165,6 +165,12 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 					return;
 					}
 			);
+			var firstW3=forms.FirstOrDefault(x=>x.Name.Equals("w-3_ssa",StringComparison.InvariantCultureIgnoreCase));
+			if(firstW3==null || firstW3.Rows.Length==0)
+			{
+				ValidationHelper.AddError(ref ret,"","W-3_SSA.xml is missing from the transport.","W-3_SSA.xml must accompany W-2_SSA.xml","",-1,false);
+				return;
+			}
 			// Each call passes the name of a W-2 column, or a state/local keyword, followed by the
 			// matching W-3 column.
 			fcn("Federal Wages","Federal Wages");
