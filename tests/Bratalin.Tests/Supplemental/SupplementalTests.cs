@@ -215,5 +215,25 @@ namespace Bratalin.Tests.Supplemental
             Assert.EndsWith("Error[] W-3_SSA.xml is missing from the transport.\n", run.Out);
             Assert.DoesNotContain("must equal total", run.Out);
         }
+
+        /// <summary>Amounts as the W-3 totals read them: "$1,000.00" (US culture) and a blank of spaces.</summary>
+        [Theory]
+        [InlineData("2020")]
+        [InlineData("2021")]
+        [InlineData("2023")]
+        [InlineData("2024")]
+        [InlineData("2025")]
+        public void W2CurrencyAmountsAreComparedPerEmployee(string year)
+        {
+            var run = StartOnW2(year, x =>
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                return x.Replace("Value=\"1000.00\"", "Value=\"$1,000.00\"").Replace("<RptField Name=\"12a1\"",
+                    "<RptField Name=\"E2State\" ItemNum=\"1\" Value=\"WI\"/><RptField Name=\"E2StateWages\" ItemNum=\"1\" Value=\"5.00\"/><RptField Name=\"E2StateWithheld\" ItemNum=\"1\" Value=\" \"/><RptField Name=\"12a1\"");
+            });
+            Assert.Equal("", run.Err);
+            Assert.Contains("federal withheld", run.Out);
+            Assert.EndsWith("Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1005.00 != 999.00)\n", run.Out);
+        }
     }
 }

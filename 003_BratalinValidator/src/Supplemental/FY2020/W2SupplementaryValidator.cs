@@ -300,10 +300,9 @@ namespace Bratalin.Validator.Supplemental.FY2020
                 if (ValidationHelper.Empty(w2.Values, kvp.Key) || ValidationHelper.Empty(w2.Values, kvp.Value)) continue;
                 a = o = 0;
 
-                // A plain Parse throws on currency symbols or commas, which the cross-form parser
-                // accepts.
-                a = decimal.Parse(w2.Values[kvp.Key]);
-                o = decimal.Parse(w2.Values[kvp.Value]);
+                // Currency style, as in the cross-form totals, so "$1,234.50" reads as 1234.50.
+                a = decimal.Parse(w2.Values[kvp.Key], NumberStyles.Currency);
+                o = decimal.Parse(w2.Values[kvp.Value], NumberStyles.Currency);
 
                 if (a == 0 && o == 0) continue;
                 if (a >= o) continue;
@@ -313,9 +312,9 @@ namespace Bratalin.Validator.Supplemental.FY2020
             foreach (StateBox k in w2.States)
             {
                 a = o = 0;
-                if (string.IsNullOrEmpty(k.StateWages) || string.IsNullOrEmpty(k.StateWithheld)) continue;
-                a = decimal.Parse(k.StateWages);
-                o = decimal.Parse(k.StateWithheld);
+                if (string.IsNullOrWhiteSpace(k.StateWages) || string.IsNullOrWhiteSpace(k.StateWithheld)) continue;
+                a = decimal.Parse(k.StateWages, NumberStyles.Currency);
+                o = decimal.Parse(k.StateWithheld, NumberStyles.Currency);
                 if (a == 0 && o == 0) continue;
                 // State withholding must be strictly less than state wages. Equal nonzero amounts
                 // are an error here, unlike the federal pairs, which allow equality.

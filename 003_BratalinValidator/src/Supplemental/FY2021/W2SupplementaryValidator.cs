@@ -233,10 +233,9 @@ namespace Bratalin.Validator.Supplemental.FY2021
       {
         if (!ValidationHelper.Empty((IDictionary<string, string>)w2.Values, keyValuePair.Key) && !ValidationHelper.Empty((IDictionary<string, string>)w2.Values, keyValuePair.Value))
         {
-          // These values are parsed with the current culture and default number style, unlike the
-          // currency style used for the totals.
-          Decimal wages = Decimal.Parse(w2.Values[keyValuePair.Key]);
-          Decimal withheld = Decimal.Parse(w2.Values[keyValuePair.Value]);
+          // These values are parsed with the current culture and currency style, as for the totals.
+          Decimal wages = Decimal.Parse(w2.Values[keyValuePair.Key], NumberStyles.Currency);
+          Decimal withheld = Decimal.Parse(w2.Values[keyValuePair.Value], NumberStyles.Currency);
           if (!(wages == Decimal.Zero) || !(withheld == Decimal.Zero))
           {
             if (wages <= withheld)
@@ -246,10 +245,10 @@ namespace Bratalin.Validator.Supplemental.FY2021
       }
       foreach (StateBox state in w2.States)
       {
-        if (!string.IsNullOrEmpty(state.StateWages) && !string.IsNullOrEmpty(state.StateWithheld))
+        if (!string.IsNullOrWhiteSpace(state.StateWages) && !string.IsNullOrWhiteSpace(state.StateWithheld))
         {
-          Decimal wages = Decimal.Parse(state.StateWages);
-          Decimal withheld = Decimal.Parse(state.StateWithheld);
+          Decimal wages = Decimal.Parse(state.StateWages, NumberStyles.Currency);
+          Decimal withheld = Decimal.Parse(state.StateWithheld, NumberStyles.Currency);
           if (!(wages == Decimal.Zero) || !(withheld == Decimal.Zero))
           {
             if (wages <= withheld)

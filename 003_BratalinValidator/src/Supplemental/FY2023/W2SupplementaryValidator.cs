@@ -268,10 +268,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                 {
                     wages = 0;
                     withheld = 0;
-                    // Plain decimal.Parse, so a value like "$1,000" throws here rather than being
-                    // reported.
-                    wages = decimal.Parse(w2.Values[kvp.Key]);
-                    withheld = decimal.Parse(w2.Values[kvp.Value]);
+                    // Currency style, as in the cross-form totals, so "$1,000" reads as 1000.
+                    wages = decimal.Parse(w2.Values[kvp.Key], NumberStyles.Currency);
+                    withheld = decimal.Parse(w2.Values[kvp.Value], NumberStyles.Currency);
                     if(wages == 0 && withheld == 0)
                         continue;
 
@@ -287,10 +286,10 @@ namespace Bratalin.Validator.Supplemental.FY2023
             {
                 wages = 0;
                 withheld = 0;
-                if (!String.IsNullOrEmpty(state.StateWages) && !String.IsNullOrEmpty(state.StateWithheld))
+                if (!String.IsNullOrWhiteSpace(state.StateWages) && !String.IsNullOrWhiteSpace(state.StateWithheld))
                 {
-                    wages = decimal.Parse(state.StateWages);
-                    withheld = decimal.Parse(state.StateWithheld);
+                    wages = decimal.Parse(state.StateWages, NumberStyles.Currency);
+                    withheld = decimal.Parse(state.StateWithheld, NumberStyles.Currency);
                     if(wages == 0 && withheld == 0)
                         continue;
                     if (wages <= withheld) {

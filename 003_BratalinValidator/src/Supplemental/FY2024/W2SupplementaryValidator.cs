@@ -252,15 +252,15 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			decimal with = 0;
 			foreach (var pair in pairs)
 			{
-				// A pair is skipped when either side is blank. decimal.Parse runs without currency
-				// styles, so "$" or "," in the text would throw.
+				// A pair is skipped when either side is blank. decimal.Parse takes the currency style
+				// of the cross-form totals, so "$1,234.50" reads as 1234.50.
 				if ((ValidationHelper.Empty(w2.Values, pair.Key)) || (ValidationHelper.Empty(w2.Values, pair.Value))) continue;
 
 				wages = 0;
 				with = 0;
 
-				wages = decimal.Parse(w2.Values[pair.Key]);
-				with = decimal.Parse(w2.Values[pair.Value]);
+				wages = decimal.Parse(w2.Values[pair.Key], NumberStyles.Currency);
+				with = decimal.Parse(w2.Values[pair.Value], NumberStyles.Currency);
 
 				// When wages and withholding are both zero the pair passes; otherwise wages must
 				// be strictly greater than withholding.
@@ -275,10 +275,10 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				wages = 0;
 				with = 0;
 
-				if ((string.IsNullOrEmpty(sb.StateWages)) || (string.IsNullOrEmpty(sb.StateWithheld))) continue;
+				if ((string.IsNullOrWhiteSpace(sb.StateWages)) || (string.IsNullOrWhiteSpace(sb.StateWithheld))) continue;
 
-				wages = decimal.Parse(sb.StateWages);
-				with = decimal.Parse(sb.StateWithheld);
+				wages = decimal.Parse(sb.StateWages, NumberStyles.Currency);
+				with = decimal.Parse(sb.StateWithheld, NumberStyles.Currency);
 
 				if ((wages == 0m) && (with == 0m)) continue;
 

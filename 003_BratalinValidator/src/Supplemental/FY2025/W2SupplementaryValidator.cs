@@ -307,10 +307,10 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 				{
 				  a=0;
 				  b=0;
-					 // decimal.Parse uses the default number style, so values containing "$" throw
-					 // here, unlike in the cross-form sum.
-					 a= decimal.Parse(w2.Values[match.Key]);
-					 b= decimal.Parse(w2.Values[match.Value]);
+					 // decimal.Parse takes the currency style of the cross-form sum, so "$1,234.50"
+					 // reads as 1234.50.
+					 a= decimal.Parse(w2.Values[match.Key],NumberStyles.Currency);
+					 b= decimal.Parse(w2.Values[match.Value],NumberStyles.Currency);
 					// A pair where both values are zero is skipped. Otherwise withholding equal to
 					// wages is flagged: wages 100 with withheld 100 is reported.
 					if(!(a==0 && b==0))
@@ -324,17 +324,17 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 				}
 				
 			}
-			// State pairs follow the same rule: both values must be non-empty, a 0/0 pair is
+			// State pairs follow the same rule: both values must be non-blank, a 0/0 pair is
 			// skipped, and wages must be strictly greater than withheld.
 			foreach(var match in w2.States)
 			{
 			    a=0;
 				b=0;
-				if(!string.IsNullOrEmpty(match.StateWages) && !string.IsNullOrEmpty(match.StateWithheld))
+				if(!string.IsNullOrWhiteSpace(match.StateWages) && !string.IsNullOrWhiteSpace(match.StateWithheld))
 				{
 					
-					 a= decimal.Parse(match.StateWages);
-					 b= decimal.Parse(match.StateWithheld);
+					 a= decimal.Parse(match.StateWages,NumberStyles.Currency);
+					 b= decimal.Parse(match.StateWithheld,NumberStyles.Currency);
 					if(!(a==0 && b==0))
 					{
 					if(a<=b)
