@@ -235,5 +235,20 @@ namespace Bratalin.Tests.Supplemental
             Assert.Contains("federal withheld", run.Out);
             Assert.EndsWith("Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1005.00 != 999.00)\n", run.Out);
         }
+
+        /// <summary>Without a company row the company fields are reported blank and no EIN is compared.</summary>
+        [Theory]
+        [InlineData("2020")]
+        [InlineData("2021")]
+        [InlineData("2023")]
+        [InlineData("2024")]
+        [InlineData("2025")]
+        public void W2WithoutCompanyRowReportsItsFieldsBlank(string year)
+        {
+            var run = StartOnW2(year, x => string.Join("\n", x.Split('\n').Where(l => !l.Contains("Name=\"EIN\"") && !l.Contains("Name=\"C"))));
+            Assert.Equal("", run.Err);
+            Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\nError[row 1] Company Name cannot be blank.\n", run.Out);
+            Assert.DoesNotContain("EIN mismatch", run.Out);
+        }
     }
 }

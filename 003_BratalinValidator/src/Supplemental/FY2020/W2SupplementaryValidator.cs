@@ -229,8 +229,8 @@ namespace Bratalin.Validator.Supplemental.FY2020
         {
             if (rein == null) return;
             string e = rein.Replace("-", "");
-            // The company row must contain an EIN column. A missing key or null value throws here
-            // instead of being reported.
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN")) return;
             string w = w2.CompanyValues["EIN"].Replace("-", "");
             if (w == e) return;
 
@@ -499,7 +499,8 @@ namespace Bratalin.Validator.Supplemental.FY2020
                     if (previous == null)
                     {
                         previous = new W2();
-                        previous.CompanyValues = company;
+                        // Without a company row the W2 keeps its own empty company values.
+                        if (company != null) previous.CompanyValues = company;
                         previous.Ssn = ssn;
                         previous.EmpIndex = frm.Id;
                         isNew = true;

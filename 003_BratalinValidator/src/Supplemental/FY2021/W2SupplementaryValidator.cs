@@ -179,6 +179,9 @@ namespace Bratalin.Validator.Supplemental.FY2021
       if (rein == null)
         return;
       string realEin = rein.Replace("-", "");
+      // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+      if (!w2.CompanyValues.ContainsKey("EIN"))
+        return;
       string w2Ein = w2.CompanyValues["EIN"].Replace("-", "");
       if (!(w2Ein != realEin))
         return;
@@ -466,7 +469,9 @@ namespace Bratalin.Validator.Supplemental.FY2021
               if (w2 == null)
               {
                 w2 = new W2();
-                w2.CompanyValues = companyValues;
+                // Without a company row the W2 keeps its own empty company values.
+                if (companyValues != null)
+                  w2.CompanyValues = companyValues;
                 w2.Ssn = ssn;
                 w2.EmpIndex = w2Current.Id;
                 isNew = true;

@@ -172,8 +172,8 @@ namespace Bratalin.Validator.Supplemental.FY2023
         }
 
         /// <summary>
-        /// Company fields are read from the first row with Id 0 and shared by all W-2s; a null set
-        /// makes this throw.
+        /// Company fields are read from the first row with Id 0 and shared by all W-2s; without
+        /// that row each is reported blank.
         /// </summary>
         private void ValidateCompanyDataRequiredFieldsNotEmpty(W2 w2, ref ExecutionResult exe)
         {
@@ -204,6 +204,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
             if (rein == null)
                 return;
             string realEin = rein.Replace("-", "");
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN"))
+                return;
             string w2Ein = w2.CompanyValues["EIN"].Replace("-", "");
             if (w2Ein == realEin)
                 return;
@@ -447,7 +450,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     if (w2 == null)
                     {
                         w2 = new W2();
-                        w2.CompanyValues = companyValues;
+                        // Without a company row the W2 keeps its own empty company values.
+                        if (companyValues != null)
+                            w2.CompanyValues = companyValues;
                         w2.Ssn = ssn;
                         w2.EmpIndex = row.Id;
                         add = true;

@@ -198,6 +198,8 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			if (rein == null) return;
 			string ein = rein.Replace("-", "");
 
+			// Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+			if (!w2.CompanyValues.ContainsKey("EIN")) return;
 			string EinInW2 = w2.CompanyValues["EIN"].Replace("-", "");
 
 			if (EinInW2 == ein) return;
@@ -431,7 +433,8 @@ namespace Bratalin.Validator.Supplemental.FY2024
 					if (perviousRow == null)
 					{
 						perviousRow = new W2();
-						perviousRow.CompanyValues = CompanyInfo; ;
+						// Without a company row the W2 keeps its own empty company values.
+						if (CompanyInfo != null) perviousRow.CompanyValues = CompanyInfo; ;
 						perviousRow.Ssn = ssn;
 						perviousRow.EmpIndex = row.Id;
 						isNew = true;

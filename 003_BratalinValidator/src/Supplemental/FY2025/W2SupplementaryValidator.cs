@@ -231,6 +231,10 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 		// Dashes are removed on both sides, so "12-3456789" matches "123456789".
 		var realEin=rein.Replace("-","");
 			
+			// Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+			if(!w2.CompanyValues.ContainsKey("EIN")){
+				return;
+			}
 			var w2Ein=w2.CompanyValues["EIN"].Replace("-","");
 			if(realEin!=w2Ein)
 				{
@@ -527,7 +531,9 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 					if(w2==null)
 					{
 						w2=new W2();
-						w2.CompanyValues=companyValues;
+						// Without a company row the W2 keeps its own empty company values.
+						if(companyValues!=null)
+							w2.CompanyValues=companyValues;
 						w2.Ssn=ssn;
 						w2.EmpIndex=row.Id;
 						newW2=true;
