@@ -250,5 +250,14 @@ namespace Bratalin.Tests.Supplemental
             Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\nError[row 1] Company Name cannot be blank.\n", run.Out);
             Assert.DoesNotContain("EIN mismatch", run.Out);
         }
+
+        [Fact]
+        public void Fy2021W2InIndianaNeedsACountyLocality()
+        {
+            var run = StartOnW2("2021", x => x.Replace("Name=\"E1State\" ItemNum=\"1\" Value=\"XX\"", "Name=\"E1State\" ItemNum=\"1\" Value=\"IN\"")
+                .Replace("<RptField Name=\"12a1\"", "<RptField Name=\"E2StateID\" ItemNum=\"1\" Value=\"1\"/><RptField Name=\"12a1\""));
+            Assert.Equal("", run.Err);
+            Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
         this.ValidateWagesGreaterThanWithheld(w2, ref ret);
         this.ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
         this.ValidateEmployeeConditionalRules(w2, ref ret);
+        this.ValidateLocalForIndiana(w2, ref ret);
       }
       // Cross-form totals run once over the whole list, after the per-employee checks.
       this.ValidateCrossFormRules(w2s, forms, ref ret);
@@ -394,9 +395,8 @@ namespace Bratalin.Validator.Supplemental.FY2021
       List<LocalBox> locals = w2.Locals;
       if (w2.States.Count == 0)
         return;
-      // This reads State on every box; a box holding only a state ID or amounts has a null State
-      // and would throw here.
-      if (!Enumerable.Any<StateBox>((IEnumerable<StateBox>)w2.States, (System.Func<StateBox, bool>)(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase))) || Enumerable.Any<LocalBox>((IEnumerable<LocalBox>)locals, (System.Func<LocalBox, bool>)(x => ((IEnumerable<string>)countyCodes).Contains<string>(x.Local, (IEqualityComparer<string>)StringComparer.CurrentCultureIgnoreCase))))
+      // A box holding only a state ID or amounts has a null State, which is not IN.
+      if (!Enumerable.Any<StateBox>((IEnumerable<StateBox>)w2.States, (System.Func<StateBox, bool>)(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase))) || Enumerable.Any<LocalBox>((IEnumerable<LocalBox>)locals, (System.Func<LocalBox, bool>)(x => ((IEnumerable<string>)countyCodes).Contains<string>(x.Local, (IEqualityComparer<string>)StringComparer.CurrentCultureIgnoreCase))))
         return;
       ValidationHelper.AddError(ref ret, "SSN=" + w2.Ssn, "Incorrect or missing locality for state with SSN " + w2.Ssn, "If E1State* = IN, E1Local* must have one of the IN County names (seelist)", w2.Ssn, w2.EmpIndex, false);
     }
