@@ -180,9 +180,8 @@ namespace Bratalin.Tests.Supplemental
         }
 
         [Theory]
-        [InlineData("W-3_SSA", "W-3_XXX", "Error[] Federal Wages from W-3_SSA.xml must equal total of all Federal Wages on W-2_SSA.xml (1500.00 != 0)\n")]
         [InlineData("\"E1StateWithheld\" ItemNum=\"1\" Value=\"40.00\"", "\"E1StateWithheld\" ItemNum=\"1\" Value=\" \"", "Error[] State Withheld from W-3_SSA.xml must equal total of all State Withheld on W-2_SSA.xml (0 != 40.00)\n")]
-        public void Fy2022W2WithoutAW3OrWithABlankStateAmountReportsTheTotals(string text, string replacement, string expected)
+        public void Fy2022W2WithABlankStateAmountReportsTheTotals(string text, string replacement, string expected)
         {
             var run = Start(x => File.WriteAllText(Path.Combine(x, "w2.xml"), File.ReadAllText(Path.Combine(Data, "w2/w2.xml")).Replace(text, replacement)), year: "2022");
             Assert.Equal((1, ""), (run.Code, run.Err));
@@ -205,6 +204,7 @@ namespace Bratalin.Tests.Supplemental
         [Theory]
         [InlineData("2020")]
         [InlineData("2021")]
+        [InlineData("2022")]
         [InlineData("2023")]
         [InlineData("2024")]
         [InlineData("2025")]

@@ -385,9 +385,9 @@ namespace Bratalin.Validator.Supplemental.FY2022
           }
         }
 
-        // Reads only the first row of the first W-3 form found. The name match ignores case. Without
-        // a W-3 form its values count as 0.
-        var val = _getNum(w3Form?.Rows[0][compare].Value) ?? 0;
+        // Reads only the first row of the first W-3 form found. The name match ignores case; a
+        // missing or empty one is reported once before these comparisons run.
+        var val = _getNum(w3Form.Rows[0][compare].Value) ?? 0;
 
         // Amounts must match exactly; for example, W-2 wages of 100.00 and 250.50 must total
         // 350.50 on the W-3.
@@ -397,6 +397,12 @@ namespace Bratalin.Validator.Supplemental.FY2022
         }
       };
 
+      Form w3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+      if (w3 == null || w3.Rows.Length == 0)
+      {
+        ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+        return;
+      }
       doValidation("Federal Wages", "Federal Wages");
       doValidation("SS Wages", "SS Wages");
       doValidation("Medi Wages", "Medi Wages");
