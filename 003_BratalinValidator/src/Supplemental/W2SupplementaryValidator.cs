@@ -128,7 +128,8 @@ namespace Bratalin.Validator.Supplemental
                     }
                 }
 
-                // Only the first form named w-3_ssa is used, matched without regard to case.
+                // Only the first form named w-3_ssa is used, matched without regard to case; a missing
+                // or empty one is reported once before these comparisons run.
                 Form w3 = null;
                 foreach (Form f in forms)
                 {
@@ -149,6 +150,13 @@ namespace Bratalin.Validator.Supplemental
                     ValidationHelper.AddError(ref r, sum.ToString() + " != " + num.ToString(), "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
                 }
             };
+
+            Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
 
             c("Federal Wages", "Federal Wages");
             c("SS Wages", "SS Wages");

@@ -128,8 +128,9 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     }
                 }
 
-                // Without a W-3_SSA form there is nothing to reconcile, so no error is added.
-                if (w3ssa == null)
+                // Without a W-3_SSA form, or with one that has no rows, there is nothing to reconcile,
+                // so no error is added.
+                if (w3ssa == null || w3ssa.Rows.Length == 0)
                     return;
 
                 // Only row 0 of the W-3_SSA is read. A missing or blank cell counts as 0, so a

@@ -133,8 +133,8 @@ namespace Bratalin.Validator.Supplemental.FY2016
                 }
 
                 Form w3ssa = null;
-                // Only the first W-3_SSA form is used; if none exists w3ssa stays null and the
-                // next read throws.
+                // Only the first W-3_SSA form is used; a missing or empty one is reported once
+                // before these comparisons run.
                 foreach(Form f in forms){
                     if(f.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase)){
                         w3ssa = f;
@@ -156,6 +156,13 @@ namespace Bratalin.Validator.Supplemental.FY2016
                                               true);
                 }
             };
+
+            Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
 
             valION("Federal Wages", "Federal Wages");
             valION("SS Wages", "SS Wages");

@@ -47,7 +47,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
 
         /// <summary>
         /// Each W-2 field sum must equal the matching column on the first row of the first
-        /// "w-3_ssa" form. If no such form is present, w3 stays null and the lookup throws.
+        /// "w-3_ssa" form. A missing or empty one is reported once and nothing is compared.
         /// </summary>
         private void ValidateCrossFormRules(List<W2> w2s, Form[] forms, ref ExecutionResult ret)
         {
@@ -131,6 +131,12 @@ namespace Bratalin.Validator.Supplemental.FY2017
                     ValidationHelper.AddError(ref r, $"{tot} != {totalFromForm}", "ERRORMESSAGE", $"{compare} from W-3_SSA.xml must equal total of all {summer} on W-2_SSA.xml", "", -1, true);
                 }
             };
+            var firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
             _addUp("Federal Wages", "Federal Wages");
             _addUp("SS Wages", "SS Wages");
             _addUp("Medi Wages", "Medi Wages");

@@ -102,8 +102,8 @@ namespace Bratalin.Validator.Supplemental.FY2018
                         cylindrian += _getNum(x.Values[summer]) ?? 0;
                 }
 
-                // Takes the first form named w-3_ssa, ignoring case. If there is no such form, w3
-                // stays null and the next line throws.
+                // Takes the first form named w-3_ssa, ignoring case. A missing or empty one is
+                // reported once before these comparisons run.
                 Form w3 = null;
                 foreach (var f in forms)
                     if (f.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase))
@@ -118,6 +118,13 @@ namespace Bratalin.Validator.Supplemental.FY2018
                 if (w3Num != cylindrian)
                     ValidationHelper.AddError(ref _ret, cylindrian + " != " + w3Num, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
             };
+
+            var firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
 
             verifySumTotal("Federal Wages", "Federal Wages");
             verifySumTotal("SS Wages", "SS Wages");

@@ -124,8 +124,8 @@ namespace Bratalin.Validator.Supplemental.FY2019
                         break;
                     }
                 }
-                // Only the first row of the first form named "w-3_ssa" is compared. A blank cell
-                // counts as 0.
+                // Only the first row of the first form named "w-3_ssa" is compared; a missing or
+                // empty one is reported once before these comparisons run. A blank cell counts as 0.
                 decimal rowVal = _getNum(w3.Rows[0][compare].Value) ?? 0;
                 if(rowVal != val)
                 {
@@ -133,6 +133,13 @@ namespace Bratalin.Validator.Supplemental.FY2019
                     ValidationHelper.AddError(ref exe, val.ToString() + " != " + rowVal.ToString(), "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
                 }
             };
+
+            Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (firstW3 == null || firstW3.Rows.Length == 0)
+            {
+                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+                return;
+            }
 
             CompareWithAmountsOnW3("Federal Wages", "Federal Wages");
             CompareWithAmountsOnW3("SS Wages", "SS Wages");
