@@ -259,5 +259,19 @@ namespace Bratalin.Tests.Supplemental
             Assert.Equal("", run.Err);
             Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
         }
+
+        [Theory]
+        [InlineData("2015")]
+        [InlineData("2016")]
+        [InlineData("2017")]
+        [InlineData("2018")]
+        [InlineData("2019")]
+        public void W2InIndianaNeedsACountyLocalityBefore2020(string year)
+        {
+            var run = StartOnEditedW2(year, x => x.Replace("Name=\"E1State\" ItemNum=\"1\" Value=\"XX\"", "Name=\"E1State\" ItemNum=\"1\" Value=\"IN\"")
+                .Replace("<RptField Name=\"12a1\"", "<RptField Name=\"E2StateID\" ItemNum=\"1\" Value=\"1\"/><RptField Name=\"12a1\""));
+            Assert.Equal("", run.Err);
+            Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
+        }
     }
 }

@@ -45,6 +45,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     ValidateCompanyEinMatches(w2, transport.Ein, ref ret);
                     cey = true;
                 }
+                ValidateLocalForIndiana(w2, ref ret);
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
@@ -371,7 +372,8 @@ namespace Bratalin.Validator.Supplemental.FY2015
                 return;
             }
 
-            if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+            // A state box with a null State is not IN.
+            if (w2.States.Any(x => String.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!stateWH.Any(x => lookups.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {

@@ -32,8 +32,7 @@ namespace Bratalin.Validator.Supplemental.FY2016
 
             //Company settings
             bool done = false;
-            // Computed from either header layout, but nothing below reads it;
-            // ValidateLocalForIndiana is not called from Run.
+            // Computed from either header layout, but nothing below reads it.
             bool indiana = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (W2 w2 in w2s)
             {
@@ -46,7 +45,7 @@ namespace Bratalin.Validator.Supplemental.FY2016
                     done = true;
                 }
                 // have to do this in the loop for every w2 because we store the locals on Company
-
+                this.ValidateLocalForIndiana(w2, ref ret);
                 this.ValidateWagesGreaterThanWithheld(w2, ref ret);
                 this.ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 this.ValidateEmployeeConditionalRules(w2, ref ret);
@@ -415,9 +414,8 @@ namespace Bratalin.Validator.Supplemental.FY2016
             // no need to validate this rule if the form doesnt have a state box (statebox is required)
             if (w2.States.Count == 0) return;
 
-            // Assumes every stored StateBox has a non-null State; a box with only an ID or amounts
-            // would throw here.
-            if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+            // A box with only an ID or amounts has a null State, which is not IN.
+            if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!theLocals.Any(x => locals.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {

@@ -34,6 +34,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
                     ValidateCompanyEinMatches(w2, tran.Ein, ref ret);
                     doneCompanyRules = true;
                 }
+                ValidateLocalForIndiana(w2, ref ret);
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
@@ -310,9 +311,9 @@ namespace Bratalin.Validator.Supplemental.FY2017
             if (w2.States.Count == 0)
                 return;
 
-            // An entry whose State is null makes this throw. An Indiana W2 needs at least one
-            // local entry whose code is in the list.
-            if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+            // An entry whose State is null is not IN. An Indiana W2 needs at least one local entry
+            // whose code is in the list.
+            if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!locals.Any(x => IN_COUNTIES.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {

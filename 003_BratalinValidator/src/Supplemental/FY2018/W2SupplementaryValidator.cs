@@ -39,6 +39,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
                     hasCheckedCompanyData = true;
                 }
 
+                ValidateLocalForIndiana(w2, ref ret);
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
@@ -337,8 +338,8 @@ namespace Bratalin.Validator.Supplemental.FY2018
             if (w2.States.Count() == 0)
                 return;
 
-            // Calls Equals on each State, so a state box with a null State throws.
-            if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+            // A state box with a null State is not IN.
+            if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!locals.Any(x => items.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                     ValidationHelper.AddError(ref ret, "SSN=" + w2.Ssn, "Incorrect or missing locality for state with SSN " + w2.Ssn, "If E1State* = IN, E1Local* must have one of the IN County names (seelist)", w2.Ssn, w2.EmpIndex, false);

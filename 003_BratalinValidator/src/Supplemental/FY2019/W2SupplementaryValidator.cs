@@ -38,6 +38,7 @@ namespace Bratalin.Validator.Supplemental.FY2019
                     companyValidated = true;
                 }
 
+                ValidateLocalForIndiana(w2, ref ret);
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
@@ -344,7 +345,8 @@ namespace Bratalin.Validator.Supplemental.FY2019
             List<LocalBox> localBoxes = w2.Locals;
             if (w2.States.Count == 0) return;
             string IN = "IN";
-            if (w2.States.Any(x => x.State.Equals(IN, StringComparison.CurrentCultureIgnoreCase)))
+            // A state box with a null State is not IN.
+            if (w2.States.Any(x => string.Equals(x.State, IN, StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!localBoxes.Any(x => countyNames.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {
