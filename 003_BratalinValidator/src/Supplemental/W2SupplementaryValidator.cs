@@ -223,11 +223,10 @@ namespace Bratalin.Validator.Supplemental
                             un = un + " " + w2.Values["ENameL"];
 
                         string ssnAs = "";
-                        // The mask shows only the last four characters of the SSN, so this needs
-                        // an SSN at least four characters long.
+                        // The mask shows only the last four characters of the SSN, or a shorter
+                        // SSN whole.
                         if (!string.IsNullOrEmpty(w2.Values["SSN"]))
-                            ssnAs =  ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] 
-                                + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1] ;
+                            ssnAs =  ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4)) ;
 
                         ValidationHelper.AddError(ref ret, String.Empty, "Employee " + un + ssnAs + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
                     }
@@ -312,10 +311,9 @@ namespace Bratalin.Validator.Supplemental
         {
 
                          string un = w2.Values["ENameF"] + " " + w2.Values["ENameL"];
-                        // The mask uses the last four SSN characters, which the grouping step
-                        // guarantees are non-empty.
-                        string ssnAs =  ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] 
-                                + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1] ;
+                        // The mask uses the last four SSN characters (a shorter SSN whole), which
+                        // the grouping step guarantees are non-empty.
+                        string ssnAs =  ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4)) ;
 
 
 

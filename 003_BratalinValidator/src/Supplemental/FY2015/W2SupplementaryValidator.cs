@@ -215,8 +215,8 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     if (!String.IsNullOrEmpty(w2.Values["SSN"]))
                     {
                         // Only the last four SSN characters go into the message. An SSN shorter
-                        // than four characters throws IndexOutOfRangeException here.
-                        indivdualSsns += ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+                        // than four characters goes in whole.
+                        indivdualSsns += ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
                     }
 
                     ValidationHelper.AddError(ref ret, String.Empty, "Employee " + indivdualName + indivdualSsns + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
@@ -305,9 +305,9 @@ namespace Bratalin.Validator.Supplemental.FY2015
 
         private void ValidateEmployeeConditionalRules(W2 w2, ref ExecutionResult ret)
         {
-            // Assumes SSN holds at least four characters. Coalescing only puts rows with a
-            // non-empty SSN into a W2.
-            var indivdualName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+            // Shows the last four SSN characters, or a shorter SSN whole. Coalescing only puts
+            // rows with a non-empty SSN into a W2.
+            var indivdualName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
 
             // A state or zip is required only for US addresses. Having ECountry set waives both.
             if (ValidationHelper.Empty(w2.Values, "EState") && ValidationHelper.Empty(w2.Values, "ECountry"))

@@ -234,11 +234,11 @@ namespace Bratalin.Validator.Supplemental.FY2016
                 }
 
                 string fourDigits = "";
-                // Assumes at least four characters once the SSN is non-empty; a shorter value
-                // throws.
+                // Shows the last four characters of a non-empty SSN; a shorter value is shown
+                // whole.
                 if (!String.IsNullOrEmpty(w2.Values["SSN"]))
                 {
-                    fourDigits = ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] +  w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+                    fourDigits = ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
                 }
                 ValidationHelper.AddError(ref local,
                                           string.Empty,
@@ -336,8 +336,8 @@ namespace Bratalin.Validator.Supplemental.FY2016
 
         private void ValidateEmployeeConditionalRules(W2 w2, ref ExecutionResult ret)
         {
-            // Built before any check, so a blank or short SSN throws here.
-            string fullName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+            // Built before any check; an SSN shorter than four characters is shown whole.
+            string fullName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
 
             // State and zip are only required for domestic addresses, i.e. when ECountry is blank.
             if (ValidationHelper.Empty(w2.Values, "EState") && ValidationHelper.Empty(w2.Values, "ECountry"))

@@ -198,8 +198,8 @@ namespace Bratalin.Validator.Supplemental.FY2017
                     if (!string.IsNullOrEmpty(w2.Values["SSN"]))
                     {
                         // Builds a masked suffix from the last four characters of the SSN. An SSN
-                        // shorter than four characters would throw.
-                        lastFourSsn = ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+                        // shorter than four characters is shown whole.
+                        lastFourSsn = ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
                     }
                     ValidationHelper.AddError(ref eee, string.Empty, $"Employee {empName}{lastFourSsn} has {badness} {properField}", $"{field} Required field", w2.Ssn, w2.EmpIndex);
                 }
@@ -272,8 +272,8 @@ namespace Bratalin.Validator.Supplemental.FY2017
 
         private void ValidateEmployeeConditionalRules(W2 w2, ref ExecutionResult ret)
         {
-            // Unlike the required-field check, this assumes SSN has at least four characters.
-            string empName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] + w2.Values["SSN"][w2.Values["SSN"].Length - 3] + w2.Values["SSN"][w2.Values["SSN"].Length - 2] + w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+            // As in the required-field check, an SSN shorter than four characters is shown whole.
+            string empName = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
             if (ValidationHelper.Empty(w2.Values, "EState") && ValidationHelper.Empty(w2.Values, "ECountry"))
                 ValidationHelper.AddError(ref ret, string.Empty, $"Employee {empName} address has invalid State.", "EState unless ECountry has a value", w2.Ssn, w2.EmpIndex);
             if (ValidationHelper.Empty(w2.Values, "EZip*[xxxxx00000]") && ValidationHelper.Empty(w2.Values, "ECountry"))

@@ -195,10 +195,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
                     name += " " + w2.Values["ENameL"];
                 var ssn = "";
                 if (!string.IsNullOrEmpty(w2.Values["SSN"]))
-                    ssn = ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] +
-                                          w2.Values["SSN"][w2.Values["SSN"].Length - 3] +
-                                          w2.Values["SSN"][w2.Values["SSN"].Length - 2] +
-                                          w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+                    ssn = ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
                 ValidationHelper.AddError(ref _exe, string.Empty, "Employee " + name + ssn + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
             };
 
@@ -276,15 +273,12 @@ namespace Bratalin.Validator.Supplemental.FY2018
         }
 
         /// <summary>
-        /// This indexes the last four SSN characters. Every W2 reaching it has a non-empty SSN, but
-        /// one shorter than four characters would throw.
+        /// This shows the last four SSN characters. Every W2 reaching it has a non-empty SSN; one
+        /// shorter than four characters is shown whole.
         /// </summary>
         private void ValidateEmployeeConditionalRules(W2 w2, ref ExecutionResult ret)
         {
-            var fullname = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"][w2.Values["SSN"].Length - 4] +
-                                                                                          w2.Values["SSN"][w2.Values["SSN"].Length - 3] +
-                                                                                          w2.Values["SSN"][w2.Values["SSN"].Length - 2] +
-                                                                                          w2.Values["SSN"][w2.Values["SSN"].Length - 1];
+            var fullname = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
 
             // Special: Either Employee's US State or Employee's Country code must contain a value
             if (ValidationHelper.Empty(w2.Values, "EState") && ValidationHelper.Empty(w2.Values, "ECountry"))
