@@ -273,5 +273,25 @@ namespace Bratalin.Tests.Supplemental
             Assert.Equal("", run.Err);
             Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
         }
+
+        /// <summary>A company row without EIN, or no company row: the blank EIN is reported and not compared.</summary>
+        [Theory]
+        [InlineData("2015", true)]
+        [InlineData("2016", true)]
+        [InlineData("2017", true)]
+        [InlineData("2018", true)]
+        [InlineData("2019", true)]
+        [InlineData("2015", false)]
+        [InlineData("2016", false)]
+        [InlineData("2017", false)]
+        [InlineData("2018", false)]
+        [InlineData("2019", false)]
+        public void W2WithoutCompanyEinReportsItBlankBefore2020(string year, bool companyRow)
+        {
+            var run = StartOnEditedW2(year, x => string.Join("\n", x.Split('\n').Where(l => !l.Contains("Name=\"EIN\"") && (companyRow || !l.Contains("Name=\"C")))));
+            Assert.Equal("", run.Err);
+            Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\n", run.Out);
+            Assert.DoesNotContain("EIN mismatch", run.Out);
+        }
     }
 }

@@ -187,6 +187,8 @@ namespace Bratalin.Validator.Supplemental.FY2015
             if (rein == null) { return; }
             // Hyphens are stripped on both sides, so "12-3456789" matches "123456789".
             string realEin = rein.Replace("-", "");
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN")) { return; }
             //Validate w2 ein
             string w2Ein = w2.CompanyValues["EIN"].Replace("-", "");
             if (w2Ein == realEin)
@@ -459,7 +461,8 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     if (w2 == null)
                     {
                         w2 = new W2();
-                        w2.CompanyValues = comp;
+                        // Without a company row the W2 keeps its own empty company values.
+                        if (comp != null) w2.CompanyValues = comp;
                         w2.Ssn = ssn;
                         w2.EmpIndex = row.Id;
                         shouldAdd = true;

@@ -206,6 +206,8 @@ namespace Bratalin.Validator.Supplemental.FY2016
             // With no EIN on the transport the comparison is skipped rather than failing.
             if (rein == null) return;
             string realEin = rein.Replace("-", "");
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN")) return;
             // Dashes are removed on both sides so "12-3456789" and "123456789" match.
             string w2Ein = w2.CompanyValues["EIN"].Replace("-", "");
 
@@ -505,7 +507,8 @@ namespace Bratalin.Validator.Supplemental.FY2016
                 if (w2 == null)
                 {
                     w2 = new W2();
-                    w2.CompanyValues = companyInfo;
+                    // Without a company row the W2 keeps its own empty company values.
+                    if (companyInfo != null) w2.CompanyValues = companyInfo;
                     w2.Ssn = ssn;
                     w2.EmpIndex = row.Id;
                     createEntry = true;

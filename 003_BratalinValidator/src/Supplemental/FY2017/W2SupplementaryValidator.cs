@@ -176,6 +176,9 @@ namespace Bratalin.Validator.Supplemental.FY2017
             if (rein == null)
                 return;
             var realEin = rein.Replace("-", "");
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN"))
+                return;
             // Dashes are removed on both sides, so "12-3456789" matches "123456789".
             var checkEin = w2.CompanyValues["EIN"].Replace("-", "");
             if (checkEin != realEin)
@@ -418,7 +421,9 @@ namespace Bratalin.Validator.Supplemental.FY2017
                 if (w2 == null)
                 {
                     w2 = new W2();
-                    w2.CompanyValues = companyValues;
+                    // Without a company row the W2 keeps its own empty company values.
+                    if (companyValues != null)
+                        w2.CompanyValues = companyValues;
                     w2.Ssn = ssn;
                     w2.EmpIndex = r.Id;
                     isNew = true;

@@ -173,8 +173,9 @@ namespace Bratalin.Validator.Supplemental.FY2018
             if (rein == null)
                 return;
             var einNoDash = rein.Replace("-", "");
-            // Reads "EIN" without any emptiness check. A missing key or a null value in
-            // CompanyValues throws here.
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN"))
+                return;
             var w2EinNoDash = w2.CompanyValues["EIN"].Replace("-", "");
             if (w2EinNoDash == einNoDash)
                 return;
@@ -427,7 +428,9 @@ namespace Bratalin.Validator.Supplemental.FY2018
                 if (w2 == null)
                 {
                     w2 = new W2();
-                    w2.CompanyValues = companyValues;
+                    // Without a company row the W2 keeps its own empty company values.
+                    if (companyValues != null)
+                        w2.CompanyValues = companyValues;
                     w2.Ssn = ssn;
                     w2.EmpIndex = subject.Id;
                     newW2 = true;

@@ -189,6 +189,8 @@ namespace Bratalin.Validator.Supplemental.FY2019
             if (rein == null) return;
             // Dashes are removed on both sides, so "12-3456789" and "123456789" match.
             string rEINtrim = rein.Replace("-", "");
+            // Without an EIN column the blank EIN is already reported, so there is nothing to compare.
+            if (!w2.CompanyValues.ContainsKey("EIN")) return;
             string w2EINtrim = w2.CompanyValues["EIN"].Replace("-", "");
             if (w2EINtrim == rEINtrim) return;
 
@@ -423,7 +425,8 @@ namespace Bratalin.Validator.Supplemental.FY2019
                 if (w2 == null)
                 {
                     w2 = new W2();
-                    w2.CompanyValues = CompanyValues;
+                    // Without a company row the W2 keeps its own empty company values.
+                    if (CompanyValues != null) w2.CompanyValues = CompanyValues;
                     w2.Ssn = ssn;
                     w2.EmpIndex = row.Id;
                     newW2 = true;
