@@ -293,5 +293,25 @@ namespace Bratalin.Tests.Supplemental
             Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\n", run.Out);
             Assert.DoesNotContain("EIN mismatch", run.Out);
         }
+
+        /// <summary>Amounts as the W-3 totals read them: "$1,000.00" (US culture) and a state withholding of spaces.</summary>
+        [Theory]
+        [InlineData("2015")]
+        [InlineData("2016")]
+        [InlineData("2017")]
+        [InlineData("2018")]
+        [InlineData("2019")]
+        public void W2CurrencyAmountsAreComparedPerEmployeeBefore2020(string year)
+        {
+            var run = StartOnEditedW2(year, x =>
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                return x.Replace("Value=\"1000.00\"", "Value=\"$1,000.00\"").Replace("<RptField Name=\"12a1\"",
+                    "<RptField Name=\"E2State\" ItemNum=\"1\" Value=\"WI\"/><RptField Name=\"E2StateWages\" ItemNum=\"1\" Value=\"5.00\"/><RptField Name=\"E2StateWithheld\" ItemNum=\"1\" Value=\" \"/><RptField Name=\"12a1\"");
+            });
+            Assert.Equal("", run.Err);
+            Assert.Contains("Error[row 1] Employee Jane Doe: federal withheld is greater than federal wages\n", run.Out);
+            Assert.EndsWith("Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1005.00 != 999.00)\n", run.Out);
+        }
     }
 }

@@ -266,10 +266,10 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     cwage = default(decimal);
                     cwh = default(decimal);
 
-                    // decimal.Parse uses the current culture without currency styles, so a value
-                    // like "$1,000" throws, unlike the cross-form totals.
-                    cwage = decimal.Parse(w2.Values[kvp.Key]);
-                    cwh = decimal.Parse(w2.Values[kvp.Value]);
+                    // decimal.Parse uses the current culture with currency styles, as the cross-form
+                    // totals do, so a value like "$1,000" reads as 1000.
+                    cwage = decimal.Parse(w2.Values[kvp.Key], NumberStyles.Currency);
+                    cwh = decimal.Parse(w2.Values[kvp.Value], NumberStyles.Currency);
                     // When both wage and withholding are zero, the box is treated as unused and
                     // skipped.
                     if (cwage == 0 && cwh == 0)
@@ -288,10 +288,10 @@ namespace Bratalin.Validator.Supplemental.FY2015
                 cwage = default(decimal);
                 cwh = default(decimal);
 
-                if (!String.IsNullOrEmpty(state.StateWages) && !String.IsNullOrEmpty(state.StateWithheld))
+                if (!String.IsNullOrWhiteSpace(state.StateWages) && !String.IsNullOrWhiteSpace(state.StateWithheld))
                 {
-                    cwage = decimal.Parse(state.StateWages);
-                    cwh = decimal.Parse(state.StateWithheld);
+                    cwage = decimal.Parse(state.StateWages, NumberStyles.Currency);
+                    cwh = decimal.Parse(state.StateWithheld, NumberStyles.Currency);
                     if (cwage == 0 && cwh == 0)
                         continue;
 

@@ -289,10 +289,9 @@ namespace Bratalin.Validator.Supplemental.FY2016
                     a = default(decimal);
                     b = default(decimal);
 
-                    // Invariant-free parse: currency symbols or thousands separators in these
-                    // fields throw here, unlike _getNum.
-                    a = decimal.Parse(w2.Values[pair.Key]);
-                    b = decimal.Parse(w2.Values[pair.Value]);
+                    // Currency style, as in _getNum, so "$1,200.50" reads as 1200.50.
+                    a = decimal.Parse(w2.Values[pair.Key], System.Globalization.NumberStyles.Currency);
+                    b = decimal.Parse(w2.Values[pair.Value], System.Globalization.NumberStyles.Currency);
 
                     // Both zero is allowed so employees with no wages of that type are not
                     // flagged.
@@ -317,10 +316,10 @@ namespace Bratalin.Validator.Supplemental.FY2016
 
                 // A state box missing either amount is skipped here; missing wages are reported by
                 // the conditional rules.
-                if (string.IsNullOrEmpty(sb.StateWages) || string.IsNullOrEmpty(sb.StateWithheld)) continue;
+                if (string.IsNullOrWhiteSpace(sb.StateWages) || string.IsNullOrWhiteSpace(sb.StateWithheld)) continue;
 
-                a = decimal.Parse(sb.StateWages);
-                b = decimal.Parse(sb.StateWithheld);
+                a = decimal.Parse(sb.StateWages, System.Globalization.NumberStyles.Currency);
+                b = decimal.Parse(sb.StateWithheld, System.Globalization.NumberStyles.Currency);
 
                 if (a == decimal.Zero && b == decimal.Zero) continue;
 

@@ -241,10 +241,9 @@ namespace Bratalin.Validator.Supplemental.FY2017
                 {
                     wage = 0;
                     withheld = 0;
-                    // Uses plain decimal.Parse, unlike the cross-form sums, so a value containing
-                    // "$" or "," throws here.
-                    wage = decimal.Parse(w2.Values[eq.Key]);
-                    withheld = decimal.Parse(w2.Values[eq.Value]);
+                    // Currency style, as in the cross-form sums, so "$1,234.50" reads as 1234.50.
+                    wage = decimal.Parse(w2.Values[eq.Key], System.Globalization.NumberStyles.Currency);
+                    withheld = decimal.Parse(w2.Values[eq.Value], System.Globalization.NumberStyles.Currency);
                     if (wage == 0 && withheld == 0)
                     {
                         continue;
@@ -259,10 +258,10 @@ namespace Bratalin.Validator.Supplemental.FY2017
             {
                 wage = 0;
                 withheld = 0;
-                if (!string.IsNullOrEmpty(state.StateWages) && !string.IsNullOrEmpty(state.StateWithheld))
+                if (!string.IsNullOrWhiteSpace(state.StateWages) && !string.IsNullOrWhiteSpace(state.StateWithheld))
                 {
-                    wage = decimal.Parse(state.StateWages);
-                    withheld = decimal.Parse(state.StateWithheld);
+                    wage = decimal.Parse(state.StateWages, System.Globalization.NumberStyles.Currency);
+                    withheld = decimal.Parse(state.StateWithheld, System.Globalization.NumberStyles.Currency);
                     if (wage == 0 && withheld == 0)
                         continue;
                     if (wage <= withheld)

@@ -240,10 +240,10 @@ namespace Bratalin.Validator.Supplemental.FY2018
                 wages = 0.00m;
                 withholding = 0.00m;
 
-                // decimal.Parse uses the current culture and no currency style, so a value with
-                // "$" throws here.
-                wages = decimal.Parse(w2.Values[x.Key]);
-                withholding = decimal.Parse(w2.Values[x.Value]);
+                // decimal.Parse uses the current culture and the currency style of the cross-form
+                // totals, so "$1,200.50" reads as 1200.50.
+                wages = decimal.Parse(w2.Values[x.Key], NumberStyles.Currency);
+                withholding = decimal.Parse(w2.Values[x.Value], NumberStyles.Currency);
 
                 if (wages == 0.00m && withholding == 0.00m)
                     continue;
@@ -257,11 +257,11 @@ namespace Bratalin.Validator.Supplemental.FY2018
                 wages = 0.00m;
                 withholding = 0.00m;
 
-                if (string.IsNullOrEmpty(s.StateWages) || string.IsNullOrEmpty(s.StateWithheld))
+                if (string.IsNullOrWhiteSpace(s.StateWages) || string.IsNullOrWhiteSpace(s.StateWithheld))
                     continue;
 
-                wages = decimal.Parse(s.StateWages);
-                withholding = decimal.Parse(s.StateWithheld);
+                wages = decimal.Parse(s.StateWages, NumberStyles.Currency);
+                withholding = decimal.Parse(s.StateWithheld, NumberStyles.Currency);
 
                 if (wages == 0.00m && withholding == 0.00m)
                     continue;

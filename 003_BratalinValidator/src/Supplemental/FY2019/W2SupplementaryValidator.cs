@@ -244,10 +244,9 @@ namespace Bratalin.Validator.Supplemental.FY2019
                 {
                     wages = 0;
                     held = 0;
-                    // Plain decimal.Parse is used here, so a value with a currency symbol throws,
-                    // unlike in the cross-form totals.
-                    wages = decimal.Parse(w2.Values[item.Key]);
-                    held = decimal.Parse(w2.Values[item.Value]);
+                    // Currency style, as in the cross-form totals, so "$1,234.50" reads as 1234.50.
+                    wages = decimal.Parse(w2.Values[item.Key], System.Globalization.NumberStyles.Currency);
+                    held = decimal.Parse(w2.Values[item.Value], System.Globalization.NumberStyles.Currency);
                     if (wages == 0 && held == 0) continue;
                     if (wages < held)
                     {
@@ -260,10 +259,10 @@ namespace Bratalin.Validator.Supplemental.FY2019
             {
                 wages = 0;
                 held = 0;
-                if (!string.IsNullOrEmpty(state.StateWages) && !string.IsNullOrEmpty(state.StateWithheld))
+                if (!string.IsNullOrWhiteSpace(state.StateWages) && !string.IsNullOrWhiteSpace(state.StateWithheld))
                 {
-                    wages = decimal.Parse(state.StateWages);
-                    held = decimal.Parse(state.StateWithheld);
+                    wages = decimal.Parse(state.StateWages, System.Globalization.NumberStyles.Currency);
+                    held = decimal.Parse(state.StateWithheld, System.Globalization.NumberStyles.Currency);
                     if (wages == 0 && held == 0) continue;
                     // For states the rule is stricter than for federal: withheld equal to wages is
                     // also reported.
