@@ -60,6 +60,7 @@ namespace Bratalin.Validator.Supplemental.FY2020
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
+                ValidateLocalForIndiana(w2, ref ret);
             }
 
             //Check totals between all forms and the W-3's.
@@ -404,8 +405,8 @@ namespace Bratalin.Validator.Supplemental.FY2020
             List<LocalBox> locals = w2.Locals;
 
             if (w2.States.Count == 0) return;
-            // A box with a null State throws here.
-            if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+            // A box with a null State is not IN.
+            if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
             {
                 if (!locals.Any(x => taxdistricts.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {

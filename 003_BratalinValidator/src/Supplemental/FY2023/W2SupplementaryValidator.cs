@@ -47,6 +47,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
                 ValidateEmployeeDataRequiredFieldsNotEmpty(w2, ref ret);
                 ValidateEmployeeConditionalRules(w2, ref ret);
+                ValidateLocalForIndiana(w2, ref ret);
             }
 
             // Cross-form totals run after all per-employee checks, over the whole grouped list.
@@ -353,7 +354,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
             if (w2.States.Count == 0)
                 return;
 
-            if(w2.States.Any(x=>x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase))){
+            if(w2.States.Any(x=>string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase))){
                 if (!locals.Any(x => ALLOWED_INDIANA_COUNTIES.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
                 {
                     ValidationHelper.AddError(ref ret, "SSN=" + w2.Ssn, "Incorrect or missing locality for state with SSN " + w2.Ssn, "If E1State* = IN, E1Local* must have one of the IN County names (seelist)", w2.Ssn, w2.EmpIndex, false);

@@ -50,6 +50,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 
 				//Conditional tests
 				ValidateEmployeeConditionalRules(w2, ref ret);
+				ValidateLocalForIndiana(w2, ref ret);
 			}
 
 			// Runs once after the loop, because the totals must include every employee before they
@@ -349,7 +350,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			if (w2.States.Count == 0)
 				return;
 
-			if (w2.States.Any(x => x.State.Equals("IN", StringComparison.CurrentCultureIgnoreCase)))
+			if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
 			{
 				var val = INkeys;
 
