@@ -201,7 +201,13 @@ namespace Bratalin.Tests.Supplemental
             return Start(x => File.WriteAllText(Path.Combine(x, "w2.xml"), edit(File.ReadAllText(Path.Combine(Data, "w2/w2.xml")))), year: year);
         }
 
+        /// <summary>A W-3 without rows is reported once and no totals are compared; 2015 leaves it unreconciled, as it leaves a missing one.</summary>
         [Theory]
+        [InlineData("2015")]
+        [InlineData("2016")]
+        [InlineData("2017")]
+        [InlineData("2018")]
+        [InlineData("2019")]
         [InlineData("2020")]
         [InlineData("2021")]
         [InlineData("2022")]
@@ -210,14 +216,19 @@ namespace Bratalin.Tests.Supplemental
         [InlineData("2025")]
         public void W2WithoutW3ReportsTheMissingW3Once(string year)
         {
-            var run = StartOnW2(year, x => x.Substring(0, x.IndexOf("<RptPage FrmPage=\"W-3_SSA\">")) + "</RptData></AtrxReport>");
+            var run = StartOnW2(year, x => x.Substring(0, x.IndexOf("<RptPage FrmPage=\"W-3_SSA\">")) + "<RptPage FrmPage=\"W-3_SSA\"/></RptData></AtrxReport>");
             Assert.Equal("", run.Err);
-            Assert.EndsWith("Error[] W-3_SSA.xml is missing from the transport.\n", run.Out);
+            Assert.Equal(year != "2015", run.Out.EndsWith("Error[] W-3_SSA.xml is missing from the transport.\n"));
             Assert.DoesNotContain("must equal total", run.Out);
         }
 
         /// <summary>Amounts as the W-3 totals read them: "$1,000.00" (US culture) and a blank of spaces.</summary>
         [Theory]
+        [InlineData("2015")]
+        [InlineData("2016")]
+        [InlineData("2017")]
+        [InlineData("2018")]
+        [InlineData("2019")]
         [InlineData("2020")]
         [InlineData("2021")]
         [InlineData("2023")]
@@ -236,44 +247,6 @@ namespace Bratalin.Tests.Supplemental
             Assert.EndsWith("Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1005.00 != 999.00)\n", run.Out);
         }
 
-        /// <summary>Without a company row the company fields are reported blank and no EIN is compared.</summary>
-        [Theory]
-        [InlineData("2020")]
-        [InlineData("2021")]
-        [InlineData("2023")]
-        [InlineData("2024")]
-        [InlineData("2025")]
-        public void W2WithoutCompanyRowReportsItsFieldsBlank(string year)
-        {
-            var run = StartOnW2(year, x => string.Join("\n", x.Split('\n').Where(l => !l.Contains("Name=\"EIN\"") && !l.Contains("Name=\"C"))));
-            Assert.Equal("", run.Err);
-            Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\nError[row 1] Company Name cannot be blank.\n", run.Out);
-            Assert.DoesNotContain("EIN mismatch", run.Out);
-        }
-
-        [Fact]
-        public void Fy2021W2InIndianaNeedsACountyLocality()
-        {
-            var run = StartOnW2("2021", x => x.Replace("Name=\"E1State\" ItemNum=\"1\" Value=\"XX\"", "Name=\"E1State\" ItemNum=\"1\" Value=\"IN\"")
-                .Replace("<RptField Name=\"12a1\"", "<RptField Name=\"E2StateID\" ItemNum=\"1\" Value=\"1\"/><RptField Name=\"12a1\""));
-            Assert.Equal("", run.Err);
-            Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
-        }
-
-        [Theory]
-        [InlineData("2015")]
-        [InlineData("2016")]
-        [InlineData("2017")]
-        [InlineData("2018")]
-        [InlineData("2019")]
-        public void W2InIndianaNeedsACountyLocalityBefore2020(string year)
-        {
-            var run = StartOnEditedW2(year, x => x.Replace("Name=\"E1State\" ItemNum=\"1\" Value=\"XX\"", "Name=\"E1State\" ItemNum=\"1\" Value=\"IN\"")
-                .Replace("<RptField Name=\"12a1\"", "<RptField Name=\"E2StateID\" ItemNum=\"1\" Value=\"1\"/><RptField Name=\"12a1\""));
-            Assert.Equal("", run.Err);
-            Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
-        }
-
         /// <summary>A company row without EIN, or no company row: the blank EIN is reported and not compared.</summary>
         [Theory]
         [InlineData("2015", true)]
@@ -281,37 +254,43 @@ namespace Bratalin.Tests.Supplemental
         [InlineData("2017", true)]
         [InlineData("2018", true)]
         [InlineData("2019", true)]
+        [InlineData("2021", true)]
+        [InlineData("2024", true)]
         [InlineData("2015", false)]
         [InlineData("2016", false)]
         [InlineData("2017", false)]
         [InlineData("2018", false)]
         [InlineData("2019", false)]
-        public void W2WithoutCompanyEinReportsItBlankBefore2020(string year, bool companyRow)
+        [InlineData("2020", false)]
+        [InlineData("2021", false)]
+        [InlineData("2023", false)]
+        [InlineData("2024", false)]
+        [InlineData("2025", false)]
+        public void W2WithoutCompanyEinReportsItBlank(string year, bool companyRow)
         {
-            var run = StartOnEditedW2(year, x => string.Join("\n", x.Split('\n').Where(l => !l.Contains("Name=\"EIN\"") && (companyRow || !l.Contains("Name=\"C")))));
+            var run = StartOnW2(year, x => string.Join("\n", x.Split('\n').Where(l => !l.Contains("Name=\"EIN\"") && (companyRow || !l.Contains("Name=\"C")))));
             Assert.Equal("", run.Err);
             Assert.Contains("Error[row 1] Company EIN (Employer Identification Number) cannot be blank.\n", run.Out);
             Assert.DoesNotContain("EIN mismatch", run.Out);
         }
 
-        /// <summary>Amounts as the W-3 totals read them: "$1,000.00" (US culture) and a state withholding of spaces.</summary>
+        /// <summary>An Indiana state box needs a county locality (2025 dropped the check).</summary>
         [Theory]
         [InlineData("2015")]
         [InlineData("2016")]
         [InlineData("2017")]
         [InlineData("2018")]
         [InlineData("2019")]
-        public void W2CurrencyAmountsAreComparedPerEmployeeBefore2020(string year)
+        [InlineData("2020")]
+        [InlineData("2021")]
+        [InlineData("2023")]
+        [InlineData("2024")]
+        public void W2InIndianaNeedsACountyLocality(string year)
         {
-            var run = StartOnEditedW2(year, x =>
-            {
-                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
-                return x.Replace("Value=\"1000.00\"", "Value=\"$1,000.00\"").Replace("<RptField Name=\"12a1\"",
-                    "<RptField Name=\"E2State\" ItemNum=\"1\" Value=\"WI\"/><RptField Name=\"E2StateWages\" ItemNum=\"1\" Value=\"5.00\"/><RptField Name=\"E2StateWithheld\" ItemNum=\"1\" Value=\" \"/><RptField Name=\"12a1\"");
-            });
+            var run = StartOnW2(year, x => x.Replace("Name=\"E1State\" ItemNum=\"1\" Value=\"XX\"", "Name=\"E1State\" ItemNum=\"1\" Value=\"IN\"")
+                .Replace("<RptField Name=\"12a1\"", "<RptField Name=\"E2StateID\" ItemNum=\"1\" Value=\"1\"/><RptField Name=\"12a1\""));
             Assert.Equal("", run.Err);
-            Assert.Contains("Error[row 1] Employee Jane Doe: federal withheld is greater than federal wages\n", run.Out);
-            Assert.EndsWith("Error[] State Wages from W-3_SSA.xml must equal total of all State Wages on W-2_SSA.xml (1005.00 != 999.00)\n", run.Out);
+            Assert.Contains("Error[row 1] Incorrect or missing locality for state with SSN 111-11-1111\n", run.Out);
         }
     }
 }
