@@ -401,6 +401,11 @@ namespace Bratalin.Validator.Execution
                 {
                     break;
                 }
+                // An end script inside the body (in an if or an inner loop) ends this loop too.
+                if (scope.Plan.Ended)
+                {
+                    return false;
+                }
                 if (exec is BreakAction)
                 {
                     return false;
@@ -410,11 +415,12 @@ namespace Bratalin.Validator.Execution
                     break;
                 }
                 // End stops the loop and also empties the whole plan so nothing after the loop
-                // runs.
+                // runs; the plan is marked ended so the blocks around the loop stop as well.
                 if(exec is EndAction)
                 {
                     stack.Clear();
                     scope.Plan.ExecutionStack.Clear();
+                    scope.Plan.Ended = true;
                     return false;
                 }
             }
@@ -443,12 +449,13 @@ namespace Bratalin.Validator.Execution
             while (stack.Count > 0)
             {
                 var exec = stack.Pop();
-                // End clears the plan but still falls through and executes itself, which is a
-                // no-op.
+                // End clears the plan and marks it ended, so the blocks around this one stop too,
+                // but still falls through and executes itself, which is a no-op.
                 if (exec is EndAction)
                 {
                     stack.Clear();
                     scope.Plan.ExecutionStack.Clear();
+                    scope.Plan.Ended = true;
                 }
                 // Raised as exceptions so they reach the enclosing LoopAction's handler through
                 // any depth of nesting.
@@ -462,6 +469,10 @@ namespace Bratalin.Validator.Execution
                 }
                 scope.Debugger.SetLocation(exec.Location);
                 exec.Execute(scope);
+                if (scope.Plan.Ended)
+                {
+                    return;
+                }
             }
         }
 

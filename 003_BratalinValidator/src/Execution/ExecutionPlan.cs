@@ -23,6 +23,11 @@ namespace Bratalin.Validator.Execution
 
 		internal Scope Scope { get; set; }
 
+		/// <summary>
+		/// Set by an end script inside an if or loop, so every block around it stops.
+		/// </summary>
+		internal bool Ended { get; set; }
+
 		internal void SetScope(Scope scope)
 		{
 			Scope = scope;

@@ -24,6 +24,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("validate $F_W3_SSA is not-empty error \"u\" \"m\"\nprint $F_W3_SSA", "Form: W-3_SSA")]
         // comments, blank lines, end script
         [InlineData("# a comment\n\n    # indented\nprint \"a\" # trailing\nend script\nprint \"b\"", "a")]
+        [InlineData("loop 1 to 3 as $i\nprint $i\nif $i is equal to 1\nend script\nend if\nprint \"after\"\nend loop\nprint \"top\"", "1")]
         public void ScriptPrints(string script, string printed)
         {
             var run = ValidatorRun.Start(script);
