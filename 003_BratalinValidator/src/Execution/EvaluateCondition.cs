@@ -118,8 +118,8 @@ throw new RuntimeException(Location, "`{0}` is invalid", this);
 		private static bool likeComparison(string regex, string str)
 		{
 			string converted = _likeToRegex(regex);
-// Multiline lets ^ and $ match at line breaks. The converted pattern has no anchors, so a match
-// anywhere in the text counts.
+// Multiline lets ^ and $ match at line breaks. The converted pattern is anchored, so the whole
+// text must match; an empty pattern has no anchors and matches anything.
 return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Multiline);
 		}
 
@@ -130,7 +130,7 @@ return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Mult
 
 		/// <summary>
 		/// Escapes the pattern, then turns unescaped * into .*? and ? into . while keeping doubled
-		/// backslashes as escapes. For example "a*b" becomes "a.*?b".
+		/// backslashes as escapes, and anchors it at both ends. For example "a*b" becomes "^a.*?b$".
 		/// </summary>
 		private static string _likeToRegex(string likePattern)
 		{
@@ -266,7 +266,7 @@ return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Mult
 				}
 			}
 
-			return temp;
+			return "^" + temp + "$";
 		}
 
 		private decimal ToDecimal(object o)

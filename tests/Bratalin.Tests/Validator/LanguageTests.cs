@@ -42,6 +42,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("\"abc\"", "equal to", "\"abc\"", "yes")]
         [InlineData("\"Abc.txt\"", "like", "\"a*.TXT\"", "yes")]
         [InlineData("\"abc\"", "not like", "\"a?d\"", "yes")]
+        [InlineData("\"xabcx\"", "like", "\"abc\"", "no")]
         [InlineData("\"abc\"", "rx equal to", "\"^A.C$\"", "yes")]
         [InlineData("\"abc\"", "not rx equal to", "\"^b\"", "yes")]
         [InlineData("\"b\"", "equal to any of", "$l", "yes")]
