@@ -25,6 +25,8 @@ namespace Bratalin.Tests.Validator
         // comments, blank lines, end script
         [InlineData("# a comment\n\n    # indented\nprint \"a\" # trailing\nend script\nprint \"b\"", "a")]
         [InlineData("loop 1 to 3 as $i\nprint $i\nif $i is equal to 1\nend script\nend if\nprint \"after\"\nend loop\nprint \"top\"", "1")]
+        // a missing value is no currency
+        [InlineData("$x = $ghost\nvalidate $x is decimal-currency error \"u\" \"m\"", "Error[:0] m - u")]
         public void ScriptPrints(string script, string printed)
         {
             var run = ValidatorRun.Start(script);

@@ -16,8 +16,8 @@ namespace Bratalin.Validator.BuiltInFunctions.TypeDefinitions
         public override IEnumerable<ValidationException> Validate(Scope scope, Variable against)
         {
             var val = against.Get(scope);
-            // A null value throws here, because ToString is called without a check.
-            if (!Regex.IsMatch(val.ToString(), @"^\d+[\.]{1}\d{2,2}$"))
+            // A null value, such as an absent field, is checked as empty text and so fails.
+            if (!Regex.IsMatch((val ?? "").ToString(), @"^\d+[\.]{1}\d{2,2}$"))
                 yield return new ValidationException(Location, "{0} is not a valid currency", val);
 
         }
