@@ -70,7 +70,7 @@ namespace Bratalin.Validator.BuiltInFunctions.Modifiers
             }
 
             if (tInfo.Code == TypeCode.String)
-                return val.As<string>().Substring(1);
+                return string.Concat(val.As<string>().Skip(1));
 
             // Any other type yields null; IsValid rejects such values first.
             return null;
