@@ -25,6 +25,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("$s = \"Hello\"\nprint ($s lower) ($s upper) ($s skip) ($s count) ($s empty)", "helloHELLOello5False")]
         [InlineData("$l = str-split \"a;;b\" \";\"\nprint (count $l) ($l skip count) ($l skip-empty count) (get-at $l 2)", "322b")]
         [InlineData("$e = \"\"\nprint ($e skip count)", "0")]
+        [InlineData("$s = \"ab\"\nprint ($s skip-empty)", "ab")]
         [InlineData("$s = \"x\"\nprint-obj $s 5 (str-combine \"a\" 1)", "$s = x\n5\na1")]
         [InlineData("print (count \"abc\") (count 12.50) (count $F_W2_SSA) (empty 0) (empty $F_NONE)", "352FalseTrue")]
         [InlineData("print (get-first-form \"W-3_SSA\") \" \" (get-first-form \"none\") \" \" (get-form-name 3)", "Form: W-3_SSA Form: none 1099-R")]

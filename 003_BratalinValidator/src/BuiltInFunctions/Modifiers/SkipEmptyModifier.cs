@@ -85,8 +85,8 @@ namespace Bratalin.Validator.BuiltInFunctions.Modifiers
                 return result;
             }
 
-            // Plain strings pass IsValid but reach this line and give null.
-            return null;
+            // Plain strings pass IsValid and reach this line; they are returned as they are.
+            return val;
         }
 
         public override bool IsValid(Scope scope, Variable v, object val)
