@@ -55,6 +55,10 @@ namespace Bratalin.Validator.BuiltInFunctions
 
             var list = Resolve(scope, args[0]);
             var num = args[1].As<int>();
+            if (num < 0)
+            {
+                throw new RuntimeException(Location, "The index can't be less than 0, not {0}.", num);
+            }
             
             var enumerator = list.GetEnumerator();
             int i = 0;
@@ -64,9 +68,11 @@ namespace Bratalin.Validator.BuiltInFunctions
                 // Advances num+1 times, which makes the index zero-based.
                 for(i = 0; i <= num; ++i)
                 {
-                    // A plain array enumerator returns false past the end instead of throwing, and
-                    // retVal then keeps the last value reached.
-                    enumerator.MoveNext();
+                    // Past the end MoveNext returns false, whatever the enumerator's Current does.
+                    if (!enumerator.MoveNext())
+                    {
+                        throw new RuntimeException(Location, "There are only {0} items in the list.", i);
+                    }
                     retVal = enumerator.Current;
                 }
                 // Characters from a string are returned as one-character strings.
@@ -78,8 +84,8 @@ namespace Bratalin.Validator.BuiltInFunctions
             }
             catch(Exception e)
             {
-                // Matches on the exception's message text, so only enumerators that throw with
-                // this exact text give the count message.
+                // An enumerator that throws with this exact text gives the count message; any other
+                // exception, the count message thrown above included, keeps its own message.
                 if(e.Message == "Enumeration already finished.")
                 {
                     throw new RuntimeException(Location, "There are only {0} items in the list.", i);

@@ -41,6 +41,7 @@ namespace Bratalin.Tests.Validator
         [InlineData("$l = load-list \"none\"", "Runtime error[test.vs:1] List none doesn't exist.")]
         [InlineData("print (get-item-value (get-at $F_W2_SSA 0) 5)", "Runtime error[test.vs:1] `5` is not a valid argument for `get-item-value`")]
         [InlineData("$l = 1\nprint (get-form-name 0)", "Runtime error[test.vs:2] Index was outside the bounds of the array.")]
+        [InlineData("$n = 0 - 1\nprint (get-at \"abc\" $n)", "Runtime error[test.vs:2] The index can't be less than 0, not -1.")]
         [InlineData("fail", "Validation error[test.vs:1] Validation Error")]
         public void ErrorStopsWithLocation(string script, string error)
         {
