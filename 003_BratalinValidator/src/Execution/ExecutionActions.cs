@@ -89,14 +89,14 @@ namespace Bratalin.Validator.Execution
         {
             scope.PushScope();
             // Copying a Stack reverses its order, and the constructor copy already reversed the
-            // source, so this second copy restores the first action to the top. Each run therefore
-            // flips the stored order again.
-            ExecutionStack = new Stack<ExecutionAction>(ExecutionStack);
+            // source, so this second copy restores the first action to the top. The stored stack
+            // is left whole for the next run.
+            var stack = new Stack<ExecutionAction>(ExecutionStack);
 
             // Runs inside its own pushed scope, so variables set here disappear after PopScope.
-            while (ExecutionStack.Count > 0)
+            while (stack.Count > 0)
             {
-                var exec = ExecutionStack.Pop();
+                var exec = stack.Pop();
                 scope.Debugger.SetLocation(exec.Location);
                 exec.Execute(scope);
             }

@@ -68,5 +68,21 @@ namespace Bratalin.Tests.Validator
                 Assert.Equal("1\n1\n2\n", output.ToString().Replace("\r\n", "\n"));
             }
         }
+
+        [Fact]
+        public void BlockActionRunsItsActionsEachTime()
+        {
+            using (var run = new ValidatorRun(""))
+            {
+                var output = new StringWriter();
+                var plan = run.Compile(new Debugger(), output);
+                var at = new ScriptLocation("test.vs", 1);
+                new Variable("x").Set(plan.Scope, "a");
+                var block = new BlockAction(at, new ExecutionAction[] { new PrintVariableAction(at, new Variable("x")) });
+                block.Execute(plan.Scope);
+                block.Execute(plan.Scope);
+                Assert.Equal("$x = a\n$x = a\n", output.ToString().Replace("\r\n", "\n"));
+            }
+        }
     }
 }
