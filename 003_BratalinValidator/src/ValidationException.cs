@@ -51,7 +51,7 @@ namespace Bratalin.Validator
 
         private static string _formatMessage(ScriptLocation line, string helpUrl, string format, params object[] args)
         {
-            var msg = string.Format("Validation Error[{0}] {1}", line, string.Format(format, args));
+            var msg = string.Format("Validation Error[{0}] {1}", line, args.Length == 0 ? format : string.Format(format, args));
             if (!string.IsNullOrEmpty((helpUrl ?? "").Trim()))
             {
                 msg += " - " + helpUrl;
