@@ -30,18 +30,17 @@ namespace Bratalin.Validator.BuiltInFunctions
 
         public override object Execute(Scope scope, object[] args, object[] rawArgs)
         {
-            // Accepts decimal or int, but the cast on the next line unboxes to decimal, so an int
-            // argument throws an invalid cast.
+            // Accepts decimal or int; both are converted to decimal below.
             if (args[0] == null || (args[0].Not<decimal>() && args[0].Not<int>()))
                 throw new RuntimeException(Location, "Argument {0} is not valid here", args[0]);
             // Scripts count forms from 1; argument 1 becomes index 0. Decimal to int truncates, so
             // 2.9 picks the second form.
-            var formIndex = (int)((decimal)args[0]) - 1;
+            var formIndex = (int)Convert.ToDecimal(args[0]) - 1;
             // The message shows the zero-based index, so an argument of 0 is reported as form -1.
             if (formIndex < 0) throw new RuntimeException(Location, "Can't get form `{0}`, number must be greater than or equal to 0", formIndex);
             // Range check keeps the array access below from throwing an index error.
             if (formIndex >= scope.Transport.Forms.Length) throw new RuntimeException(Location, "Can't get form `{0}`, there are only {1} forms.", formIndex, scope.Transport.Forms.Length);
-            return scope.Transport.Forms[(int)((decimal)args[0]) - 1];
+            return scope.Transport.Forms[(int)Convert.ToDecimal(args[0]) - 1];
         }
     }
 }
