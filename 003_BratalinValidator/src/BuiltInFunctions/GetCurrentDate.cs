@@ -29,9 +29,10 @@ namespace Bratalin.Validator.BuiltInFunctions
                 throw Error("This function doesn't use any arguments");
             }
             var currentTime = DateTime.UtcNow;
-            // The daylight-saving check uses the server's local time zone, not a fixed central
-            // zone.
-            var isDST = System.TimeZone.CurrentTimeZone.IsDaylightSavingTime(currentTime);
+            // The daylight-saving check uses the central zone (its tz id on Unix, its Windows id
+            // elsewhere), not the server's local one.
+            var central = TimeZoneInfo.FindSystemTimeZoneById(Environment.OSVersion.Platform == PlatformID.Unix ? "America/Chicago" : "Central Standard Time");
+            var isDST = central.IsDaylightSavingTime(currentTime);
 
             var utcTime = currentTime.AddHours(isDST ? -5 : -6);
             // Format is day/month/year without padding; for example 5 March 2024 gives "5/3/2024".
