@@ -11,8 +11,8 @@ namespace Bratalin.Validator.Execution
 	public class ExecutionPlan
 	{
 		/// <summary>
-		/// Actions are popped last-pushed first, so the compiler must push them in reverse run
-		/// order.
+		/// The compiler pushes actions in run order; Run pops them from a reversed copy, first
+		/// pushed first.
 		/// </summary>
 		internal Stack<ExecutionAction> ExecutionStack { get; set; }
 

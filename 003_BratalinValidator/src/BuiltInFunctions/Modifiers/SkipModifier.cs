@@ -60,8 +60,8 @@ namespace Bratalin.Validator.BuiltInFunctions.Modifiers
                 var tmp = val.As<Form>();
                 var skippedForm = new Form(tmp.Name, tmp.Signature);
 
-                // Rows are skipped once while copying and once again below, so two leading rows
-                // are removed in total.
+                // The first row is skipped while copying; AddRow puts each row at its Id, so slot 0
+                // stays empty and the Skip below drops only that slot, moving the rows down one.
                 foreach (var tf in tmp.Rows.Skip(1))
                     skippedForm.AddRow(tf);
 
