@@ -386,6 +386,7 @@ namespace Bratalin
             System.Security.Cryptography.RNGCryptoServiceProvider rng =
                 new System.Security.Cryptography.RNGCryptoServiceProvider();
             rng.GetBytes(rndBytes);
+            rng.Dispose();
 
             return BitConverter.ToUInt64(rndBytes, 0) / 2048UL / (double)(1UL << 53);
         }
@@ -406,6 +407,7 @@ namespace Bratalin
                 // Convert that into an uint.
                 scale = BitConverter.ToUInt32(rndBytes, 0);
             }
+            rng.Dispose();
 
             // Add min to the scaled difference between max and min.
             return (int)(min + (max - min) * (scale / (double)uint.MaxValue));
