@@ -77,8 +77,8 @@ namespace Bratalin.Validator.Parser
 					// match the source.
 					this.LineCount++;
 					isComment = true;
-					index = 0;
 					Array.Clear(list, 0, index);
+					index = 0;
 				}
 				else if (token is LineCommentToken)
 				{
