@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bratalin.Validator.Execution;
+using Bratalin.Validator.TransportProviders;
 
 namespace Bratalin.Validator.Supplemental
 {
@@ -36,6 +37,19 @@ namespace Bratalin.Validator.Supplemental
         public static bool Empty(this IDictionary<string, string> values, string field)
         {
             return !values.TryGetValue(field, out var value) || string.IsNullOrWhiteSpace(value);
+        }
+
+        /// <summary>
+        /// The W-2 totals are compared with the first row of the first W-3_SSA form (any case); a missing
+        /// or empty one is reported once, and false tells the caller to compare nothing.
+        /// </summary>
+        public static bool VerifyW3IsPresent(ref ExecutionResult ret, Form[] forms)
+        {
+            var w3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
+            if (w3 != null && w3.Rows.Length > 0)
+                return true;
+            AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
+            return false;
         }
 
         /// <summary>

@@ -151,12 +151,7 @@ namespace Bratalin.Validator.Supplemental
                 }
             };
 
-            Form firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
-            if (firstW3 == null || firstW3.Rows.Length == 0)
-            {
-                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
-                return;
-            }
+            if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
 
             c("Federal Wages", "Federal Wages");
             c("SS Wages", "SS Wages");

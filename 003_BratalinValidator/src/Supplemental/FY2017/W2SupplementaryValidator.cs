@@ -132,12 +132,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
                     ValidationHelper.AddError(ref r, $"{tot} != {totalFromForm}", "ERRORMESSAGE", $"{compare} from W-3_SSA.xml must equal total of all {summer} on W-2_SSA.xml", "", -1, true);
                 }
             };
-            var firstW3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
-            if (firstW3 == null || firstW3.Rows.Length == 0)
-            {
-                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
-                return;
-            }
+            if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
             _addUp("Federal Wages", "Federal Wages");
             _addUp("SS Wages", "SS Wages");
             _addUp("Medi Wages", "Medi Wages");

@@ -172,12 +172,7 @@ namespace Bratalin.Validator.Supplemental.FY2020
 
             // Without a W-3 (or with one that has no rows) there is nothing to compare: that is
             // reported once and the totals are skipped.
-            Form w3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
-            if (w3 == null || w3.Rows.Length == 0)
-            {
-                ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
-                return;
-            }
+            if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
 
             _verifyTotal("Federal Wages", "Federal Wages");
             _verifyTotal("SS Wages", "SS Wages");

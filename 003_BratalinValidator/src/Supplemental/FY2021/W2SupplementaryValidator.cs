@@ -126,12 +126,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
           return;
         ValidationHelper.AddError(ref whole, total.ToString() + " != " + (object) reported, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
       });
-      Form w3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
-      if (w3 == null || w3.Rows.Length == 0)
-      {
-        ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
-        return;
-      }
+      if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
       compareTotals("Federal Wages", "Federal Wages");
       compareTotals("SS Wages", "SS Wages");
       compareTotals("Medi Wages", "Medi Wages");

@@ -397,12 +397,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
         }
       };
 
-      Form w3 = forms.FirstOrDefault(x => x.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase));
-      if (w3 == null || w3.Rows.Length == 0)
-      {
-        ValidationHelper.AddError(ref ret, "", "W-3_SSA.xml is missing from the transport.", "W-3_SSA.xml must accompany W-2_SSA.xml", "", -1, false);
-        return;
-      }
+      if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
       doValidation("Federal Wages", "Federal Wages");
       doValidation("SS Wages", "SS Wages");
       doValidation("Medi Wages", "Medi Wages");

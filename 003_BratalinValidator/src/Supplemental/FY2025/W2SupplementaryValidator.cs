@@ -165,12 +165,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 					return;
 					}
 			);
-			var firstW3=forms.FirstOrDefault(x=>x.Name.Equals("w-3_ssa",StringComparison.InvariantCultureIgnoreCase));
-			if(firstW3==null || firstW3.Rows.Length==0)
-			{
-				ValidationHelper.AddError(ref ret,"","W-3_SSA.xml is missing from the transport.","W-3_SSA.xml must accompany W-2_SSA.xml","",-1,false);
-				return;
-			}
+			if(!ValidationHelper.VerifyW3IsPresent(ref ret,forms)) return;
 			// Each call passes the name of a W-2 column, or a state/local keyword, followed by the
 			// matching W-3 column.
 			fcn("Federal Wages","Federal Wages");
