@@ -40,7 +40,7 @@ namespace Bratalin.Validator.BuiltInFunctions
             if (formIndex < 0) throw new RuntimeException(Location, "Can't get form `{0}`, number must be greater than or equal to 0", formIndex);
             // Range check keeps the array access below from throwing an index error.
             if (formIndex >= scope.Transport.Forms.Length) throw new RuntimeException(Location, "Can't get form `{0}`, there are only {1} forms.", formIndex, scope.Transport.Forms.Length);
-            return scope.Transport.Forms[(int)Convert.ToDecimal(args[0]) - 1];
+            return scope.Transport.Forms[formIndex];
         }
     }
 }
