@@ -263,7 +263,7 @@ namespace Bratalin.Forms.History.Readers
 			// match in insertion order wins.
 			for (int i=p_iLastTrans+1; i < m_oTransitions.Count; i++)
 			{
-				curTrans = m_oTransitions[i] as Transition;
+				curTrans = m_oTransitions[i];
 				if ((curTrans.FromState == p_iFromState) && (curTrans.ToSection == p_sToSection))
 					return (curTrans);
 			}
@@ -315,7 +315,7 @@ namespace Bratalin.Forms.History.Readers
 
 				// Reports at most once per line, raising the percent threshold by one each time;
 				// with length 1000, position 250 reports and the threshold moves from 1 to 2.
-				if (((int)(((double)Stream.Position / (double)m_iFileLength) * 100.0)) >= iProcStatus)
+				if (((int)(((double)Stream.Position / m_iFileLength) * 100.0)) >= iProcStatus)
 				{
 					_onStatusChange("Reading history file...", (int)Stream.Position, m_iFileLength);
 					iProcStatus = iProcStatus + 1;
