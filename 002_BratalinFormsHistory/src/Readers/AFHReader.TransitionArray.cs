@@ -93,8 +93,7 @@ namespace Bratalin.Forms.History.Readers
                         return;
                     if (value < _count)
                     {
-                        string message = string.Format("Value cannot be less than Count.");
-                        throw new ArgumentOutOfRangeException("Capacity", value, message);
+                        throw new ArgumentOutOfRangeException("Capacity", value, "Value cannot be less than Count.");
                     }
                     if (value == 0)
                     {
@@ -315,8 +314,7 @@ namespace Bratalin.Forms.History.Readers
                     throw new ArgumentOutOfRangeException("index", index, "Argument cannot be negative.");
                 if (index > _count)
                 {
-                    string message = string.Format("Argument cannot exceed Count.");
-                    throw new ArgumentOutOfRangeException("index", index, message);
+                    throw new ArgumentOutOfRangeException("index", index, "Argument cannot exceed Count.");
                 }
                 if (_count == _array.Length)
                     EnsureCapacity(_count + 1);
@@ -536,8 +534,7 @@ namespace Bratalin.Forms.History.Readers
                     throw new ArgumentOutOfRangeException("index", index, "Argument cannot be negative.");
                 if (index >= _count)
                 {
-                    string message = string.Format("Argument must be less than Count.");
-                    throw new ArgumentOutOfRangeException("index", index, message);
+                    throw new ArgumentOutOfRangeException("index", index, "Argument must be less than Count.");
                 }
             }
 
