@@ -268,11 +268,11 @@ namespace Bratalin.Forms
         /// </summary>
         public virtual object Clone()
         {
-            FormItemArray obj = new FormItemArray( m_count );
-            Array.Copy( m_array, 0, obj.m_array, 0, m_count );
-            obj.m_count = m_count;
-            obj.m_version = m_version;
-            return obj;
+            FormItemArray clone = new FormItemArray( m_count );
+            Array.Copy( m_array, 0, clone.m_array, 0, m_count );
+            clone.m_count = m_count;
+            clone.m_version = m_version;
+            return clone;
         }
 
         /// <summary>
@@ -1231,8 +1231,8 @@ namespace Bratalin.Forms
             /// </summary>
             private void CheckUnique( int index, FormItemBase value )
             {
-                int index1 = this.IndexOf( value );
-                if( index1 >= 0 && index1 != index )
+                int existingIndex = this.IndexOf( value );
+                if( existingIndex >= 0 && existingIndex != index )
                     throw new NotSupportedException(
                         "Unique collections cannot contain duplicate elements."
                     );
