@@ -104,8 +104,7 @@ namespace Bratalin.Forms.Rendering
 
             // Zero is black as a COLORREF; all lines are drawn black.
             oPen.lopnColor = 0;
-            var hPen = GDI.CreatePenIndirect(out oPen);
-            return hPen;
+            return GDI.CreatePenIndirect(out oPen);
         }
 
         #endregion
