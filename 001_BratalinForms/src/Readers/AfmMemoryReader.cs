@@ -117,12 +117,12 @@ namespace Bratalin.Forms.Readers
 
 			try
 			{
-				string sTemp = p_sFields[p_iValueField];
-				if(sTemp.Length != 6 && sTemp.Length != 8)
+				string sDate = p_sFields[p_iValueField];
+				if(sDate.Length != 6 && sDate.Length != 8)
 					return p_dDefault;
 
-				string sConverted = string.Format("{0}/{1}/{2}", sTemp.Substring(0, 2),
-					sTemp.Substring(2, 2), sTemp.Substring(4));
+				string sConverted = string.Format("{0}/{1}/{2}", sDate.Substring(0, 2),
+					sDate.Substring(2, 2), sDate.Substring(4));
 
 				return DateTime.Parse(sConverted);
 			}
@@ -323,9 +323,9 @@ namespace Bratalin.Forms.Readers
 
 			// Case and spaces are removed before matching, so "Sales Tax" matches SALESTAX and
 			// "State / SUTA" matches STATE/SUTA. Any other value leaves the type as None.
-			string sTemp = this._getImportValueString(p_sFields, 11, "").ToUpper().Replace(" ", "");
+			string sFormType = this._getImportValueString(p_sFields, 11, "").ToUpper().Replace(" ", "");
 			m_oForm.Documentation.FormType = EnumFormType.None;
-			switch(sTemp)
+			switch(sFormType)
 			{
 				case "FEDERAL":
 					m_oForm.Documentation.FormType = EnumFormType.Federal;
