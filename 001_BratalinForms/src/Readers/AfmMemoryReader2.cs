@@ -71,8 +71,8 @@ namespace Bratalin.Forms.Readers
 			{
 				while(!reader.EndOfStream)
 				{
-					string upline = reader.ReadLine();
-					string[] flds = upline.Split("\t".ToCharArray());
+					string line = reader.ReadLine();
+					string[] flds = line.Split("\t".ToCharArray());
 					_parseLine(flds);
 				}
 
@@ -278,12 +278,12 @@ namespace Bratalin.Forms.Readers
 
 			// Each PGV line with a non-empty column 16 adds another continuation PageRule.
 			// Repeated PGV lines can therefore add duplicates.
-			string prevForm = _getImportValueString(p_sFields, 16,"");
-			if (prevForm != "")
+			string continuationForm = _getImportValueString(p_sFields, 16,"");
+			if (continuationForm != "")
 			{
 				PageRule pr = new PageRule();
 				pr.IsContinuationRule = true;
-				pr.FormName = prevForm;
+				pr.FormName = continuationForm;
 				m_oForm.PageRules.Add(pr);
 			}
 		}
