@@ -121,10 +121,8 @@ namespace Bratalin.Forms.Readers
 				if(sDate.Length != 6 && sDate.Length != 8)
 					return p_dDefault;
 
-				string sConverted = string.Format("{0}/{1}/{2}", sDate.Substring(0, 2),
-					sDate.Substring(2, 2), sDate.Substring(4));
-
-				return DateTime.Parse(sConverted);
+				return DateTime.Parse(string.Format("{0}/{1}/{2}", sDate.Substring(0, 2),
+					sDate.Substring(2, 2), sDate.Substring(4)));
 			}
 			catch
 			{
