@@ -254,7 +254,7 @@ namespace Bratalin.Forms.Readers
 			// undefined value rather than rejected.
 			m_oForm.VirtualCharacteristics.FormCertificationLevel = (EnumFormCertificationLevel)this._getImportValueInt(p_sFields, 20, 0);
 			m_oForm.VirtualCharacteristics.PauseBeforePrint = this._getImportValueBool(p_sFields, 21, false);
-			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)this._getImportValueInt(p_sFields, 22, 1);
+			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)this._getImportValueInt(p_sFields, 22, (int)EnumCheckFormType.FirstCheck);
 			m_oForm.VirtualCharacteristics.IsEfileable = !_getImportValueBool(p_sFields, 23, false);
 			m_oForm.VirtualCharacteristics.IsDueDateReceivedDate = _getImportValueBool(p_sFields, 24, false);
 
@@ -273,8 +273,8 @@ namespace Bratalin.Forms.Readers
 
 		private void _importDAT(string[] p_sFields)
 		{
-			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter)this._getImportValueInt(p_sFields, 1, 1);
-			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter)this._getImportValueInt(p_sFields, 2, 0);
+			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter)this._getImportValueInt(p_sFields, 1, (int)EnumPayrollDateLimiter.ByDateOnly);
+			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter)this._getImportValueInt(p_sFields, 2, (int)EnumAUFDateLimiter.NoLimit);
 			m_oForm.Behavior.Input.RequiresQuarterlyData = this._getImportValueBool(p_sFields, 3, false);
 			m_oForm.Behavior.Input.RequiresMonthlyData = this._getImportValueBool(p_sFields, 4, false);
 			m_oForm.Behavior.Input.RequiresDailyData = this._getImportValueBool(p_sFields, 5, false);
@@ -301,7 +301,7 @@ namespace Bratalin.Forms.Readers
 			{
 				oLink = new FormImportLink();
 				oLink.LinkName = this._getImportValueString(p_sFields, 1 + (i * 3), "");
-				oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i * 3), 0);
+				oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i * 3), (int)EnumImportLinkType.PayrollDates);
 				oLink.LinkFieldName = this._getImportValueString(p_sFields, 3 + (i * 3), "");
 				m_oForm.Behavior.ImportLinks.Add(oLink);
 			}
@@ -358,9 +358,9 @@ namespace Bratalin.Forms.Readers
 			}
 
 			m_oForm.Documentation.FormState = this._getImportValueString(p_sFields, 12, "");
-			m_oForm.Documentation.FormCategory = (EnumFormCategory)this._getImportValueInt(p_sFields, 13, 0);
+			m_oForm.Documentation.FormCategory = (EnumFormCategory)this._getImportValueInt(p_sFields, 13, (int)EnumFormCategory.CalcsAndReport);
 			m_oForm.Documentation.DistributionDate = this._getImportValueDate(p_sFields, 14, DateTime.MinValue);
-			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)this._getImportValueInt(p_sFields, 16, 0);
+			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)this._getImportValueInt(p_sFields, 16, (int)EnumTotalUIWagesAlternate.None);
 		}
 
 		private void _importDHP(string[] p_sFields)
@@ -375,10 +375,10 @@ namespace Bratalin.Forms.Readers
 
 			oRule.FieldName = this._getImportValueString(p_sFields, 1, "");
 			oRule.CompareTo = this._getImportValueString(p_sFields, 2, "");
-			oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 3, 0);
+			oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 3, (int)EnumComparison.NotEqualTo);
 			oRule.DiscontinueFormPath = this._getImportValueBool(p_sFields, 4, false);
 			oRule.FormName = this._getImportValueString(p_sFields, 5, "");
-			oRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, 0);
+			oRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, (int)EnumDialogType.None);
 			oRule.DialogMessage = this._getImportValueString(p_sFields, 7, "");
 
 			m_oForm.PageRules.Add(oRule);
@@ -389,7 +389,7 @@ namespace Bratalin.Forms.Readers
 			FormItem_Line oItem = new FormItem_Line();
 
 			oItem.LineWidth = this._getImportValueInt(p_sFields, 1, 1);
-			oItem.LineType = (EnumLineType)this._getImportValueInt(p_sFields, 2, 1);
+			oItem.LineType = (EnumLineType)this._getImportValueInt(p_sFields, 2, (int)EnumLineType.Solid);
 			oItem.Top = this._getImportValueInt(p_sFields, 3, 0);
 			oItem.Left = this._getImportValueInt(p_sFields, 4, 0);
 			oItem.Bottom = this._getImportValueInt(p_sFields, 5, 0);
@@ -406,8 +406,8 @@ namespace Bratalin.Forms.Readers
 			FormItem_Rectangle oItem = new FormItem_Rectangle();
 
 			oItem.LineWidth = this._getImportValueInt(p_sFields, 1, 0);
-			oItem.LineType = (EnumRectLineType)this._getImportValueInt(p_sFields, 2, 1);
-			oItem.FillPattern = (EnumRectFillPattern)this._getImportValueInt(p_sFields, 3, 1);
+			oItem.LineType = (EnumRectLineType)this._getImportValueInt(p_sFields, 2, (int)EnumRectLineType.Solid);
+			oItem.FillPattern = (EnumRectFillPattern)this._getImportValueInt(p_sFields, 3, (int)EnumRectFillPattern.Transparent);
 			oItem.Top = this._getImportValueInt(p_sFields, 4, 0);
 			oItem.Bottom = this._getImportValueInt(p_sFields, 5, 0);
 			oItem.Left = this._getImportValueInt(p_sFields, 6, 0);
@@ -432,7 +432,7 @@ namespace Bratalin.Forms.Readers
 			oItem.FontShadow = this._getImportValueBool(p_sFields, 8, false);
 			oItem.FontCondensed = this._getImportValueBool(p_sFields, 9, false);
 			oItem.FontExpanded = this._getImportValueBool(p_sFields, 10, false);
-			oItem.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 11, 1);
+			oItem.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 11, (int)EnumJustification.LeftJustify);
 			oItem.Top = this._getImportValueInt(p_sFields, 12, 0);
 			oItem.Bottom = this._getImportValueInt(p_sFields, 13, 0);
 			oItem.Left = this._getImportValueInt(p_sFields, 14, 0);
@@ -457,8 +457,8 @@ namespace Bratalin.Forms.Readers
 			FormItem_Field oItem = new FormItem_Field();
 
 			oItem.FieldName = this._getImportValueString(p_sFields, 1, "");
-			oItem.FieldContents = (EnumFieldContents)this._getImportValueInt(p_sFields, 2, 1);
-			oItem.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 3, 1);
+			oItem.FieldContents = (EnumFieldContents)this._getImportValueInt(p_sFields, 2, (int)EnumFieldContents.AsReceived);
+			oItem.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 3, (int)EnumJustification.LeftJustify);
 			oItem.FontSize = this._getImportValueInt(p_sFields, 5, 8);
 			oItem.HideOnEntryScreen = this._getImportValueBool(p_sFields, 6, false);
 			oItem.HideOnClientPrintout = this._getImportValueBool(p_sFields, 7, false);
@@ -471,9 +471,9 @@ namespace Bratalin.Forms.Readers
 			oItem.Behavior.AllowUserChange = !(this._getImportValueBool(p_sFields, 12, false));
 			oItem.IsGlobal = this._getImportValueBool(p_sFields, 13, false);
 			oItem.Behavior.FillOnPageOneOnly = this._getImportValueBool(p_sFields, 14, false);
-			oItem.FieldType = (EnumFieldType)this._getImportValueInt(p_sFields, 15, 2);
+			oItem.FieldType = (EnumFieldType)this._getImportValueInt(p_sFields, 15, (int)EnumFieldType.Dynamic);
 			oItem.CalcConstant = this._getImportValueString(p_sFields, 16, "");
-			oItem.Behavior.GroupSelection = (EnumGroupSelection)this._getImportValueInt(p_sFields, 17, 0);
+			oItem.Behavior.GroupSelection = (EnumGroupSelection)this._getImportValueInt(p_sFields, 17, (int)EnumGroupSelection.None);
 			oItem.Top = this._getImportValueInt(p_sFields, 18, 0);
 			oItem.Bottom = this._getImportValueInt(p_sFields, 19, 0);
 			oItem.Left = this._getImportValueInt(p_sFields, 20, 0);
@@ -484,7 +484,7 @@ namespace Bratalin.Forms.Readers
 			oItem.Matrix.ColumnSpacing = this._getImportValueInt(p_sFields, 25, 0);
 			oItem.Matrix.UseAlternatePixelHeightPeriod = this._getImportValueBool(p_sFields, 26, false);
 			oItem.Matrix.AlternatePixelHeightPeriod = this._getImportValueInt(p_sFields, 28, 1);
-			oItem.Behavior.RangeCheck = (EnumRangeCheckType)this._getImportValueInt(p_sFields, 29, 1);
+			oItem.Behavior.RangeCheck = (EnumRangeCheckType)this._getImportValueInt(p_sFields, 29, (int)EnumRangeCheckType.NoCheck);
 			oItem.Behavior.RangeCheckVariable1 = this._getImportValueString(p_sFields, 30, "");
 			oItem.Behavior.RangeCheckVariable2 = this._getImportValueString(p_sFields, 31, "");
 			// The stored flag is inverted and defaults to true, so a field is required only when
@@ -499,7 +499,7 @@ namespace Bratalin.Forms.Readers
 			oItem.MaxCharsForDisplay = this._getImportValueInt(p_sFields, 39, 0);
 			oItem.UseMaxCharsForStorage = this._getImportValueBool(p_sFields, 40, false);
 			oItem.MaxCharsForStorage = this._getImportValueInt(p_sFields, 41, 0);
-			oItem.TextBoundary = (EnumTextBoundary)this._getImportValueInt(p_sFields, 42, 1);
+			oItem.TextBoundary = (EnumTextBoundary)this._getImportValueInt(p_sFields, 42, (int)EnumTextBoundary.CharacterBoundary);
 			oItem.Behavior.UseTwoDigitChecksumMethod = this._getImportValueBool(p_sFields, 43, false);
 			oItem.Behavior.WarnIfChecksumFails = this._getImportValueBool(p_sFields, 44, false);
 			oItem.Behavior.ParenthesesIfNegative = this._getImportValueBool(p_sFields, 45, false);
@@ -552,11 +552,11 @@ namespace Bratalin.Forms.Readers
 			{
 				oRule = new FieldRule();
 				oRule.FieldName = this._getImportValueString(p_sFields, 1 + (i * 7), "");
-				oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 2 + (i * 7), 0);
+				oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 2 + (i * 7), (int)EnumComparison.NotEqualTo);
 				oRule.CompareTo = this._getImportValueString(p_sFields, 3 + (i * 7), "");
-				oRule.ThenMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 4 + (i * 7), 1);
+				oRule.ThenMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 4 + (i * 7), (int)EnumRuleMethod.ValueConstant);
 				oRule.ThenValue = this._getImportValueString(p_sFields, 5 + (i * 7), "");
-				oRule.ElseMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 6 + (i * 7), 1);
+				oRule.ElseMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 6 + (i * 7), (int)EnumRuleMethod.ValueConstant);
 				oRule.ElseValue = this._getImportValueString(p_sFields, 7 + (i * 7), "");
 				m_oLastField.FieldRules.Add(oRule);
 			}
@@ -605,7 +605,7 @@ namespace Bratalin.Forms.Readers
 			{
 				oLink = new FieldImportLink();
 				oLink.LinkName = this._getImportValueString(p_sFields, 1 + (i * 4), "");
-				oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i * 4), 0);
+				oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i * 4), (int)EnumImportLinkType.PayrollDates);
 				oLink.DateFrame = this._getImportValueInt(p_sFields, 3 + (i * 4), 0);
 				oLink.InterpretAsQuarter = this._getImportValueBool(p_sFields, 4 + (i * 4), false);
 				m_oLastField.FieldImportLinks.Add(oLink);

@@ -271,7 +271,7 @@ namespace Bratalin.Forms.Readers
 			m_oForm.VirtualCharacteristics.IsFormCertified = !_getImportValueBool(p_sFields, 19, false); //This reversed because 19 is "not certified"
 			m_oForm.VirtualCharacteristics.FormCertificationLevel = (EnumFormCertificationLevel)_getImportValueInt(p_sFields, 20, 0);
 			m_oForm.VirtualCharacteristics.PauseBeforePrint = _getImportValueBool(p_sFields, 21, false);
-			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)_getImportValueInt(p_sFields, 22, 1);
+			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)_getImportValueInt(p_sFields, 22, (int)EnumCheckFormType.FirstCheck);
 			// A missing column 23 leaves the form e-fileable.
 			m_oForm.VirtualCharacteristics.IsEfileable = !_getImportValueBool(p_sFields, 23, false); //this we reversed to make the old checkbox states more logical
 			m_oForm.VirtualCharacteristics.IsDueDateReceivedDate = _getImportValueBool(p_sFields, 24, false);
@@ -289,8 +289,8 @@ namespace Bratalin.Forms.Readers
 		}
 		private void _importDAT(string[] p_sFields)
 		{
-			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter) _getImportValueInt(p_sFields, 1, 1);
-			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter) _getImportValueInt(p_sFields, 2, 0);
+			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter) _getImportValueInt(p_sFields, 1, (int)EnumPayrollDateLimiter.ByDateOnly);
+			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter) _getImportValueInt(p_sFields, 2, (int)EnumAUFDateLimiter.NoLimit);
 			m_oForm.Behavior.Input.RequiresQuarterlyData = _getImportValueBool(p_sFields, 3, false);
 			m_oForm.Behavior.Input.RequiresMonthlyData = _getImportValueBool(p_sFields, 4, false);
 			m_oForm.Behavior.Input.RequiresDailyData = _getImportValueBool(p_sFields, 5, false);
@@ -314,7 +314,7 @@ namespace Bratalin.Forms.Readers
 			{
 				FormImportLink fil = new FormImportLink();
 				fil.LinkName = _getImportValueString(p_sFields, 1+(i*3), "");
-				fil.LinkType = (EnumImportLinkType)_getImportValueInt(p_sFields, 2+(i*3), 0);
+				fil.LinkType = (EnumImportLinkType)_getImportValueInt(p_sFields, 2+(i*3), (int)EnumImportLinkType.PayrollDates);
 				fil.LinkFieldName = _getImportValueString(p_sFields, 3+(i*3), "");
 				m_oForm.Behavior.ImportLinks.Add(fil);
 			}
@@ -371,9 +371,9 @@ namespace Bratalin.Forms.Readers
 					break;
 			}
 			m_oForm.Documentation.FormState = _getImportValueString(p_sFields, 12, "");
-			m_oForm.Documentation.FormCategory = (EnumFormCategory)_getImportValueInt(p_sFields, 13, 0);
+			m_oForm.Documentation.FormCategory = (EnumFormCategory)_getImportValueInt(p_sFields, 13, (int)EnumFormCategory.CalcsAndReport);
 			m_oForm.Documentation.DistributionDate = _getImportValueDate(p_sFields, 14, DateTime.MinValue);
-			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)_getImportValueInt(p_sFields, 16, 0);
+			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)_getImportValueInt(p_sFields, 16, (int)EnumTotalUIWagesAlternate.None);
 			
 		}
 		private void _importDHP(string[] p_sFields)
@@ -386,10 +386,10 @@ namespace Bratalin.Forms.Readers
 			pr.IsContinuationRule = false;
 			pr.FieldName = _getImportValueString(p_sFields, 1, "");
 			pr.CompareTo = _getImportValueString(p_sFields, 2, "");
-			pr.Comparison = (EnumComparison)_getImportValueInt(p_sFields, 3, 0);
+			pr.Comparison = (EnumComparison)_getImportValueInt(p_sFields, 3, (int)EnumComparison.NotEqualTo);
 			pr.DiscontinueFormPath = _getImportValueBool(p_sFields, 4, false);
 			pr.FormName = _getImportValueString(p_sFields, 5, "");
-			pr.DialogType = (EnumDialogType)_getImportValueInt(p_sFields, 6, 0);
+			pr.DialogType = (EnumDialogType)_getImportValueInt(p_sFields, 6, (int)EnumDialogType.None);
 			pr.DialogMessage = _getImportValueString(p_sFields, 7, "");
 			m_oForm.PageRules.Add(pr);
 		}
@@ -398,7 +398,7 @@ namespace Bratalin.Forms.Readers
 			FormItem_Line item = new FormItem_Line();
 
 			item.LineWidth = _getImportValueInt(p_sFields, 1, 1);
-			item.LineType = (EnumLineType)_getImportValueInt(p_sFields, 2, 1);
+			item.LineType = (EnumLineType)_getImportValueInt(p_sFields, 2, (int)EnumLineType.Solid);
 			// Line coordinates run top, left, bottom, right, which differs from the order used by
 			// BXS, TXT and FLD.
 			item.Top = _getImportValueInt(p_sFields, 3, 0);
@@ -414,8 +414,8 @@ namespace Bratalin.Forms.Readers
 		{
 			FormItem_Rectangle item = new FormItem_Rectangle();
 			item.LineWidth = _getImportValueInt(p_sFields, 1, 0);
-			item.LineType = (EnumRectLineType)_getImportValueInt(p_sFields, 2, 1);
-			item.FillPattern = (EnumRectFillPattern)_getImportValueInt(p_sFields, 3, 1);
+			item.LineType = (EnumRectLineType)_getImportValueInt(p_sFields, 2, (int)EnumRectLineType.Solid);
+			item.FillPattern = (EnumRectFillPattern)_getImportValueInt(p_sFields, 3, (int)EnumRectFillPattern.Transparent);
 			item.Top = _getImportValueInt(p_sFields, 4, 0);
 			item.Bottom = _getImportValueInt(p_sFields, 5, 0);
 			// Box coordinates run top, bottom, left, right. This differs from the top, left,
@@ -439,7 +439,7 @@ namespace Bratalin.Forms.Readers
 			item.FontShadow = _getImportValueBool(p_sFields, 8, false);
 			item.FontCondensed = _getImportValueBool(p_sFields, 9, false);
 			item.FontExpanded = _getImportValueBool(p_sFields, 10, false);
-			item.Justification = (EnumJustification)_getImportValueInt(p_sFields, 11, 1);
+			item.Justification = (EnumJustification)_getImportValueInt(p_sFields, 11, (int)EnumJustification.LeftJustify);
 			item.Top = _getImportValueInt(p_sFields, 12, 0);
 			item.Bottom = _getImportValueInt(p_sFields, 13, 0);
 			item.Left = _getImportValueInt(p_sFields, 14, 0);
@@ -457,8 +457,8 @@ namespace Bratalin.Forms.Readers
 		{
 			FormItem_Field item = new FormItem_Field();
 			item.FieldName = _getImportValueString(p_sFields, 1, "");
-			item.FieldContents = (EnumFieldContents)_getImportValueInt(p_sFields, 2, 1);
-			item.Justification = (EnumJustification)_getImportValueInt(p_sFields, 3, 1);
+			item.FieldContents = (EnumFieldContents)_getImportValueInt(p_sFields, 2, (int)EnumFieldContents.AsReceived);
+			item.Justification = (EnumJustification)_getImportValueInt(p_sFields, 3, (int)EnumJustification.LeftJustify);
 			item.FontSize = _getImportValueInt(p_sFields, 5, 8);
 			item.HideOnEntryScreen = _getImportValueBool(p_sFields, 6, false);
 			item.HideOnClientPrintout = _getImportValueBool(p_sFields, 7, false);
@@ -470,9 +470,9 @@ namespace Bratalin.Forms.Readers
 			item.Behavior.AllowUserChange = !(_getImportValueBool(p_sFields, 12, false)); //Note reversed boolean
 			item.IsGlobal = _getImportValueBool(p_sFields, 13, false);
 			item.Behavior.FillOnPageOneOnly = _getImportValueBool(p_sFields, 14, false);
-			item.FieldType = (EnumFieldType)(_getImportValueInt(p_sFields, 15, 2));
+			item.FieldType = (EnumFieldType)(_getImportValueInt(p_sFields, 15, (int)EnumFieldType.Dynamic));
 			item.CalcConstant = _getImportValueString(p_sFields, 16, "");
-			item.Behavior.GroupSelection = (EnumGroupSelection)_getImportValueInt(p_sFields, 17, 0);
+			item.Behavior.GroupSelection = (EnumGroupSelection)_getImportValueInt(p_sFields, 17, (int)EnumGroupSelection.None);
 			item.Top = _getImportValueInt(p_sFields, 18, 0);
 			item.Bottom = _getImportValueInt(p_sFields, 19, 0);
 			item.Left = _getImportValueInt(p_sFields, 20, 0);
@@ -483,7 +483,7 @@ namespace Bratalin.Forms.Readers
 			item.Matrix.ColumnSpacing = _getImportValueInt(p_sFields, 25, 0);
 			item.Matrix.UseAlternatePixelHeightPeriod = _getImportValueBool(p_sFields, 26, false);
 			item.Matrix.AlternatePixelHeightPeriod = _getImportValueInt(p_sFields, 28, 1);
-			item.Behavior.RangeCheck = (EnumRangeCheckType)_getImportValueInt(p_sFields, 29, 1);
+			item.Behavior.RangeCheck = (EnumRangeCheckType)_getImportValueInt(p_sFields, 29, (int)EnumRangeCheckType.NoCheck);
 			item.Behavior.RangeCheckVariable1 = _getImportValueString(p_sFields, 30, "");
 			item.Behavior.RangeCheckVariable2 = _getImportValueString(p_sFields, 31, "");
 			// The default of true makes a missing column 32 give IsRequired = false. A present
@@ -498,7 +498,7 @@ namespace Bratalin.Forms.Readers
 			item.MaxCharsForDisplay = _getImportValueInt(p_sFields, 39, 0);
 			item.UseMaxCharsForStorage = _getImportValueBool(p_sFields, 40, false);
 			item.MaxCharsForStorage = _getImportValueInt(p_sFields, 41, 0);
-			item.TextBoundary = (EnumTextBoundary)_getImportValueInt(p_sFields,42,1);
+			item.TextBoundary = (EnumTextBoundary)_getImportValueInt(p_sFields,42,(int)EnumTextBoundary.CharacterBoundary);
 			item.Behavior.UseTwoDigitChecksumMethod = _getImportValueBool(p_sFields, 43, false);
 			item.Behavior.WarnIfChecksumFails = _getImportValueBool(p_sFields, 44, false);
 			item.Behavior.ParenthesesIfNegative = _getImportValueBool(p_sFields, 45, false);
@@ -544,11 +544,11 @@ namespace Bratalin.Forms.Readers
 				{
 					FieldRule fr = new FieldRule();
 					fr.FieldName = _getImportValueString(p_sFields, 1 + (i * 7), "");
-					fr.Comparison = (EnumComparison)_getImportValueInt(p_sFields, 2 + (i * 7), 0);
+					fr.Comparison = (EnumComparison)_getImportValueInt(p_sFields, 2 + (i * 7), (int)EnumComparison.NotEqualTo);
 					fr.CompareTo = _getImportValueString(p_sFields, 3 + (i * 7), "");
-					fr.ThenMethod = (EnumRuleMethod)_getImportValueInt(p_sFields, 4 + (i * 7), 1);
+					fr.ThenMethod = (EnumRuleMethod)_getImportValueInt(p_sFields, 4 + (i * 7), (int)EnumRuleMethod.ValueConstant);
 					fr.ThenValue = _getImportValueString(p_sFields, 5 + (i * 7), "");
-					fr.ElseMethod = (EnumRuleMethod)_getImportValueInt(p_sFields, 6 + (i * 7), 1);
+					fr.ElseMethod = (EnumRuleMethod)_getImportValueInt(p_sFields, 6 + (i * 7), (int)EnumRuleMethod.ValueConstant);
 					fr.ElseValue = _getImportValueString(p_sFields, 7 + (i * 7), "");
 					m_oLastField.FieldRules.Add(fr);
 				}
@@ -593,7 +593,7 @@ namespace Bratalin.Forms.Readers
 				{
 					FieldImportLink fil = new FieldImportLink();
 					fil.LinkName = _getImportValueString(p_sFields, 1 + (i * 4), "");
-					fil.LinkType = (EnumImportLinkType)_getImportValueInt(p_sFields, 2 + (i * 4), 0);
+					fil.LinkType = (EnumImportLinkType)_getImportValueInt(p_sFields, 2 + (i * 4), (int)EnumImportLinkType.PayrollDates);
 					fil.DateFrame = _getImportValueInt(p_sFields, 3 + (i * 4), 0);
 					fil.InterpretAsQuarter = _getImportValueBool(p_sFields, 4 + (i * 4), false);
 					m_oLastField.FieldImportLinks.Add(fil);

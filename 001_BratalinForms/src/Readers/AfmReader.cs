@@ -263,7 +263,7 @@ namespace Bratalin.Forms.Readers
 			m_oForm.VirtualCharacteristics.IsFormCertified = !this._getImportValueBool(p_sFields, 19, false);
 			m_oForm.VirtualCharacteristics.FormCertificationLevel = (EnumFormCertificationLevel)this._getImportValueInt(p_sFields, 20, 0);
 			m_oForm.VirtualCharacteristics.PauseBeforePrint = this._getImportValueBool(p_sFields, 21, false);
-			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)this._getImportValueInt(p_sFields, 22, 1);
+			m_oForm.VirtualCharacteristics.CheckFormType = (EnumCheckFormType)this._getImportValueInt(p_sFields, 22, (int)EnumCheckFormType.FirstCheck);
 			m_oForm.VirtualCharacteristics.IsEfileable = !this._getImportValueBool(p_sFields, 23, false);
 			m_oForm.VirtualCharacteristics.IsDueDateReceivedDate = this._getImportValueBool(p_sFields, 24, false);
 
@@ -282,8 +282,8 @@ namespace Bratalin.Forms.Readers
 		
 		private void _importDAT(string [] p_sFields)
 		{
-			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter)this._getImportValueInt(p_sFields, 1, 1);
-			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter)this._getImportValueInt(p_sFields, 2, 0);
+			m_oForm.Behavior.Input.PayrollDateLimiter = (EnumPayrollDateLimiter)this._getImportValueInt(p_sFields, 1, (int)EnumPayrollDateLimiter.ByDateOnly);
+			m_oForm.Behavior.Input.AUFDateLimiter = (EnumAUFDateLimiter)this._getImportValueInt(p_sFields, 2, (int)EnumAUFDateLimiter.NoLimit);
 			m_oForm.Behavior.Input.RequiresQuarterlyData = this._getImportValueBool(p_sFields, 3, false);
 			m_oForm.Behavior.Input.RequiresMonthlyData = this._getImportValueBool(p_sFields, 4, false);
 			m_oForm.Behavior.Input.RequiresDailyData = this._getImportValueBool(p_sFields, 5, false);
@@ -313,7 +313,7 @@ namespace Bratalin.Forms.Readers
 				FormImportLink o_oLink = new FormImportLink();
 
 				o_oLink.LinkName = this._getImportValueString(p_sFields, 1 + (i_iPos * 3), "");
-				o_oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i_iPos * 3), 0);
+				o_oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i_iPos * 3), (int)EnumImportLinkType.PayrollDates);
 				o_oLink.LinkFieldName = this._getImportValueString(p_sFields, 3 + (i_iPos * 3), "");
 				m_oForm.Behavior.ImportLinks.Add(o_oLink);
 			}
@@ -373,9 +373,9 @@ namespace Bratalin.Forms.Readers
 			}
 
 			m_oForm.Documentation.FormState = this._getImportValueString(p_sFields, 12, "");
-			m_oForm.Documentation.FormCategory = (EnumFormCategory)this._getImportValueInt(p_sFields, 13, 0);
+			m_oForm.Documentation.FormCategory = (EnumFormCategory)this._getImportValueInt(p_sFields, 13, (int)EnumFormCategory.CalcsAndReport);
 			m_oForm.Documentation.DistributionDate = this._getImportValueDate(p_sFields, 14, DateTime.MinValue);
-			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)this._getImportValueInt(p_sFields, 16, 0);
+			m_oForm.Behavior.TotalUIWagesAlternate = (EnumTotalUIWagesAlternate)this._getImportValueInt(p_sFields, 16, (int)EnumTotalUIWagesAlternate.None);
 		}
 		
 		private void _importDHP(string [] p_sFields)
@@ -392,10 +392,10 @@ namespace Bratalin.Forms.Readers
 			o_oPageRule.IsContinuationRule = false;
 			o_oPageRule.FieldName = this._getImportValueString(p_sFields, 1, "");
 			o_oPageRule.CompareTo = this._getImportValueString(p_sFields, 2, "");
-			o_oPageRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 3, 0);
+			o_oPageRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 3, (int)EnumComparison.NotEqualTo);
 			o_oPageRule.DiscontinueFormPath = this._getImportValueBool(p_sFields, 4, false);
 			o_oPageRule.FormName = this._getImportValueString(p_sFields, 5, "");
-			o_oPageRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, 0);
+			o_oPageRule.DialogType = (EnumDialogType)this._getImportValueInt(p_sFields, 6, (int)EnumDialogType.None);
 			o_oPageRule.DialogMessage = this._getImportValueString(p_sFields, 7, "");
 
 			m_oForm.PageRules.Add(o_oPageRule);
@@ -406,7 +406,7 @@ namespace Bratalin.Forms.Readers
 			FormItem_Line o_oLine = new FormItem_Line();
 			
 			o_oLine.LineWidth = this._getImportValueInt(p_sFields, 1, 1);
-			o_oLine.LineType = (EnumLineType)this._getImportValueInt(p_sFields, 2, 1);
+			o_oLine.LineType = (EnumLineType)this._getImportValueInt(p_sFields, 2, (int)EnumLineType.Solid);
 			o_oLine.Top = this._getImportValueInt(p_sFields, 3, 0);
 			o_oLine.Left = this._getImportValueInt(p_sFields, 4, 0);
 			o_oLine.Bottom = this._getImportValueInt(p_sFields, 5, 0);
@@ -424,8 +424,8 @@ namespace Bratalin.Forms.Readers
 			FormItem_Rectangle o_oRect = new FormItem_Rectangle();
 
 			o_oRect.LineWidth = this._getImportValueInt(p_sFields, 1, 0);
-			o_oRect.LineType = (EnumRectLineType)this._getImportValueInt(p_sFields, 2, 1);
-			o_oRect.FillPattern = (EnumRectFillPattern)this._getImportValueInt(p_sFields, 3, 1);
+			o_oRect.LineType = (EnumRectLineType)this._getImportValueInt(p_sFields, 2, (int)EnumRectLineType.Solid);
+			o_oRect.FillPattern = (EnumRectFillPattern)this._getImportValueInt(p_sFields, 3, (int)EnumRectFillPattern.Transparent);
 			o_oRect.Top = this._getImportValueInt(p_sFields, 4, 0);
 			o_oRect.Bottom = this._getImportValueInt(p_sFields, 5, 0);
 			o_oRect.Left = this._getImportValueInt(p_sFields, 6, 0);
@@ -454,7 +454,7 @@ namespace Bratalin.Forms.Readers
 			o_oText.FontShadow = this._getImportValueBool(p_sFields, 8, false);
 			o_oText.FontCondensed = this._getImportValueBool(p_sFields, 9, false);
 			o_oText.FontExpanded = this._getImportValueBool(p_sFields, 10, false);
-			o_oText.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 11, 1);
+			o_oText.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 11, (int)EnumJustification.LeftJustify);
 			o_oText.Top = this._getImportValueInt(p_sFields, 12, 0);
 			o_oText.Bottom = this._getImportValueInt(p_sFields, 13, 0);
 			o_oText.Left = this._getImportValueInt(p_sFields, 14, 0);
@@ -477,8 +477,8 @@ namespace Bratalin.Forms.Readers
 			FormItem_Field o_oField = new FormItem_Field();
 
 			o_oField.FieldName = this._getImportValueString(p_sFields, 1, "");
-			o_oField.FieldContents = (EnumFieldContents)this._getImportValueInt(p_sFields, 2, 1);
-			o_oField.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 3, 1);
+			o_oField.FieldContents = (EnumFieldContents)this._getImportValueInt(p_sFields, 2, (int)EnumFieldContents.AsReceived);
+			o_oField.Justification = (EnumJustification)this._getImportValueInt(p_sFields, 3, (int)EnumJustification.LeftJustify);
 			o_oField.FontSize = this._getImportValueInt(p_sFields, 5, 8);
 			o_oField.HideOnEntryScreen = this._getImportValueBool(p_sFields, 6, false);
 			o_oField.HideOnClientPrintout = this._getImportValueBool(p_sFields, 7, false);
@@ -490,9 +490,9 @@ namespace Bratalin.Forms.Readers
 			o_oField.Behavior.AllowUserChange = !this._getImportValueBool(p_sFields, 12, false);
 			o_oField.IsGlobal = this._getImportValueBool(p_sFields, 13, false);
 			o_oField.Behavior.FillOnPageOneOnly = this._getImportValueBool(p_sFields, 14, false);
-			o_oField.FieldType = (EnumFieldType)this._getImportValueInt(p_sFields, 15, 2);
+			o_oField.FieldType = (EnumFieldType)this._getImportValueInt(p_sFields, 15, (int)EnumFieldType.Dynamic);
 			o_oField.CalcConstant = this._getImportValueString(p_sFields, 16, "");
-			o_oField.Behavior.GroupSelection = (EnumGroupSelection)this._getImportValueInt(p_sFields, 17, 0);
+			o_oField.Behavior.GroupSelection = (EnumGroupSelection)this._getImportValueInt(p_sFields, 17, (int)EnumGroupSelection.None);
 			o_oField.Top = this._getImportValueInt(p_sFields, 18, 0);
 			o_oField.Bottom = this._getImportValueInt(p_sFields, 19, 0);
 			o_oField.Left = this._getImportValueInt(p_sFields, 20, 0);
@@ -503,7 +503,7 @@ namespace Bratalin.Forms.Readers
 			o_oField.Matrix.ColumnSpacing = this._getImportValueInt(p_sFields, 25, 0);
 			o_oField.Matrix.UseAlternatePixelHeightPeriod = this._getImportValueBool(p_sFields, 26, false);
 			o_oField.Matrix.AlternatePixelHeightPeriod = this._getImportValueInt(p_sFields, 28, 1);
-			o_oField.Behavior.RangeCheck = (EnumRangeCheckType)this._getImportValueInt(p_sFields, 29, 1);
+			o_oField.Behavior.RangeCheck = (EnumRangeCheckType)this._getImportValueInt(p_sFields, 29, (int)EnumRangeCheckType.NoCheck);
 			o_oField.Behavior.RangeCheckVariable1 = this._getImportValueString(p_sFields, 30, "");
 			o_oField.Behavior.RangeCheckVariable2 = this._getImportValueString(p_sFields, 31, "");
 			// The column holds the opposite flag with a default of true, so a missing column makes
@@ -519,7 +519,7 @@ namespace Bratalin.Forms.Readers
 			o_oField.MaxCharsForDisplay = this._getImportValueInt(p_sFields, 39, 0);
 			o_oField.UseMaxCharsForStorage = this._getImportValueBool(p_sFields, 40, false);
 			o_oField.MaxCharsForStorage = this._getImportValueInt(p_sFields, 41, 0);
-			o_oField.TextBoundary = (EnumTextBoundary)this._getImportValueInt(p_sFields, 42, 1);
+			o_oField.TextBoundary = (EnumTextBoundary)this._getImportValueInt(p_sFields, 42, (int)EnumTextBoundary.CharacterBoundary);
 			o_oField.Behavior.UseTwoDigitChecksumMethod = this._getImportValueBool(p_sFields, 43, false);
 			o_oField.Behavior.WarnIfChecksumFails = this._getImportValueBool(p_sFields, 44, false);
 			o_oField.Behavior.ParenthesesIfNegative = this._getImportValueBool(p_sFields, 45, false);
@@ -569,11 +569,11 @@ namespace Bratalin.Forms.Readers
 				FieldRule o_oRule = new FieldRule();
 
 				o_oRule.FieldName = this._getImportValueString(p_sFields, 1 + (i_iPos * 7), "");
-				o_oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 2 + (i_iPos * 7), 0);
+				o_oRule.Comparison = (EnumComparison)this._getImportValueInt(p_sFields, 2 + (i_iPos * 7), (int)EnumComparison.NotEqualTo);
 				o_oRule.CompareTo = this._getImportValueString(p_sFields, 3 + (i_iPos * 7), "");
-				o_oRule.ThenMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 4 + (i_iPos * 7), 1);
+				o_oRule.ThenMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 4 + (i_iPos * 7), (int)EnumRuleMethod.ValueConstant);
 				o_oRule.ThenValue = this._getImportValueString(p_sFields, 5 + (i_iPos * 7), "");
-				o_oRule.ElseMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 6 + (i_iPos * 7), 1);
+				o_oRule.ElseMethod = (EnumRuleMethod)this._getImportValueInt(p_sFields, 6 + (i_iPos * 7), (int)EnumRuleMethod.ValueConstant);
 				o_oRule.ElseValue = this._getImportValueString(p_sFields, 7 + (i_iPos * 7), "");
 
 				m_oLastField.FieldRules.Add(o_oRule);
@@ -625,7 +625,7 @@ namespace Bratalin.Forms.Readers
 				FieldImportLink o_oLink = new FieldImportLink();
 
 				o_oLink.LinkName = this._getImportValueString(p_sFields, 1 + (i_iPos * 4), "");
-				o_oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i_iPos * 4), 0);
+				o_oLink.LinkType = (EnumImportLinkType)this._getImportValueInt(p_sFields, 2 + (i_iPos * 4), (int)EnumImportLinkType.PayrollDates);
 				o_oLink.DateFrame = this._getImportValueInt(p_sFields, 3 + (i_iPos * 4), 0);
 				o_oLink.InterpretAsQuarter = this._getImportValueBool(p_sFields, 4+ (i_iPos * 4), false);
 				m_oLastField.FieldImportLinks.Add(o_oLink);
