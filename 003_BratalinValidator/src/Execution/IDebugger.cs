@@ -1,22 +1,42 @@
 namespace Bratalin.Validator.Execution
 {
-    #region Delegates
+    #region Using Directives
 
-    /// <summary>
-    /// Handler for a debugger moving to a new script location.
-    /// </summary>
-    public delegate void DelegateScriptLocation(ScriptLocation location);
+    using Parser;
 
     #endregion
 
-    public enum DebuggerRunState
+    /// <summary>
+    /// Controls stepping of a running script and reports where it is.
+    /// </summary>
+    public interface IDebugger
     {
-        Running,
+        #region Public Events
 
-        Paused,
+        event DelegateScriptLocation OnLocationChanged;
 
-        Finished,
+        #endregion
 
-        Canceled
+        #region Public Properties
+
+        ScriptLocation Location { get; }
+
+        DebuggerRunState RunState { get; }
+
+        #endregion
+
+        #region Public Methods and Operators
+
+        void Stop();
+
+        void Resume();
+
+        void Pause();
+
+        /// <summary>
+        /// Moving location raises OnLocationChanged for listeners.
+        /// </summary>
+        void SetLocation(ScriptLocation location);
+        #endregion
     }
 }
