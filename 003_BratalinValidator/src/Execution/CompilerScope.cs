@@ -15,7 +15,7 @@ namespace Bratalin.Validator.Execution
         /// </summary>
         public Stack<BlockCompilerBase> BlockStack { get; set; }
 
-		public CompilerScope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourveProvider) : base(transport, plan, output, debugger, resourveProvider)
+		public CompilerScope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourceProvider) : base(transport, plan, output, debugger, resourceProvider)
 		{
 			BlockStack = new Stack<BlockCompilerBase>();
 		}

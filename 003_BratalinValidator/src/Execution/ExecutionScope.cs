@@ -15,7 +15,7 @@ namespace Bratalin.Validator.Execution
         public List<ValidationError> Errors { get; set; }
         public ExecutionPlanGenerator PlanGenerator { get; private set; }
 
-		public ExecutionScope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourveProvider) : base(transport, plan, output, debugger, resourveProvider)
+		public ExecutionScope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourceProvider) : base(transport, plan, output, debugger, resourceProvider)
 		{
 			Errors = new List<ValidationError>();
 		}

@@ -27,7 +27,7 @@ namespace Bratalin.Validator.Execution
 
 		public List<KeyValuePair<string, string>> SourceFormFields { get; set; }
 
-		protected Scope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourveProvider)
+		protected Scope(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourceProvider)
         {
             Plan = plan;
             Transport = transport;
@@ -41,7 +41,7 @@ namespace Bratalin.Validator.Execution
 			ScopeVars.Push(0);
 			Out = output;
 			Debugger = debugger;
-			ResourceProvider = resourveProvider;
+			ResourceProvider = resourceProvider;
 			SourceFormFields = new List<KeyValuePair<string, string>>();
 		}
 
@@ -120,9 +120,9 @@ namespace Bratalin.Validator.Execution
 		/// <summary>
 		/// Needs a public constructor with exactly this parameter list on T.
 		/// </summary>
-		public static T Get<T>(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourveProvider) where T: Scope
+		public static T Get<T>(Transport transport, ExecutionPlan plan, OutputBase output, IDebugger debugger, IResourceProvider resourceProvider) where T: Scope
 		{
-			return Activator.CreateInstance(typeof (T), transport, plan, output, debugger, resourveProvider) as T;
+			return Activator.CreateInstance(typeof (T), transport, plan, output, debugger, resourceProvider) as T;
 		}
 	}
 }
