@@ -59,25 +59,24 @@ namespace Bratalin.Validator.BuiltInFunctions
         /// Resolves calls and variables until a plain value remains, then converts it to a string;
         /// null becomes "".
         /// </summary>
-        private object GetValue(Bratalin.Validator.Execution.Scope scope, object derp) {
-						if (derp is FunctionCall) {
-							object r = (derp as FunctionCall).Execute(scope);
-							return GetValue(scope, r);
-						}
-						if (derp is Variable) {
-							Variable variable = (Variable)derp;
-							if (!variable.Exists(scope)) {
-								throw new Bratalin.Validator.Execution.RuntimeException(Location, "Variable `${0}` doesn't exist", (derp as Bratalin.Validator.Execution.Variable).Name);
-							}
-							return GetValue(scope, variable.Get(scope));
-						}
-						
-						string text = "";
-						if (derp != null) {
-							text = derp.ToString();
-						}
-						return text;
+        private object GetValue(Bratalin.Validator.Execution.Scope scope, object value) {
+            if (value is FunctionCall) {
+                object r = (value as FunctionCall).Execute(scope);
+                return GetValue(scope, r);
+            }
+            if (value is Variable) {
+                Variable variable = (Variable)value;
+                if (!variable.Exists(scope)) {
+                    throw new Bratalin.Validator.Execution.RuntimeException(Location, "Variable `${0}` doesn't exist", variable.Name);
+                }
+                return GetValue(scope, variable.Get(scope));
+            }
 
-				}
+            string text = "";
+            if (value != null) {
+                text = value.ToString();
+            }
+            return text;
+        }
     }
 }
