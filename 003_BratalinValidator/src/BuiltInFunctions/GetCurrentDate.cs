@@ -34,9 +34,9 @@ namespace Bratalin.Validator.BuiltInFunctions
             var central = TimeZoneInfo.FindSystemTimeZoneById(Environment.OSVersion.Platform == PlatformID.Unix ? "America/Chicago" : "Central Standard Time");
             var isDST = central.IsDaylightSavingTime(currentTime);
 
-            var utcTime = currentTime.AddHours(isDST ? -5 : -6);
+            var centralTime = currentTime.AddHours(isDST ? -5 : -6);
             // Format is day/month/year without padding; for example 5 March 2024 gives "5/3/2024".
-            return utcTime.ToString("d/M/yyyy");
+            return centralTime.ToString("d/M/yyyy");
         }
 
         private RuntimeException Error(string message, params object[] args)
