@@ -24,11 +24,11 @@ namespace Bratalin.Validator.BuiltInFunctions
 
         public HasFormsFunctionCall(ScriptLocation location) : base(location) { }
 
-        private const string FormName = "has-forms";
+        private const string FuncName = "has-forms";
 
         public override string Name
         {
-            get { return FormName; }
+            get { return FuncName; }
         }
 
         public override object Execute(Scope scope, object[] args, object[] rawArgs)
