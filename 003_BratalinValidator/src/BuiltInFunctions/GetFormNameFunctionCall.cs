@@ -33,7 +33,7 @@ namespace Bratalin.Validator.BuiltInFunctions
             // number reaches the array and throws an index error.
             var formIndex = (int)((decimal)args[0]) - 1;
             if (formIndex >= scope.Transport.Forms.Length) throw new RuntimeException(Location, "Can't get form `{0}`, there are only {1} forms.", formIndex, scope.Transport.Forms.Length);
-            return scope.Transport.Forms[(int)((decimal)args[0]) - 1].Name;
+            return scope.Transport.Forms[formIndex].Name;
         }
     }
 }
