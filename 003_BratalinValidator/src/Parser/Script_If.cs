@@ -345,11 +345,11 @@ namespace Bratalin.Validator.Parser
 			if (start == null)
 				return false;
 
-			WordToken random = tokenWalker.Take<WordToken>();
-			if (random == null)
+			WordToken toToken = tokenWalker.Take<WordToken>();
+			if (toToken == null)
 				return false;
 
-			if (random.Token != "to")
+			if (toToken.Token != "to")
 				return false;
 
 			NumberToken end = tokenWalker.Take<NumberToken>();
