@@ -27,13 +27,13 @@ class FunctionCallCompiler : ObjectCompilerBase
         // CompilerException.
         var exec = new FunctionCall(fc.Location, fc.FunctionName, fc.Params.Select(x =>
         {
-            if (x is Script_ConstantValue cv) return (x as Script_ConstantValue).Value;
+            if (x is Script_ConstantValue cv) return cv.Value;
             if (x is Script_Variable var)
             {
-                var v = new Variable(var.As<Script_Variable>().VariableName, var.As<Script_Variable>().IsFormVariable, var.As<Script_Variable>().Mods);
+                var v = new Variable(var.VariableName, var.IsFormVariable, var.Mods);
                 // Variables must already be declared in scope at compile time, through an
                 // assignment, a loop iterator or VALUE.
-                if (v.Exists(plan.Scope) is false) throw new CompilerException(fc.Location, $"Variable `{var.As<Script_Variable>().VariableName}` doesn't exist.");
+                if (v.Exists(plan.Scope) is false) throw new CompilerException(fc.Location, $"Variable `{var.VariableName}` doesn't exist.");
                 return v;
             }
             if (x is Script_FunctionCall)

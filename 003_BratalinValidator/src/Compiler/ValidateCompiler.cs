@@ -51,18 +51,17 @@ class ValidateCompiler : ObjectCompilerBase
     /// </summary>
     private object _compile(ExecutionPlan plan, ScriptLine s)
     {
-        if (s is Script_ConstantValue cv) return cv.As<Script_ConstantValue>().Value;
+        if (s is Script_ConstantValue cv) return cv.Value;
         if (s is Script_Variable v)
         {
-            var s2 = v.As<Script_Variable>();
-            var variable = new Variable(s2.VariableName);
+            var variable = new Variable(v.VariableName);
             // The existence check ignores form flag and mods, but the returned Variable keeps
             // them.
             if (variable.Exists(plan.Scope) is false)
             {
-                throw new CompilerException(s2.Location, $"Variable `{variable}` doesn't exist");
+                throw new CompilerException(v.Location, $"Variable `{variable}` doesn't exist");
             }
-            return new Variable(v.As<Script_Variable>().VariableName, v.As<Script_Variable>().IsFormVariable, v.As<Script_Variable>().Mods);
+            return new Variable(v.VariableName, v.IsFormVariable, v.Mods);
         }
         if (s is Script_FunctionCall fn)
         {

@@ -26,13 +26,13 @@ class VariableAsignmentCompiler : ObjectCompilerBase
 
         if (variableAsignment.Value is Script_ConstantValue cv)
         {
-            value = cv.As<Script_ConstantValue>().Value;
+            value = cv.Value;
         }
         else if (variableAsignment.Value is Script_Variable var)
         {
             // Form flag and mods are carried over, so a read from a form variable keeps its
             // modifiers.
-            value = new Variable(var.As<Script_Variable>().VariableName, var.As<Script_Variable>().IsFormVariable, var.As<Script_Variable>().Mods);
+            value = new Variable(var.VariableName, var.IsFormVariable, var.Mods);
         }
         else if (variableAsignment.Value is Script_FunctionCall fc)
         {
