@@ -80,14 +80,14 @@ namespace Bratalin.Validator
         /// <summary>
         /// The count is in decoded characters, not bytes. A file shorter than that throws.
         /// </summary>
-        protected static String _getFileBytes(string pSFilePath, int pIByteCount)
+        protected static String _getFileBytes(string filePath, int count)
         {
-            using (FileStream fileStream = new FileStream(pSFilePath, FileMode.Open,
-                    FileAccess.Read, FileShare.ReadWrite, pIByteCount, FileOptions.SequentialScan))
+            using (FileStream fileStream = new FileStream(filePath, FileMode.Open,
+                    FileAccess.Read, FileShare.ReadWrite, count, FileOptions.SequentialScan))
             {
                 using (StreamReader sr = new StreamReader(fileStream))
                 {
-                    Char[] buffer = new char[pIByteCount];
+                    Char[] buffer = new char[count];
                     if (sr.Read(buffer, 0, buffer.Length) != buffer.Length)
                     {
                         throw new Exception(
