@@ -27,100 +27,100 @@ namespace Bratalin.Validator.Execution
 		public override object Execute(Scope scope)
 		{
 			object left = null;
-object r = null;
+			object r = null;
 
-if (Left is Variable)
-{
-	left = ((Variable)Left).Get(scope);
-}
-else
-{
-	left = Left;
-}
+			if (Left is Variable)
+			{
+				left = ((Variable)Left).Get(scope);
+			}
+			else
+			{
+				left = Left;
+			}
 
-if (Right is Variable)
-{
-	r = ((Variable)Right).Get(scope);
-}
-else
-{
-	r = Right;
-}
+			if (Right is Variable)
+			{
+				r = ((Variable)Right).Get(scope);
+			}
+			else
+			{
+				r = Right;
+			}
 
-// String-only operators are tried first. If the operator has no string case, control falls through
-// to the list and numeric checks below.
-if (left is string && r is string)
-{
-	string ls = (string)left;
-	string rs = (string)r;
+			// String-only operators are tried first. If the operator has no string case, control falls through
+			// to the list and numeric checks below.
+			if (left is string && r is string)
+			{
+				string ls = (string)left;
+				string rs = (string)r;
 
-	switch (Op)
-	{
-		case ConditionOperator.Equals:
-			return ls.Equals(rs);
-		case ConditionOperator.NotEquals:
-			return !ls.Equals(rs);
-		case ConditionOperator.Like:
-			// The pattern is always the right operand and the text tested is the left one.
-			return likeComparison(rs, ls);
-		case ConditionOperator.NotLike:
-			return !likeComparison(rs, ls);
-		case ConditionOperator.RegexEquals:
-			return regexComparison(rs, ls);
-		case ConditionOperator.RegexNotEquals:
-			return !regexComparison(rs, ls);		
-	}
-}
+				switch (Op)
+				{
+					case ConditionOperator.Equals:
+						return ls.Equals(rs);
+					case ConditionOperator.NotEquals:
+						return !ls.Equals(rs);
+					case ConditionOperator.Like:
+						// The pattern is always the right operand and the text tested is the left one.
+						return likeComparison(rs, ls);
+					case ConditionOperator.NotLike:
+						return !likeComparison(rs, ls);
+					case ConditionOperator.RegexEquals:
+						return regexComparison(rs, ls);
+					case ConditionOperator.RegexNotEquals:
+						return !regexComparison(rs, ls);
+				}
+			}
 
-// Any enumerable right operand reaches here, including a string that did not pair with a string on
-// the left.
-if (r is System.Collections.IEnumerable)
-{	
-	switch (Op)
-	{
-		case ConditionOperator.ListEqualAny:
-			// Uses the items' own Equals, so the boxed types must match: an int 5 does not equal a
-			// decimal 5.
-			return ((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
-		case ConditionOperator.ListNotEqualAny:
-			return !((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
-	}
-}			
+			// Any enumerable right operand reaches here, including a string that did not pair with a string on
+			// the left.
+			if (r is System.Collections.IEnumerable)
+			{
+				switch (Op)
+				{
+					case ConditionOperator.ListEqualAny:
+						// Uses the items' own Equals, so the boxed types must match: an int 5 does not equal a
+						// decimal 5.
+						return ((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
+					case ConditionOperator.ListNotEqualAny:
+						return !((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
+				}
+			}
 
-// Both sides must convert to a number. Otherwise ToDecimal throws before the operator is checked.
-decimal l = ToDecimal(left);
-decimal rd = ToDecimal(r);
+			// Both sides must convert to a number. Otherwise ToDecimal throws before the operator is checked.
+			decimal l = ToDecimal(left);
+			decimal rd = ToDecimal(r);
 
-switch (Op)
-{
-	case ConditionOperator.Equals:
-	// Like and NotLike on non-string operands reduce to numeric equality.
-	case ConditionOperator.Like:
-		return l == rd;
-	case ConditionOperator.NotEquals:
-	case ConditionOperator.NotLike:
-		return l != rd;
-	case ConditionOperator.LessThan:
-		return l < rd;
-	case ConditionOperator.LessThanOrEqual:
-		return l <= rd;
-	case ConditionOperator.GreaterThan:
-		return l > rd;
-	case ConditionOperator.GreaterThanOrEqual:
-		return l >= rd;
-}
+			switch (Op)
+			{
+				case ConditionOperator.Equals:
+				// Like and NotLike on non-string operands reduce to numeric equality.
+				case ConditionOperator.Like:
+					return l == rd;
+				case ConditionOperator.NotEquals:
+				case ConditionOperator.NotLike:
+					return l != rd;
+				case ConditionOperator.LessThan:
+					return l < rd;
+				case ConditionOperator.LessThanOrEqual:
+					return l <= rd;
+				case ConditionOperator.GreaterThan:
+					return l > rd;
+				case ConditionOperator.GreaterThanOrEqual:
+					return l >= rd;
+			}
 
-// Reached when the operator has no case for the operand types, such as LessThan on two strings
-// that would not parse as numbers.
-throw new RuntimeException(Location, "`{0}` is invalid", this);
+			// Reached when the operator has no case for the operand types, such as LessThan on two strings
+			// that would not parse as numbers.
+			throw new RuntimeException(Location, "`{0}` is invalid", this);
 		}
 
 		private static bool likeComparison(string regex, string str)
 		{
 			string converted = _likeToRegex(regex);
-// Multiline lets ^ and $ match at line breaks. The converted pattern is anchored, so the whole
-// text must match; an empty pattern has no anchors and matches anything.
-return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Multiline);
+			// Multiline lets ^ and $ match at line breaks. The converted pattern is anchored, so the whole
+			// text must match; an empty pattern has no anchors and matches anything.
+			return Regex.IsMatch(str, converted, RegexOptions.IgnoreCase | RegexOptions.Multiline);
 		}
 
 		private static bool regexComparison(string regex, string str)
