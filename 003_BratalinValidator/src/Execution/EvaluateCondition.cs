@@ -27,7 +27,7 @@ namespace Bratalin.Validator.Execution
 		public override object Execute(Scope scope)
 		{
 			object left = null;
-			object r = null;
+			object right = null;
 
 			if (Left is Variable)
 			{
@@ -40,19 +40,19 @@ namespace Bratalin.Validator.Execution
 
 			if (Right is Variable)
 			{
-				r = ((Variable)Right).Get(scope);
+				right = ((Variable)Right).Get(scope);
 			}
 			else
 			{
-				r = Right;
+				right = Right;
 			}
 
 			// String-only operators are tried first. If the operator has no string case, control falls through
 			// to the list and numeric checks below.
-			if (left is string && r is string)
+			if (left is string && right is string)
 			{
 				string ls = (string)left;
-				string rs = (string)r;
+				string rs = (string)right;
 
 				switch (Op)
 				{
@@ -74,22 +74,22 @@ namespace Bratalin.Validator.Execution
 
 			// Any enumerable right operand reaches here, including a string that did not pair with a string on
 			// the left.
-			if (r is System.Collections.IEnumerable)
+			if (right is System.Collections.IEnumerable)
 			{
 				switch (Op)
 				{
 					case ConditionOperator.ListEqualAny:
 						// Uses the items' own Equals, so the boxed types must match: an int 5 does not equal a
 						// decimal 5.
-						return ((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
+						return ((System.Collections.IEnumerable)right).Cast<object>().Any(i => i.Equals(left));
 					case ConditionOperator.ListNotEqualAny:
-						return !((System.Collections.IEnumerable)r).Cast<object>().Any(i => i.Equals(left));
+						return !((System.Collections.IEnumerable)right).Cast<object>().Any(i => i.Equals(left));
 				}
 			}
 
 			// Both sides must convert to a number. Otherwise ToDecimal throws before the operator is checked.
 			decimal l = ToDecimal(left);
-			decimal rd = ToDecimal(r);
+			decimal rd = ToDecimal(right);
 
 			switch (Op)
 			{
