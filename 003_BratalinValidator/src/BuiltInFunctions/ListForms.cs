@@ -33,8 +33,7 @@ namespace Bratalin.Validator.BuiltInFunctions
             scope.Out.WriteLine("---------Forms---------");
             foreach(var form in scope.Transport.Forms)
             {
-
-              scope.Out. WriteLine(form.Name);
+                scope.Out.WriteLine(form.Name);
             }
             scope.Out.WriteLine("-----------------------");
             // Returns null because the function is only used for its output.
