@@ -78,7 +78,7 @@ namespace Bratalin.Validator.BuiltInFunctions
                 // Characters from a string are returned as one-character strings.
                 if(retVal is char)
                 {
-                    retVal = ((char)retVal).ToString() ?? "";
+                    retVal = ((char)retVal).ToString();
                 }
                 return retVal;
             }
