@@ -180,11 +180,11 @@ namespace Bratalin.Validator.Execution
             }
             if (v is decimal)
             {
-                return (decimal)v;
+                return v;
             }
             if (v is string)
             {
-                return (string)v;
+                return v;
             }
             throw new RuntimeException(Location, "`{0}` is unexpected here", v);
         }
