@@ -25,8 +25,8 @@ namespace Bratalin.Validator.Compiler
 
         public void Run(ExecutionPlan plan)
         {
-            var Checkstack = new Stack<BlockCompilerBase>();
-            Checkstack.Push(_currentState);
+            var checkStack = new Stack<BlockCompilerBase>();
+            checkStack.Push(_currentState);
 
             while (ScriptObjects.Count > 0)
             {
@@ -36,18 +36,18 @@ namespace Bratalin.Validator.Compiler
                 // the enclosing block.
                 if (_currentState.NextState == null)
                 {
-                    Checkstack.Pop();
+                    checkStack.Pop();
                     // Resets NextState to itself so the compiler can be reused if the block is
                     // entered again.
                     _currentState.NextState = _currentState;
-                    _currentState = Checkstack.Peek();
+                    _currentState = checkStack.Peek();
                 }
-                else if (!ReferenceEquals(Checkstack.Peek(), _currentState.NextState))
+                else if (!ReferenceEquals(checkStack.Peek(), _currentState.NextState))
                 {
                     var nextState = _currentState.NextState;
                     _currentState.NextState = _currentState;
                     _currentState = nextState;
-                    Checkstack.Push(_currentState);
+                    checkStack.Push(_currentState);
                 }
             }
 
