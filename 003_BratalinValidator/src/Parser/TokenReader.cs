@@ -20,7 +20,7 @@ namespace Bratalin.Validator.Parser
             return new TokenReader()
             {
                 _tokenType = typeof(T),
-                _token = (TokenBase)Activator.CreateInstance<T>(),
+                _token = Activator.CreateInstance<T>(),
             };
         }
 
