@@ -68,8 +68,8 @@ namespace Bratalin.Validator.Supplemental.FY2021
       // Blank or whitespace-only strings give null, which counts as zero in the sums; anything
       // else goes through Decimal.Parse with currency style, so "$1,200.50" gives 1200.50 and text
       // that is not a number throws.
-      W2SupplementaryValidator.Func<string, Decimal?> getNumber = (W2SupplementaryValidator.Func<string, Decimal?>)(str => str == null || string.IsNullOrEmpty(str.Trim()) ? new Decimal?() : new Decimal?(Decimal.Parse(str, NumberStyles.Currency)));
-      W2SupplementaryValidator.Action<string, string> compareTotals = (W2SupplementaryValidator.Action<string, string>)((summer, compare) =>
+      Func<string, Decimal?> getNumber = str => str == null || string.IsNullOrEmpty(str.Trim()) ? new Decimal?() : new Decimal?(Decimal.Parse(str, NumberStyles.Currency));
+      Action<string, string> compareTotals = (summer, compare) =>
       {
         Decimal total = Decimal.Zero;
         foreach (W2 w2 in w2s)
@@ -110,7 +110,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
         }
         // The W-3 form is looked up by name, ignoring case; a missing or empty one is reported once
         // before these comparisons run.
-        Form form = (Form)null;
+        Form form = null;
         foreach (Form candidate in forms)
         {
           if (candidate.Name.Equals("w-3_ssa", StringComparison.InvariantCultureIgnoreCase))
@@ -124,8 +124,8 @@ namespace Bratalin.Validator.Supplemental.FY2021
         // reported.
         if (!(reported != total))
           return;
-        ValidationHelper.AddError(ref whole, total.ToString() + " != " + (object) reported, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
-      });
+        ValidationHelper.AddError(ref whole, total.ToString() + " != " + reported, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
+      };
       if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
       compareTotals("Federal Wages", "Federal Wages");
       compareTotals("SS Wages", "SS Wages");
@@ -151,12 +151,12 @@ namespace Bratalin.Validator.Supplemental.FY2021
         ref ExecutionResult exe)
     {
       ExecutionResult retEx = exe;
-      W2SupplementaryValidator.Action<string, string> validate = (W2SupplementaryValidator.Action<string, string>)((field, properField) =>
+      Action<string, string> validate = (field, properField) =>
       {
-        if (!ValidationHelper.Empty((IDictionary<string, string>)w2.CompanyValues, field))
+        if (!ValidationHelper.Empty(w2.CompanyValues, field))
           return;
         ValidationHelper.AddError(ref retEx, string.Empty, "Company " + properField + " cannot be blank.", field + " Required field", w2.Ssn, w2.EmpIndex, false);
-      });
+      };
       validate("ein", "EIN (Employer Identification Number)");
       validate("cname", "Name");
       validate("caddress1", "Address");
@@ -189,9 +189,9 @@ namespace Bratalin.Validator.Supplemental.FY2021
         ref ExecutionResult exe)
     {
       ExecutionResult retEx = exe;
-      W2SupplementaryValidator.Action<string, string, string> validate = (W2SupplementaryValidator.Action<string, string, string>)((field, properField, badness) =>
+      Action<string, string, string> validate = (field, properField, badness) =>
       {
-        if (!ValidationHelper.Empty((IDictionary<string, string>)w2.Values, field))
+        if (!ValidationHelper.Empty(w2.Values, field))
           return;
         // The employee label is the first name, plus the last name when there is one, plus ": SSN"
         // when the SSN is present, so a blank field still shows whose row it is.
@@ -202,7 +202,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
         if (!string.IsNullOrEmpty(w2.Values["SSN"]))
           empty = ": " + w2.Values["SSN"];
         ValidationHelper.AddError(ref retEx, string.Empty, "Employee " + name + empty + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
-      });
+      };
       validate("ssn", "SSN", "a blank");
       validate("enamef", "First Name", "a blank");
       validate("enamel", "Last Name", "a blank");
@@ -230,7 +230,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
       dictionary.Add("medi wages", "medi withheld");
       foreach (KeyValuePair<string, string> keyValuePair in dictionary)
       {
-        if (!ValidationHelper.Empty((IDictionary<string, string>)w2.Values, keyValuePair.Key) && !ValidationHelper.Empty((IDictionary<string, string>)w2.Values, keyValuePair.Value))
+        if (!ValidationHelper.Empty(w2.Values, keyValuePair.Key) && !ValidationHelper.Empty(w2.Values, keyValuePair.Value))
         {
           // These values are parsed with the current culture and currency style, as for the totals.
           Decimal wages = Decimal.Parse(w2.Values[keyValuePair.Key], NumberStyles.Currency);
@@ -238,7 +238,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
           if (!(wages == Decimal.Zero) || !(withheld == Decimal.Zero))
           {
             if (wages <= withheld)
-              ValidationHelper.AddError(ref exe, withheld.ToString() + ">=" + (object) wages, "ERRORMESSAGE", keyValuePair.Value + " > " + keyValuePair.Key, w2.Ssn, w2.EmpIndex, true);
+              ValidationHelper.AddError(ref exe, withheld.ToString() + ">=" + wages, "ERRORMESSAGE", keyValuePair.Value + " > " + keyValuePair.Key, w2.Ssn, w2.EmpIndex, true);
           }
         }
       }
@@ -251,7 +251,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
           if (!(wages == Decimal.Zero) || !(withheld == Decimal.Zero))
           {
             if (wages <= withheld)
-              ValidationHelper.AddError(ref exe, wages.ToString() + " <= " + (object) withheld + state.State, "ERRORMESSAGE", "State wages > state withholding", w2.Ssn, w2.EmpIndex, true);
+              ValidationHelper.AddError(ref exe, wages.ToString() + " <= " + withheld + state.State, "ERRORMESSAGE", "State wages > state withholding", w2.Ssn, w2.EmpIndex, true);
           }
         }
       }
@@ -262,7 +262,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
       // Builds a label of "First Last: SSN" for the error messages.
       string str = w2.Values["ENameF"] + " " + w2.Values["ENameL"] + ": " + w2.Values["SSN"];
       // A foreign address may leave EState empty, but only when ECountry is filled.
-      if (ValidationHelper.Empty((IDictionary<string, string>)w2.Values, "EState") && ValidationHelper.Empty((IDictionary<string, string>)w2.Values, "ECountry"))
+      if (ValidationHelper.Empty(w2.Values, "EState") && ValidationHelper.Empty(w2.Values, "ECountry"))
         ValidationHelper.AddError(ref ret, string.Empty, "Employee " + str + " address has invalid State.", "EState unless ECountry has a value", w2.Ssn, w2.EmpIndex, false);
       ValidationHelper.VerifyFieldIsValidZip(ref ret, w2.Values, "EZip*[xxxxx00000]", "EZip*[000000xxxx]", w2.Ssn, str, w2.EmpIndex);
       ValidationHelper.VerifyExtendedFieldsHaveBothNamesAndValues(ref ret, w2.ExtendedValues, w2.Ssn, w2.EmpIndex);
@@ -391,7 +391,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
       if (w2.States.Count == 0)
         return;
       // A box holding only a state ID or amounts has a null State, which is not IN.
-      if (!Enumerable.Any<StateBox>((IEnumerable<StateBox>)w2.States, (System.Func<StateBox, bool>)(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase))) || Enumerable.Any<LocalBox>((IEnumerable<LocalBox>)locals, (System.Func<LocalBox, bool>)(x => ((IEnumerable<string>)countyCodes).Contains<string>(x.Local, (IEqualityComparer<string>)StringComparer.CurrentCultureIgnoreCase))))
+      if (!w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)) || locals.Any(x => countyCodes.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
         return;
       ValidationHelper.AddError(ref ret, "SSN=" + w2.Ssn, "Incorrect or missing locality for state with SSN " + w2.Ssn, "If E1State* = IN, E1Local* must have one of the IN County names (seelist)", w2.Ssn, w2.EmpIndex, false);
     }
@@ -404,15 +404,15 @@ namespace Bratalin.Validator.Supplemental.FY2021
     private List<W2> _coolateW2s(Form[] forms, ref ExecutionResult exe)
     {
       List<KeyValuePair<string, W2>> collated = new List<KeyValuePair<string, W2>>();
-      W2 w2Previous = (W2)null;
-      Dictionary<string, string> companyValues = (Dictionary<string, string>)null;
+      W2 w2Previous = null;
+      Dictionary<string, string> companyValues = null;
       int previousId = 0;
-      foreach (FormRow w2Current in Enumerable.OrderBy<FormRow, string>(Enumerable.Where<FormRow>(Enumerable.SelectMany<Form, FormRow>(Enumerable.Where<Form>((IEnumerable<Form>)forms, (System.Func<Form, bool>)(x =>
+      foreach (FormRow w2Current in forms.Where(x =>
       {
         if (x.Name != null)
           return x.Name.Equals("W-2_SSA", StringComparison.InvariantCultureIgnoreCase);
         return false;
-      })), (System.Func<Form, IEnumerable<FormRow>>)(x => (IEnumerable<FormRow>)x.Rows)), (System.Func<FormRow, bool>)(x => x != null)), (System.Func<FormRow, string>)(x => !x.HasCell("SSN") ? "" : x["SSN"].Value)))
+      }).SelectMany(x => x.Rows).Where(x => x != null).OrderBy(x => !x.HasCell("SSN") ? "" : x["SSN"].Value))
       {
         if (w2Current != null)
         {
@@ -421,7 +421,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
             // Only the first Id-0 row is used; any later company rows are ignored.
             if (companyValues == null)
             {
-              companyValues = new Dictionary<string, string>((IEqualityComparer<string>)StringComparer.CurrentCultureIgnoreCase);
+              companyValues = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
               for (int index = 1; index <= w2Current.Length; ++index)
               {
                 FormCell cell = w2Current[index];
@@ -431,18 +431,18 @@ namespace Bratalin.Validator.Supplemental.FY2021
           }
           else if (!w2Current.HasCell("SSN"))
           {
-            ValidationHelper.AddError(ref exe, "", string.Format("{0} {1} has a blank Social Security Number", (object) w2Current["ENameF"].Value, (object) w2Current["ENameL"].Value), "Required SSN", "", w2Current.Id, false);
+            ValidationHelper.AddError(ref exe, "", string.Format("{0} {1} has a blank Social Security Number", w2Current["ENameF"].Value, w2Current["ENameL"].Value), "Required SSN", "", w2Current.Id, false);
           }
           else
           {
             string ssn = w2Current["SSN"].Value;
             if (string.IsNullOrEmpty(ssn))
             {
-              ValidationHelper.AddError(ref exe, "", string.Format("{0} {1} has a blank Social Security Number", (object) w2Current["ENameF"].Value, (object) w2Current["ENameL"].Value), "Required SSN", "", w2Current.Id, false);
+              ValidationHelper.AddError(ref exe, "", string.Format("{0} {1} has a blank Social Security Number", w2Current["ENameF"].Value, w2Current["ENameL"].Value), "Required SSN", "", w2Current.Id, false);
             }
             else
             {
-              W2 w2 = (W2)null;
+              W2 w2 = null;
               // W2.Equals is called with the SSN string, so it decides whether this row continues
               // the previous employee.
               if (w2Previous != null && w2Previous.Equals(ssn))
@@ -454,10 +454,10 @@ namespace Bratalin.Validator.Supplemental.FY2021
               if (w2 != null && w2Current.Id != previousId + 1 && ssn != "000-00-0000" && ssn != "999-99-9999")
               {
                 if (!string.IsNullOrEmpty(w2.Values["Employment Code"]) && !string.IsNullOrEmpty(w2Current["Employment Code"].Value) && w2.Values["Employment Code"] != w2Current["Employment Code"].Value)
-                  w2 = (W2)null;
+                  w2 = null;
                 else
                 {
-                  ValidationHelper.AddError(ref exe, "", string.Format("Duplicate SSN's found for {0} {1}: {2} Contact Support at (555) 555-0100.", (object) w2.Values["ENameF"], (object) w2.Values["ENameL"], (object) ssn), "Noncontingent SSN", ssn, w2Current.Id, false, (string)null);
+                  ValidationHelper.AddError(ref exe, "", string.Format("Duplicate SSN's found for {0} {1}: {2} Contact Support at (555) 555-0100.", w2.Values["ENameF"], w2.Values["ENameL"], ssn), "Noncontingent SSN", ssn, w2Current.Id, false, null);
                   continue;
                 }
               }
@@ -582,7 +582,7 @@ namespace Bratalin.Validator.Supplemental.FY2021
           }
         }
       }
-      return Enumerable.ToList<W2>(Enumerable.Select<KeyValuePair<string, W2>, W2>((IEnumerable<KeyValuePair<string, W2>>)collated, (System.Func<KeyValuePair<string, W2>, W2>)(x => x.Value)));
+      return collated.Select(x => x.Value).ToList();
     }
     
     protected override bool ShouldUseProvider(Transport trans)
