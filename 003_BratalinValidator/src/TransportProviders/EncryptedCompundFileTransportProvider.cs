@@ -83,7 +83,7 @@ namespace Bratalin.Validator.TransportProviders
             {
                 throw new InvalidOperationException("Transport file " + Path + " has no root element.");
             }
-            var allReports = multEzDoc.DocumentElement.SelectNodes("./AtrxReport") as XmlNodeList;
+            var allReports = multEzDoc.DocumentElement.SelectNodes("./AtrxReport");
             if (allReports == null || allReports.Count == 0)
             {
                 throw new InvalidOperationException("Transport file " + Path + " contains no data.");

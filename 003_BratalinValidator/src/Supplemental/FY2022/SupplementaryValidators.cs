@@ -594,13 +594,13 @@ namespace Bratalin.Validator.Supplemental.FY2022
     private List<W2> _coolateW2s(Form[] forms, ref ExecutionResult exe)
     {
       List<KeyValuePair<string, W2>> ret = new List<KeyValuePair<string, W2>>();
-      var currentW2 = (W2)null;
+      W2 currentW2 = null;
       var acc = forms.Where(x => x.Name != null && x.Name.Equals("W-2_SSA", StringComparison.InvariantCultureIgnoreCase))
           .SelectMany(x => x.Rows)
           .Where(x => x != null)
           .OrderBy(x => x.HasCell("SSN") ? x["SSN"].Value : "");
 
-      var comparisonDictionary = (Dictionary<string, string>)null;
+      Dictionary<string, string> comparisonDictionary = null;
       int currentEmp = 0;
       foreach (var row in acc)
       {
@@ -638,7 +638,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
             continue;
           }
 
-          var w2 = (W2)null;
+          W2 w2 = null;
           if ((currentW2 != null) && (currentW2.Equals(ssn)))
           {
             w2 = currentW2;
