@@ -30,20 +30,20 @@ namespace Bratalin.Validator.Supplemental.FY2015
             // from the row with Id 0, so every W2 shares the same company dictionary.
             var w2s = _coolateW2s(forms, ref ret);
 
-            var cey = false;
+            var companyValidated = false;
 
-            // include_empcounts is computed from the transport header but is not read again in
+            // hasEmpCount is computed from the transport header but is not read again in
             // this method.
-            var include_empcounts = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            var hasEmpCount = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (var w2 in w2s)
             {
                 // Company fields are shared, so they are checked against the first W2 only. This
                 // keeps one error per filing rather than one per employee.
-                if (!cey)
+                if (!companyValidated)
                 {
                     ValidateCompanyDataRequiredFieldsNotEmpty(w2, ref ret);
                     ValidateCompanyEinMatches(w2, transport.Ein, ref ret);
-                    cey = true;
+                    companyValidated = true;
                 }
                 ValidateLocalForIndiana(w2, ref ret);
                 ValidateWagesGreaterThanWithheld(w2, ref ret);
@@ -396,7 +396,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
 
             Dictionary<string, string> comp = null;
 
-            int lastTheld = 0;
+            int lastEmpIndex = 0;
             foreach (var row in accum)
             {
                 if (row != null)
@@ -443,7 +443,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
                     bool shouldAdd = false;
                     // A repeat SSN on a row that is not directly after the last one taken is a
                     // duplicate. The two placeholder SSNs are allowed to repeat.
-                    if (w2 != null && row.Id != lastTheld + 1 && ssn != "000-00-0000" && ssn != "999-99-9999")
+                    if (w2 != null && row.Id != lastEmpIndex + 1 && ssn != "000-00-0000" && ssn != "999-99-9999")
                     {
                         //Check Employment Code
                         if (!String.IsNullOrEmpty(w2.Values["Employment Code"]) && !String.IsNullOrEmpty(row["Employment Code"].Value) && w2.Values["Employment Code"] != row["Employment Code"].Value) //Employement Bands
@@ -470,7 +470,7 @@ namespace Bratalin.Validator.Supplemental.FY2015
 
                     // Records the row just consumed, so the next row with the same SSN counts as
                     // contiguous only if its Id follows directly.
-                    lastTheld = row.Id;
+                    lastEmpIndex = row.Id;
 
                     StateBox sttbx1 = new StateBox();
                     StateBox sttbx2 = new StateBox();
@@ -528,9 +528,9 @@ namespace Bratalin.Validator.Supplemental.FY2015
                             var cn = cell.ColumnName.ToLower();
                             // The second character picks box set 1 or 2. For example,
                             // "E2StateWages" becomes set 2, field "statewages".
-                            var nu = int.Parse(cn.Substring(1, 1));
-                            var state = (nu == 1) ? sttbx1 : sttbx2;
-                            var local = (nu == 1) ? lclbx1 : lclbx2;
+                            var boxNumber = int.Parse(cn.Substring(1, 1));
+                            var state = (boxNumber == 1) ? sttbx1 : sttbx2;
+                            var local = (boxNumber == 1) ? lclbx1 : lclbx2;
                             cn = cn.Substring(2);
                             switch (cn)
                             {
