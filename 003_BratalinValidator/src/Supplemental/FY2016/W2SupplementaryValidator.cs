@@ -33,7 +33,7 @@ namespace Bratalin.Validator.Supplemental.FY2016
             //Company settings
             bool done = false;
             // Computed from either header layout, but nothing below reads it.
-            bool indiana = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            bool hasEmpCount = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (W2 w2 in w2s)
             {
                 // Every W2 shares the same company dictionary, so company fields and EIN only need
@@ -83,7 +83,7 @@ namespace Bratalin.Validator.Supplemental.FY2016
 
             // Sums one field over all W2s and compares it with the same field on the first W-3_SSA
             // row; state and local sums add both boxes of each employee.
-            Action<string, string> valION = (summer, compare) => {
+            Action<string, string> compareTotals = (summer, compare) => {
                 decimal fromW2s = default(decimal);
                 foreach (W2 w2a in w2s)
                 {
@@ -158,19 +158,19 @@ namespace Bratalin.Validator.Supplemental.FY2016
 
             if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
 
-            valION("Federal Wages", "Federal Wages");
-            valION("SS Wages", "SS Wages");
-            valION("Medi Wages", "Medi Wages");
-            valION("Federal Withheld", "Federal Withheld");
-            valION("SS Withheld", "SS Withheld");
-            valION("SS Tips", "SS Tips");
-            valION("Dependent Care Benefits", "Dependent Care Benefits");
-            valION("Nonqualified Plans", "Nonqualified Plans");
-            valION("State Wages", "State Wages");
-            valION("State Withheld", "State Withheld");
-            valION("Local Wages", "Local Wages");
-            valION("Local Withheld", "Local Withheld");
-            valION("Medi Withheld", "Medi Withheld");
+            compareTotals("Federal Wages", "Federal Wages");
+            compareTotals("SS Wages", "SS Wages");
+            compareTotals("Medi Wages", "Medi Wages");
+            compareTotals("Federal Withheld", "Federal Withheld");
+            compareTotals("SS Withheld", "SS Withheld");
+            compareTotals("SS Tips", "SS Tips");
+            compareTotals("Dependent Care Benefits", "Dependent Care Benefits");
+            compareTotals("Nonqualified Plans", "Nonqualified Plans");
+            compareTotals("State Wages", "State Wages");
+            compareTotals("State Withheld", "State Withheld");
+            compareTotals("Local Wages", "Local Wages");
+            compareTotals("Local Withheld", "Local Withheld");
+            compareTotals("Medi Withheld", "Medi Withheld");
         }
 
         /// <summary>
