@@ -25,7 +25,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
             // Company fields are the same on every W2, so they are checked once, against the first
             // employee only; with no employees, no company checks run.
             bool doneCompanyRules = false;
-            var hasExtendedData = tran.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || tran.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
+            var hasEmpCount = tran.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || tran.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
             foreach (var w2 in w2s)
             {
                 if (!doneCompanyRules)
@@ -150,12 +150,12 @@ namespace Bratalin.Validator.Supplemental.FY2017
 
         private void ValidateCompanyDataRequiredFieldsNotEmpty(W2 w2, ref ExecutionResult exe)
         {
-            var eee = exe;
+            var ret = exe;
             Action<string, string> _verify = (field, properField) =>
             {
                 if (ValidationHelper.Empty(w2.CompanyValues, field))
                 {
-                    ValidationHelper.AddError(ref eee, string.Empty, $"Company {properField} cannot be blank.", $"{field} Required field", w2.Ssn, w2.EmpIndex);
+                    ValidationHelper.AddError(ref ret, string.Empty, $"Company {properField} cannot be blank.", $"{field} Required field", w2.Ssn, w2.EmpIndex);
                 }
             };
             _verify("ein", "EIN (Employer Identification Number)");
@@ -184,7 +184,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
 
         private void ValidateEmployeeDataRequiredFieldsNotEmpty(W2 w2, ref ExecutionResult exe)
         {
-            var eee = exe;
+            var ret = exe;
             Action<string, string, string> _verify = (field, properField, badness) =>
             {
                 if (ValidationHelper.Empty(w2.Values, field))
@@ -199,7 +199,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
                         // shorter than four characters is shown whole.
                         lastFourSsn = ": XXX-XX-" + w2.Values["SSN"].Substring(Math.Max(0, w2.Values["SSN"].Length - 4));
                     }
-                    ValidationHelper.AddError(ref eee, string.Empty, $"Employee {empName}{lastFourSsn} has {badness} {properField}", $"{field} Required field", w2.Ssn, w2.EmpIndex);
+                    ValidationHelper.AddError(ref ret, string.Empty, $"Employee {empName}{lastFourSsn} has {badness} {properField}", $"{field} Required field", w2.Ssn, w2.EmpIndex);
                 }
             };
             _verify("ssn", "SSN", "a blank");
@@ -214,7 +214,7 @@ namespace Bratalin.Validator.Supplemental.FY2017
             // A literal "###-##-####" placeholder is not caught by the empty check above, so it is
             // reported here as a blank SSN.
             if (w2.Values["SSN"] == "###-##-####")
-                ValidationHelper.AddError(ref eee, w2.Values["SSN"], $"Employee {empRawName} has a blank SSN", "SSN Required field", w2.Ssn, w2.EmpIndex);
+                ValidationHelper.AddError(ref ret, w2.Values["SSN"], $"Employee {empRawName} has a blank SSN", "SSN Required field", w2.Ssn, w2.EmpIndex);
         }
 
         /// <summary>
