@@ -68,7 +68,7 @@ namespace Bratalin.Validator.Supplemental.FY2018
             // W2 value of that name directly.
             Action<string, string> verifySumTotal = (summer, compare) =>
             {
-                var cylindrian = 0m;
+                var w2Total = 0m;
                 foreach (var x in w2s)
                 {
                     if (summer == "State Wages")
@@ -76,31 +76,31 @@ namespace Bratalin.Validator.Supplemental.FY2018
                         var temp = 0m;
                         foreach (var i in x.States)
                             temp += _getNum(i.StateWages) ?? 0;
-                        cylindrian += temp;
+                        w2Total += temp;
                     }
                     else if (summer == "State Withheld")
                     {
                         var temp = 0m;
                         foreach (var i in x.States)
                             temp += _getNum(i.StateWithheld) ?? 0;
-                        cylindrian += temp;
+                        w2Total += temp;
                     }
                     else if (summer == "Local Wages")
                     {
                         var temp = 0m;
                         foreach (var i in x.Locals)
                             temp += _getNum(i.LocalWages) ?? 0;
-                        cylindrian += temp;
+                        w2Total += temp;
                     }
                     else if (summer == "Local Withheld")
                     {
                         var temp = 0m;
                         foreach (var i in x.Locals)
                             temp += _getNum(i.LocalWithheld) ?? 0;
-                        cylindrian += temp;
+                        w2Total += temp;
                     }
                     else
-                        cylindrian += _getNum(x.Values[summer]) ?? 0;
+                        w2Total += _getNum(x.Values[summer]) ?? 0;
                 }
 
                 // Takes the first form named w-3_ssa, ignoring case. A missing or empty one is
@@ -116,8 +116,8 @@ namespace Bratalin.Validator.Supplemental.FY2018
                 // A blank W-3 value is compared as 0. For example, W-2 totals of 300 against a
                 // blank W-3 field adds an error reading "300 != 0".
                 var w3Num = _getNum(w3.Rows[0][compare].Value) ?? 0;
-                if (w3Num != cylindrian)
-                    ValidationHelper.AddError(ref _ret, cylindrian + " != " + w3Num, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
+                if (w3Num != w2Total)
+                    ValidationHelper.AddError(ref _ret, w2Total + " != " + w3Num, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
             };
 
             if (!ValidationHelper.VerifyW3IsPresent(ref ret, forms)) return;
