@@ -250,12 +250,12 @@ namespace Bratalin.Validator.Supplemental.FY2020
                 {
                     name = name + " " + w2.Values["ENameL"];
                 }
-                string and = "";
+                string ssnSuffix = "";
                 if (!string.IsNullOrEmpty(w2.Values["SSN"]))
                 {
-                    and = ": " + w2.Values["SSN"];
+                    ssnSuffix = ": " + w2.Values["SSN"];
                 }
-                ValidationHelper.AddError(ref r, string.Empty, "Employee " + name + and + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
+                ValidationHelper.AddError(ref r, string.Empty, "Employee " + name + ssnSuffix + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
             };
 
             _verifyField("ssn", "SSN", "a blank");
@@ -464,12 +464,12 @@ namespace Bratalin.Validator.Supplemental.FY2020
                         ValidationHelper.AddError(ref exe, "", string.Format("{0} {1} has a blank Social Security Number", frm["ENameF"].Value, frm["ENameL"].Value), "Required SSN", "", frm.Id, false);
                         continue;
                     }
-                    W2 previous = null;
+                    W2 w2 = null;
                     // This compares a W2 object with a string through Equals, so it matches only
                     // if W2 overrides Equals to accept an SSN string.
                     if (prev != null && prev.Equals(ssn))
                     {
-                        previous = prev;
+                        w2 = prev;
                     }
 
                     bool isNew = false;
@@ -477,28 +477,28 @@ namespace Bratalin.Validator.Supplemental.FY2020
                     // A repeated SSN counts as a duplicate only if its row Id does not directly
                     // follow the last row's Id. The all-zero and all-nine SSNs are never treated
                     // as duplicates.
-                    if (previous != null && (frm.Id != lastID + 1) && ssn != ("000-00-0000") && ssn != ("999-99-9999")) //then we got ourselves a dupe!
+                    if (w2 != null && (frm.Id != lastID + 1) && ssn != ("000-00-0000") && ssn != ("999-99-9999")) //then we got ourselves a dupe!
                     {
                         //if they got employement code differences, it's cool
-                        if (string.IsNullOrEmpty(previous.Values["Employment Code"]) ||
+                        if (string.IsNullOrEmpty(w2.Values["Employment Code"]) ||
                              string.IsNullOrEmpty(frm["Employment Code"].Value) ||
-                             previous.Values["Employment Code"] == frm["Employment Code"].Value)
+                             w2.Values["Employment Code"] == frm["Employment Code"].Value)
                         {
 
                             ValidationHelper.AddError(ref exe, "", string.Format("Duplicate SSN's found for {0} {1}: {2} Contact Support at (555) 010-0199."
-                                                    , previous.Values["ENameF"], previous.Values["ENameL"], ssn), "Noncontingent SSN", ssn, frm.Id, false);
+                                                    , w2.Values["ENameF"], w2.Values["ENameL"], ssn), "Noncontingent SSN", ssn, frm.Id, false);
                             continue;
                         }
-                        previous = null; //then this row needs to be made from scratch as a new employee.
+                        w2 = null; //then this row needs to be made from scratch as a new employee.
                     }
 
-                    if (previous == null)
+                    if (w2 == null)
                     {
-                        previous = new W2();
+                        w2 = new W2();
                         // Without a company row the W2 keeps its own empty company values.
-                        if (company != null) previous.CompanyValues = company;
-                        previous.Ssn = ssn;
-                        previous.EmpIndex = frm.Id;
+                        if (company != null) w2.CompanyValues = company;
+                        w2.Ssn = ssn;
+                        w2.EmpIndex = frm.Id;
                         isNew = true;
                     }
 
@@ -509,19 +509,19 @@ namespace Bratalin.Validator.Supplemental.FY2020
                     // Each row can fill two state boxes and two local boxes, E1 and E2, each local
                     // linked to its own state. Empty boxes are dropped below.
                     StateBox sb = new StateBox();
-                    StateBox pt = new StateBox();
+                    StateBox sb2 = new StateBox();
                     LocalBox lb = new LocalBox();
-                    LocalBox lt = new LocalBox();
+                    LocalBox lb2 = new LocalBox();
 
                     sb.AssociatedLocal = lb;
-                    pt.AssociatedLocal = lt;
+                    sb2.AssociatedLocal = lb2;
                     lb.AssociatedState = sb;
-                    lt.AssociatedState = pt;
+                    lb2.AssociatedState = sb2;
 
                     sb.W2Name = "E1State";
-                    pt.W2Name = "E2State";
+                    sb2.W2Name = "E2State";
                     lb.W2Name = "E1Local";
-                    lt.W2Name = "E2Local";
+                    lb2.W2Name = "E2Local";
 
                     Dictionary<string, ExtendedBox> extended = new Dictionary<string, ExtendedBox>();
 
@@ -559,33 +559,33 @@ namespace Bratalin.Validator.Supplemental.FY2020
                             // The second character picks the box: "E1StateWages" gives j=1 and the
                             // suffix "statewages".
                             int j = int.Parse(baseName.Substring(1, 1));
-                            StateBox acc2 = j == 1 ? sb : pt;
-                            LocalBox acc3 = j == 1 ? lb : lt;
+                            StateBox stateBox = j == 1 ? sb : sb2;
+                            LocalBox localBox = j == 1 ? lb : lb2;
                             baseName = baseName.Substring(2);
 
 
                             switch (baseName)
                             {
                                 case "state":
-                                    acc2.State = nameContainer.Value;
+                                    stateBox.State = nameContainer.Value;
                                     break;
                                 case "stateid":
-                                    acc2.StateId = nameContainer.Value;
+                                    stateBox.StateId = nameContainer.Value;
                                     break;
                                 case "statewages":
-                                    acc2.StateWages = nameContainer.Value;
+                                    stateBox.StateWages = nameContainer.Value;
                                     break;
                                 case "statewithheld":
-                                    acc2.StateWithheld = nameContainer.Value;
+                                    stateBox.StateWithheld = nameContainer.Value;
                                     break;
                                 case "local":
-                                    acc3.Local = nameContainer.Value;
+                                    localBox.Local = nameContainer.Value;
                                     break;
                                 case "localwages":
-                                    acc3.LocalWages = nameContainer.Value;
+                                    localBox.LocalWages = nameContainer.Value;
                                     break;
                                 case "localwithheld":
-                                    acc3.LocalWithheld = nameContainer.Value;
+                                    localBox.LocalWithheld = nameContainer.Value;
                                     break;
                                 // Unknown E1/E2 columns are dropped rather than going into Values.
                                 default:
@@ -598,28 +598,28 @@ namespace Bratalin.Validator.Supplemental.FY2020
                             // contiguous rows add only state, local and extended boxes.
                             if (isNew)
                             {
-                                previous.Values.Add(nameContainer.ColumnName, nameContainer.Value);
+                                w2.Values.Add(nameContainer.ColumnName, nameContainer.Value);
                             }
                         }
                     }
 
-                    if (!sb.IsEmpty()) previous.States.Add(sb);
-                    if (!pt.IsEmpty()) previous.States.Add(pt);
-                    if (!lb.IsEmpty()) previous.Locals.Add(lb);
-                    if (!lt.IsEmpty()) previous.Locals.Add(lt);
+                    if (!sb.IsEmpty()) w2.States.Add(sb);
+                    if (!sb2.IsEmpty()) w2.States.Add(sb2);
+                    if (!lb.IsEmpty()) w2.Locals.Add(lb);
+                    if (!lb2.IsEmpty()) w2.Locals.Add(lb2);
 
                     // Extended pairs from every row of the employee are kept in a list per code.
                     foreach (KeyValuePair<string, ExtendedBox> kvp in extended)
                     {
-                        if (!previous.ExtendedValues.ContainsKey(kvp.Key))
-                            previous.ExtendedValues.Add(kvp.Key, new List<ExtendedBox>());
-                        previous.ExtendedValues[kvp.Key].Add(kvp.Value);
+                        if (!w2.ExtendedValues.ContainsKey(kvp.Key))
+                            w2.ExtendedValues.Add(kvp.Key, new List<ExtendedBox>());
+                        w2.ExtendedValues[kvp.Key].Add(kvp.Value);
                     }
 
                     if (isNew)
                     {
-                        kvps.Add(new KeyValuePair<string, W2>(previous.Ssn, previous));
-                        prev = previous;
+                        kvps.Add(new KeyValuePair<string, W2>(w2.Ssn, w2));
+                        prev = w2;
                     }
                 }
             }
