@@ -47,12 +47,12 @@ namespace Bratalin.Validator.Supplemental.FY2021
 
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string ad = base.ValidateRow(row, header, ref ret);
-            string postfix = row["RecptName1"]?.Value + ": " + ad;
+            string rin = base.ValidateRow(row, header, ref ret);
+            string postfix = row["RecptName1"]?.Value + ": " + rin;
             // Box 1a must be at least box 1b; the receiving name and the value returned by the
             // base check label the message.
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", ad, false, ref ret, postfix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
-            return ad;
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, postfix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            return rin;
         }
 
         /// <summary>
@@ -332,13 +332,13 @@ namespace Bratalin.Validator.Supplemental.FY2021
 
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string ad = base.ValidateRow(row, header, ref ret);
-            string postfix = row["RecptName1"]?.Value + ": " + ad;
+            string rin = base.ValidateRow(row, header, ref ret);
+            string postfix = row["RecptName1"]?.Value + ": " + rin;
             // Box 1 must be at least box 2a; the second comparison requires the taxable amount to
             // be strictly greater than federal withholding, and passes an empty message.
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", ad, false, ref ret, postfix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", ad, true, ref ret, "");
-            return ad;
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, postfix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
+            return rin;
         }
     }
 }

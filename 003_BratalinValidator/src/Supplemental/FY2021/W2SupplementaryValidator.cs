@@ -198,10 +198,10 @@ namespace Bratalin.Validator.Supplemental.FY2021
         string name = w2.Values["ENameF"];
         if (!string.IsNullOrEmpty(w2.Values["ENameL"]))
           name = name + " " + w2.Values["ENameL"];
-        string empty = "";
+        string ssnSuffix = "";
         if (!string.IsNullOrEmpty(w2.Values["SSN"]))
-          empty = ": " + w2.Values["SSN"];
-        ValidationHelper.AddError(ref retEx, string.Empty, "Employee " + name + empty + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
+          ssnSuffix = ": " + w2.Values["SSN"];
+        ValidationHelper.AddError(ref retEx, string.Empty, "Employee " + name + ssnSuffix + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
       };
       validate("ssn", "SSN", "a blank");
       validate("enamef", "First Name", "a blank");
