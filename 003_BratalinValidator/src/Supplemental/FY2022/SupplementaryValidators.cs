@@ -466,11 +466,11 @@ namespace Bratalin.Validator.Supplemental.FY2022
         var name = w2.Values["ENameF"];
         if (!string.IsNullOrEmpty(w2.Values["ENameL"]))
           name += " " + w2.Values["ENameL"];
-        var xy = "";
+        var ssnSuffix = "";
         if (!string.IsNullOrEmpty(w2.Values["SSN"]))
-          xy = ": " + w2.Values["SSN"];
+          ssnSuffix = ": " + w2.Values["SSN"];
 
-        ValidationHelper.AddError(ref e, string.Empty, "Employee " + name + xy + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
+        ValidationHelper.AddError(ref e, string.Empty, "Employee " + name + ssnSuffix + " has " + badness + " " + properField, field + " Required field", w2.Ssn, w2.EmpIndex, false);
       };
 
       doValidation("ssn", "SSN", "a blank");
@@ -600,7 +600,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
           .Where(x => x != null)
           .OrderBy(x => x.HasCell("SSN") ? x["SSN"].Value : "");
 
-      Dictionary<string, string> comparisonDictionary = null;
+      Dictionary<string, string> companyValues = null;
       int currentEmp = 0;
       foreach (var row in acc)
       {
@@ -611,13 +611,13 @@ namespace Bratalin.Validator.Supplemental.FY2022
         // one dictionary.
         if (row.Id == 0)
         {
-          if (comparisonDictionary == null)
+          if (companyValues == null)
           {
-            comparisonDictionary = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
+            companyValues = new Dictionary<string, string>(StringComparer.CurrentCultureIgnoreCase);
             for (int i = 1; i <= row.Length; i++)
             {
               var cell = row[i];
-              comparisonDictionary.Add(cell.ColumnName, cell.Value);
+              companyValues.Add(cell.ColumnName, cell.Value);
             }
           }
         }
@@ -663,7 +663,7 @@ namespace Bratalin.Validator.Supplemental.FY2022
           if (w2 == null)
           {
             w2 = new W2();
-            w2.CompanyValues = comparisonDictionary;
+            w2.CompanyValues = companyValues;
             w2.Ssn = ssn;
             w2.EmpIndex = row.Id;
             newW2 = true;
