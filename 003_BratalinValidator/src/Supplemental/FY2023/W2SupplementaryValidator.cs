@@ -33,7 +33,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
 
             bool first = false;
             // Computed but not read in the rest of this method.
-            bool iOnEmpRun = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null ||
+            bool hasEmpCount = transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null ||
                              transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null;
 
             foreach (var w2 in w2s)
@@ -62,7 +62,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
         {
             // Lambdas cannot capture a ref parameter, so errors go through this copy; it refers to
             // the same result object.
-            ExecutionResult rret = ret;
+            ExecutionResult result = ret;
             // Null or blank text counts as missing; anything else goes through currency parsing,
             // so "$1,200.50" becomes 1200.50 and text that is not a number throws.
             Func<string, decimal?> _getNum = str =>
@@ -85,9 +85,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     if (summer == "State Wages")
                     {
                         decimal stateSum = 0;
-                        foreach (StateBox _u in w2.States)
+                        foreach (StateBox box in w2.States)
                         {
-                            stateSum += _getNum(_u.StateWages) ?? 0;
+                            stateSum += _getNum(box.StateWages) ?? 0;
                         }
 
                         sum += stateSum;
@@ -95,9 +95,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     else if (summer == "State Withheld")
                     {
                         decimal stateWh = 0;
-                        foreach (StateBox _u in w2.States)
+                        foreach (StateBox box in w2.States)
                         {
-                            stateWh += _getNum(_u.StateWithheld) ?? 0;
+                            stateWh += _getNum(box.StateWithheld) ?? 0;
                         }
 
                         sum += stateWh;
@@ -105,9 +105,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     else if (summer == "Local Wages")
                     {
                         decimal localSum = 0;
-                        foreach (LocalBox _u in w2.Locals)
+                        foreach (LocalBox box in w2.Locals)
                         {
-                            localSum += _getNum(_u.LocalWages) ?? 0;
+                            localSum += _getNum(box.LocalWages) ?? 0;
                         }
 
                         sum += localSum;
@@ -115,9 +115,9 @@ namespace Bratalin.Validator.Supplemental.FY2023
                     else if (summer == "Local Withheld")
                     {
                         decimal localWh = 0;
-                        foreach (LocalBox _u in w2.Locals)
+                        foreach (LocalBox box in w2.Locals)
                         {
-                            localWh += _getNum(_u.LocalWithheld) ?? 0;
+                            localWh += _getNum(box.LocalWithheld) ?? 0;
                         }
 
                         sum += localWh;
@@ -146,7 +146,7 @@ namespace Bratalin.Validator.Supplemental.FY2023
 
                 if (w3val != sum)
                 {
-                    ValidationHelper.AddError(ref rret, "" + sum + " != " + w3val, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
+                    ValidationHelper.AddError(ref result, "" + sum + " != " + w3val, "ERRORMESSAGE", compare + " from W-3_SSA.xml must equal total of all " + summer + " on W-2_SSA.xml", "", -1, true);
                 }
             };
 
