@@ -24,14 +24,14 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			var ret = new ExecutionResult();
 			ret.NoMapping = false;
 			ret.NoTransport = false;
-			var thetrans = trans.Load();
+			var transport = trans.Load();
 
-			var forms = thetrans.Forms;
+			var forms = transport.Forms;
 			// Grouping has to happen before any check, because per-employee rules read the merged
 			// state, local and extended boxes.
 			var w2s = _coolateW2s(forms, ref ret);
 			bool companyDone = false;
-			bool isOmit = (thetrans.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || thetrans.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
+			bool hasEmpCount = (transport.Header?.SelectSingleNode("//xd[@n='IN_EMPCOUNT']") != null || transport.Header?.SelectSingleNode("//ExtendedData[contains(ExtendedName,'IN_EMPCOUNT')]") != null);
 
 			//Required Field tests
 			foreach (W2 w2 in w2s)
@@ -41,7 +41,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 				if (!companyDone)
 				{
 					ValidateCompanyDataRequiredFieldsNotEmpty(w2, ref ret);
-					ValidateCompanyEinMatches(w2, thetrans.Ein, ref ret);
+					ValidateCompanyEinMatches(w2, transport.Ein, ref ret);
 					companyDone = true;
 				}
 
@@ -196,10 +196,10 @@ namespace Bratalin.Validator.Supplemental.FY2024
 
 			// Without an EIN column the blank EIN is already reported, so there is nothing to compare.
 			if (!w2.CompanyValues.ContainsKey("EIN")) return;
-			string EinInW2 = w2.CompanyValues["EIN"].Replace("-", "");
+			string w2Ein = w2.CompanyValues["EIN"].Replace("-", "");
 
-			if (EinInW2 == ein) return;
-			ValidationHelper.AddError(ref exe, "RealEIN=" + ein + " W2Ein=" + EinInW2, "Company EIN mismatch, please contact your payroll or accounting support team.", "Company EIN mismatch, please contact your payroll or accounting support team.", w2.Ssn, 0, false);
+			if (w2Ein == ein) return;
+			ValidationHelper.AddError(ref exe, "RealEIN=" + ein + " W2Ein=" + w2Ein, "Company EIN mismatch, please contact your payroll or accounting support team.", "Company EIN mismatch, please contact your payroll or accounting support team.", w2.Ssn, 0, false);
 		}
 
 		private void ValidateEmployeeDataRequiredFieldsNotEmpty(W2 w2, ref ExecutionResult exe)
@@ -334,7 +334,7 @@ namespace Bratalin.Validator.Supplemental.FY2024
 		private void ValidateLocalForIndiana(W2 w2, ref ExecutionResult ret)
 		{
 			// County codes accepted for Indiana locals, matched with case ignored.
-			string[] INkeys =
+			string[] countyCodes =
 				{
 	"01ADMS","02ALLE","03BART","04BENT","05BLKF","06BOON","07BRWN","08CARR","09CASS","10CLRK","11CLAY","12CLIN","13CRWF","14DAVI","15DEAR","16DECA","17DEKA","18DELA","19DUBO","20ELKH","21FAYE","22FLYD","23FOUN","24FRNK","25FULT","26GIBS","27GRNT","28GREE","29HAMI","30HANC","31HARR","32HEND","33HENR","34HOWR","35HUNT","36JACK","37JASP","38JAY","39JEFF",
 "40JENN","41JOHN","42KNOX","43KOSC","44LAGR","45LAKE","46LAPO","47LAWR","48MADI","49MARI","50MARS","51MART","52MIAM","53MONR","54MONT","55MORG","56NEWT","57NOBL","58OHIO","59ORAN","60OWEN","61PARK","62PERR","63PIKE","64PORT","65POSE","66PULA","67PUTN","68RAND","69RIPL","70RUSH","71STJO","72SCOT","73SHEL","74SPEN",
@@ -347,10 +347,8 @@ namespace Bratalin.Validator.Supplemental.FY2024
 
 			if (w2.States.Any(x => string.Equals(x.State, "IN", StringComparison.CurrentCultureIgnoreCase)))
 			{
-				var val = INkeys;
-
 				// Passes when at least one local box on the employee holds a listed code.
-				if (!localCodes.Any(x => val.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
+				if (!localCodes.Any(x => countyCodes.Contains(x.Local, StringComparer.CurrentCultureIgnoreCase)))
 						ValidationHelper.AddError(ref ret, "SSN=" + w2.Ssn, "Incorrect or missing locality for state with SSN " + w2.Ssn, "If E1State* = IN, E1Local* must have one of the IN County names (seelist)", w2.Ssn, w2.EmpIndex, false);
 			}
 		}
@@ -364,10 +362,10 @@ namespace Bratalin.Validator.Supplemental.FY2024
 			var dic = new List<KeyValuePair<string, W2>>();
 			W2 last = null;
 
-			var things = forms.Where(x => x.Name != null && x.Name.Equals("W-2_SSA", StringComparison.InvariantCultureIgnoreCase)).SelectMany(x => x.Rows).Where(x => x != null).OrderBy(x => (x.HasCell("SSN") ? x["SSN"].Value : ""));
+			var rows = forms.Where(x => x.Name != null && x.Name.Equals("W-2_SSA", StringComparison.InvariantCultureIgnoreCase)).SelectMany(x => x.Rows).Where(x => x != null).OrderBy(x => (x.HasCell("SSN") ? x["SSN"].Value : ""));
 			Dictionary<string, string> CompanyInfo = null;
 			int lastEmpIndex = 0;
-			foreach (FormRow row in things)
+			foreach (FormRow row in rows)
 			{
 				if (row == null) continue;
 
@@ -404,35 +402,35 @@ namespace Bratalin.Validator.Supplemental.FY2024
 						continue;
 					}
 
-					W2 perviousRow = null;
+					W2 w2 = null;
 					// W2.Equals is compared with a string SSN here, so the merge depends on how
 					// that override works.
 					if (last != null && last.Equals(ssn))
-						perviousRow = last;
+						w2 = last;
 
 					bool isNew = false;
 					// A repeated SSN on a row whose Id does not follow the last one is a
 					// duplicate, except for the two placeholder SSNs.
-					if (perviousRow != null && row.Id != lastEmpIndex + 1 && ssn != "000-00-0000" && ssn != "999-99-9999")
+					if (w2 != null && row.Id != lastEmpIndex + 1 && ssn != "000-00-0000" && ssn != "999-99-9999")
 					{
 						// It is reported and dropped unless both rows have different, non-empty
 						// employment codes; in that case a separate W2 is started.
-						if (string.IsNullOrEmpty(perviousRow.Values["Employment Code"]) || string.IsNullOrEmpty(row["Employment Code"].Value) || perviousRow.Values["Employment Code"] == row["Employment Code"].Value)
+						if (string.IsNullOrEmpty(w2.Values["Employment Code"]) || string.IsNullOrEmpty(row["Employment Code"].Value) || w2.Values["Employment Code"] == row["Employment Code"].Value)
 						{
-							ValidationHelper.AddError(ref exe, "", string.Format("Duplicate SSN's found for {0} {1}: {2} Contact Support at (555) 555-0100.", perviousRow.Values["ENameF"], perviousRow.Values["ENameL"], ssn), "Noncontingent SSN", ssn, row.Id);
+							ValidationHelper.AddError(ref exe, "", string.Format("Duplicate SSN's found for {0} {1}: {2} Contact Support at (555) 555-0100.", w2.Values["ENameF"], w2.Values["ENameL"], ssn), "Noncontingent SSN", ssn, row.Id);
 							continue;
 						}
 
-						perviousRow = null;
+						w2 = null;
 					}
 
-					if (perviousRow == null)
+					if (w2 == null)
 					{
-						perviousRow = new W2();
+						w2 = new W2();
 						// Without a company row the W2 keeps its own empty company values.
-						if (CompanyInfo != null) perviousRow.CompanyValues = CompanyInfo; ;
-						perviousRow.Ssn = ssn;
-						perviousRow.EmpIndex = row.Id;
+						if (CompanyInfo != null) w2.CompanyValues = CompanyInfo;
+						w2.Ssn = ssn;
+						w2.EmpIndex = row.Id;
 						isNew = true;
 					}
 
@@ -526,29 +524,29 @@ namespace Bratalin.Validator.Supplemental.FY2024
 							// Plain fields come only from an employee's first row; rows merged in
 							// later only add boxes and extended entries.
 							if (isNew)
-								perviousRow.Values.Add(fc.ColumnName, fc.Value);
+								w2.Values.Add(fc.ColumnName, fc.Value);
 						}
 					}
 
 					// Empty boxes are dropped, so States and Locals may hold 0 to 2 entries per
 					// row.
 					if (!sb.IsEmpty())
-						perviousRow.States.Add(sb);
+						w2.States.Add(sb);
 					if (!sb2.IsEmpty())
-						perviousRow.States.Add(sb2);
+						w2.States.Add(sb2);
 					if (!lb.IsEmpty())
-						perviousRow.Locals.Add(lb);
+						w2.Locals.Add(lb);
 					if (!lb2.IsEmpty())
-						perviousRow.Locals.Add(lb2);
+						w2.Locals.Add(lb2);
 
 
 					foreach (var kv in extended)
 					{
-						if (!perviousRow.ExtendedValues.ContainsKey(kv.Key))
+						if (!w2.ExtendedValues.ContainsKey(kv.Key))
 						{
-							perviousRow.ExtendedValues.Add(kv.Key, new List<ExtendedBox>());
+							w2.ExtendedValues.Add(kv.Key, new List<ExtendedBox>());
 						}
-						perviousRow.ExtendedValues[kv.Key].Add(kv.Value);
+						w2.ExtendedValues[kv.Key].Add(kv.Value);
 					}
 
 
@@ -556,8 +554,8 @@ namespace Bratalin.Validator.Supplemental.FY2024
 					// the one compared next.
 					if (isNew)
 					{
-						dic.Add(new KeyValuePair<string, W2>(perviousRow.Ssn, perviousRow));
-						last = perviousRow;
+						dic.Add(new KeyValuePair<string, W2>(w2.Ssn, w2));
+						last = w2;
 					}
 				}
 			}
