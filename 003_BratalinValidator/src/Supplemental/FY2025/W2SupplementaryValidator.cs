@@ -84,7 +84,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 				}
 			);
 			
-			var fcn=new Action<string,string>(
+			var compareTotals=new Action<string,string>(
 					delegate (string summer,string compare){
 						// Example: W-2 federal wages of 1000 and 2500 give a total of 3500, which
 						// must equal the W-3 value exactly.
@@ -168,19 +168,19 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 			if(!ValidationHelper.VerifyW3IsPresent(ref ret,forms)) return;
 			// Each call passes the name of a W-2 column, or a state/local keyword, followed by the
 			// matching W-3 column.
-			fcn("Federal Wages","Federal Wages");
-			fcn("SS Wages","SS Wages");
-			fcn("Medi Wages","Medi Wages");
-			fcn("Federal Withheld","Federal Withheld");
-			fcn("SS Withheld","SS Withheld");
-			fcn("SS Tips","SS Tips");
-			fcn("Dependent Care Benefits","Dependent Care Benefits");
-			fcn("Nonqualified Plans","Nonqualified Plans");
-			fcn("State Wages","State Wages");
-			fcn("State Withheld","State Withheld");
-			fcn("Local Wages","Local Wages");
-			fcn("Local Withheld","Local Withheld");
-			fcn("Medi Withheld","Medi Withheld");
+			compareTotals("Federal Wages","Federal Wages");
+			compareTotals("SS Wages","SS Wages");
+			compareTotals("Medi Wages","Medi Wages");
+			compareTotals("Federal Withheld","Federal Withheld");
+			compareTotals("SS Withheld","SS Withheld");
+			compareTotals("SS Tips","SS Tips");
+			compareTotals("Dependent Care Benefits","Dependent Care Benefits");
+			compareTotals("Nonqualified Plans","Nonqualified Plans");
+			compareTotals("State Wages","State Wages");
+			compareTotals("State Withheld","State Withheld");
+			compareTotals("Local Wages","Local Wages");
+			compareTotals("Local Withheld","Local Withheld");
+			compareTotals("Medi Withheld","Medi Withheld");
 			
 		}
 		
@@ -191,7 +191,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 		private void ValidateCompanyDataRequiredFieldsNotEmpty(W2 w2,ref Bratalin.Validator.Execution.ExecutionResult exe)
 		{
 			var result=exe;
-			var fcn=new Action<string,string>(
+			var verifyNotEmpty=new Action<string,string>(
 				delegate(string field,string properField)
 				{
 					// Field lookups ignore case because the company dictionary is built with a
@@ -204,14 +204,14 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 				}
 			);
 			
-			fcn("ein","EIN (Employer Identification Number)");
-			fcn("cname","Name");
-			fcn("caddress1","Address");
-			fcn("ccity","City");
-			fcn("cstate","State");
+			verifyNotEmpty("ein","EIN (Employer Identification Number)");
+			verifyNotEmpty("cname","Name");
+			verifyNotEmpty("caddress1","Address");
+			verifyNotEmpty("ccity","City");
+			verifyNotEmpty("cstate","State");
 			// The bracket suffix is part of the column name passed to ValidationHelper.Empty and
 			// must match its format.
-			fcn("czip[xxxxx00000]","Zip Code");
+			verifyNotEmpty("czip[xxxxx00000]","Zip Code");
 		
 			
 		}
@@ -241,7 +241,7 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 		private void ValidateEmployeeDataRequiredFieldsNotEmpty(W2 w2,ref Bratalin.Validator.Execution.ExecutionResult exe)
 		{
 		var result=exe;
-		var fcn=new Action<string,string,string>(
+		var verifyNotEmpty=new Action<string,string,string>(
 				delegate(string field,string properField,string badness)
 				{
 					if(ValidationHelper.Empty(w2.Values,field))
@@ -266,15 +266,15 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 			);
 		
 			
-			fcn("ssn","SSN","a blank");
+			verifyNotEmpty("ssn","SSN","a blank");
 			
-			fcn("enamef","First Name","a blank");
+			verifyNotEmpty("enamef","First Name","a blank");
 			
-			fcn("enamel","Last Name","a blank");
+			verifyNotEmpty("enamel","Last Name","a blank");
 			
-			fcn("eaddress1","Address","a blank");
+			verifyNotEmpty("eaddress1","Address","a blank");
 			
-			fcn("ecity","City","a blank");
+			verifyNotEmpty("ecity","City","a blank");
 			
 			  var name=w2.Values["ENameF"];
 						if(!string.IsNullOrEmpty(w2.Values["ENameL"]))
@@ -293,14 +293,14 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 		private void ValidateWagesGreaterThanWithheld(W2 w2,ref Bratalin.Validator.Execution.ExecutionResult exe)
 		{
 			// These pairs pass the dictionary's key lookup to ValidationHelper.Empty in lowercase.
-			var matcheds=new Dictionary<string,string>();
-			matcheds.Add("federal wages","federal withheld");
-			matcheds.Add("ss wages","ss withheld");
-			matcheds.Add("medi wages","medi withheld");
+			var pairs=new Dictionary<string,string>();
+			pairs.Add("federal wages","federal withheld");
+			pairs.Add("ss wages","ss withheld");
+			pairs.Add("medi wages","medi withheld");
 		   decimal a=0;
 		   decimal b=0;
 		   
-			foreach(var match in matcheds)
+			foreach(var match in pairs)
 			{
 				if(!ValidationHelper.Empty(w2.Values,match.Key) && !ValidationHelper.Empty(w2.Values,match.Value))
 				{
@@ -587,14 +587,14 @@ namespace Bratalin.Validator.Supplemental.FY2025 {
 						}
 						if(cell.ColumnName.StartsWith("E1") || cell.ColumnName.StartsWith("E2"))
 						{
-							var ccn=cell.ColumnName.ToLower();
+							var columnName=cell.ColumnName.ToLower();
 							// The second character picks the box: E1 maps to state1/local1, and
 							// any other digit maps to state2/local2.
-							var zm=int.Parse(ccn.Substring(1,1));
-							var box=zm==1?state1:state2;
-							var locBox=zm==1?local1:local2;
-							ccn=ccn.Substring(2);
-							switch(ccn)
+							var boxNumber=int.Parse(columnName.Substring(1,1));
+							var box=boxNumber==1?state1:state2;
+							var locBox=boxNumber==1?local1:local2;
+							columnName=columnName.Substring(2);
+							switch(columnName)
 							{
 								case "state":
 									box.State=cell.Value;
