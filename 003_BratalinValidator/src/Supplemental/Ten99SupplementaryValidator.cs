@@ -276,7 +276,7 @@ namespace Bratalin.Validator.Supplemental
         {
             // A missing state ID is reported only for positive numeric withholding, and only when
             // the state ID cell exists. Zero, negative or non-numeric amounts are never reported.
-            if (row.HasCell(withheldName) && !string.IsNullOrEmpty(row[withheldName].Value ?? "") && decimal.TryParse(row[withheldName].Value, out var myx) && myx > decimal.Zero && row.HasCell(stateIdName))
+            if (row.HasCell(withheldName) && !string.IsNullOrEmpty(row[withheldName].Value ?? "") && decimal.TryParse(row[withheldName].Value, out var withheld) && withheld > decimal.Zero && row.HasCell(stateIdName))
             {
                 if (string.IsNullOrEmpty(row[stateIdName].Value ?? ""))
                 {

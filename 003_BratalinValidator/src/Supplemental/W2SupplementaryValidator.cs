@@ -232,13 +232,13 @@ namespace Bratalin.Validator.Supplemental
             c("enamel", "Last Name", "a blank");
             c("eaddress1", "Address", "a blank");
             c("ecity", "City", "a blank");
-            string ses = w2.Values["ENameF"];
+            string fullName = w2.Values["ENameF"];
             if (!string.IsNullOrEmpty(w2.Values["ENameL"]))
-                ses = ses + " " + w2.Values["ENameL"];
+                fullName = fullName + " " + w2.Values["ENameL"];
 
             // This SSN pattern is treated the same as a blank SSN.
             if (w2.Values["SSN"] == "###-##-####")
-                ValidationHelper.AddError(ref ret, w2.Values["SSN"], "Employee " + ses + " has a blank SSN",
+                ValidationHelper.AddError(ref ret, w2.Values["SSN"], "Employee " + fullName + " has a blank SSN",
                     "SSN Required field", w2.Ssn, w2.EmpIndex, false);
         }
 
