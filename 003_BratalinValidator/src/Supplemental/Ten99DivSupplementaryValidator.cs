@@ -41,17 +41,17 @@ namespace Bratalin.Validator.Supplemental
 		protected override string ValidateRow(TransportProviders.FormRow row, XmlDocument header,
 		                                      ref ExecutionResult ret)
 		{
-			string rowNum = base.ValidateRow(row, header, ref ret);
+			string rin = base.ValidateRow(row, header, ref ret);
 			string name = row["RecptName1"].Value;
-			string checkId = name + ": " + rowNum;
+			string checkId = name + ": " + rin;
 
 			// Qualified dividends are part of total dividends, so a total below the qualified
 			// amount is flagged.
-			CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rowNum, false,
+			CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false,
 			                ref ret, checkId +
 			                         " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
 
-			return rowNum;
+			return rin;
 		}
 	}
 }

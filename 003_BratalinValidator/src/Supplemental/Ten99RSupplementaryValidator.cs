@@ -36,20 +36,20 @@ namespace Bratalin.Validator.Supplemental
 		protected override string ValidateRow(TransportProviders.FormRow row, XmlDocument header,
 		                                      ref ExecutionResult ret)
 		{
-			string rowNum = base.ValidateRow(row, header, ref ret);
+			string rin = base.ValidateRow(row, header, ref ret);
 			string name = row["RecptName1"].Value;
-			string checkId = name + ": " + rowNum;
+			string checkId = name + ": " + rin;
 
 			// Box 1 must be at least Box 2a; a smaller gross distribution adds the message to ret.
-			CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rowNum, false,
+			CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false,
 			                ref ret, checkId +
 			                         " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
 			// The empty message and the flag set to true make this check behave differently from
 			// the gross distribution check.
-			CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rowNum, true,
+			CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true,
 			                ref ret, "");
 
-			return rowNum;
+			return rin;
 		}
 	}
 }

@@ -56,14 +56,14 @@ namespace Bratalin.Validator.Supplemental.FY2014
         {
             // The base class checks run first, and they produce the state label used in this
             // message.
-            var instate = base.ValidateRow(row, header, ref ret);
+            var rin = base.ValidateRow(row, header, ref ret);
 
-            var rn = row["RecptName1"]?.Value + ": " + instate;
+            var rn = row["RecptName1"]?.Value + ": " + rin;
 
             // Total dividends below qualified dividends is reported, and equal amounts pass.
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", instate, false, ref ret, rn + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, rn + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
 
-            return instate;
+            return rin;
         }
     }
 }

@@ -48,17 +48,17 @@ namespace Bratalin.Validator.Supplemental.FY2014
 
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            var instate = base.ValidateRow(row, header, ref ret);
+            var rin = base.ValidateRow(row, header, ref ret);
 
-            var rn = row["RecptName1"]?.Value + ": " + instate;
+            var rn = row["RecptName1"]?.Value + ": " + rin;
 
             // Gross distribution below taxable amount is reported, and equal amounts pass.
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", instate, false, ref ret, rn + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, rn + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Taxable amount must be strictly greater than federal withholding. The true flag and
             // empty message are passed to CompareDecimals as given.
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", instate, true, ref ret, "");
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
 
-            return instate;
+            return rin;
         }
     }
 }

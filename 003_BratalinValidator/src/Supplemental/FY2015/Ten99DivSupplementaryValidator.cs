@@ -17,14 +17,14 @@ namespace Bratalin.Validator.Supplemental.FY2015
         public override string StateWithholding { get { return "DIV1 State Withheld"; } }
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string name = base.ValidateRow(row, header, ref ret);
+            string rin = base.ValidateRow(row, header, ref ret);
 
-            var rowError = row["RecptName1"]?.Value + ": " + name;
+            var rowError = row["RecptName1"]?.Value + ": " + rin;
             
             // Box 1a total dividends must be at least box 1b qualified dividends.
-            this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", name, false, ref ret, rowError + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");            
+            this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, rowError + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");            
             
-            return name;
+            return rin;
         }
     }
 }

@@ -18,17 +18,17 @@ namespace Bratalin.Validator.Supplemental.FY2015
         public override string StateWithholding { get { return "R State Withheld1"; } }
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string name = base.ValidateRow(row, header, ref ret);
+            string rin = base.ValidateRow(row, header, ref ret);
 
-            string rowError = row["RecptName1"]?.Value + ": " + name;
+            string rowError = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1 gross distribution must be at least box 2a taxable amount.
-            this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", name, false, ref ret, rowError + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, rowError + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Federal withholding must be strictly below the taxable amount; the true flag changes
             // how the base comparison reports or treats the pair.
-            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", name, true, ref ret, "");
+            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
                      
-            return name;
+            return rin;
         }
     }
 }

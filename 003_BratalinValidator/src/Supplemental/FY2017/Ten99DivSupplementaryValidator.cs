@@ -19,16 +19,16 @@ namespace Bratalin.Validator.Supplemental.FY2017 {
         /// into the comparison.
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret) {
-            string s = base.ValidateRow(row, header, ref ret);
+            string rin = base.ValidateRow(row, header, ref ret);
 
             // The recipient name prefixes every message, so the error identifies which return
             // failed.
-            string errorMessage = row["RecptName1"]?.Value + ": " + s;
+            string errorMessage = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1a must be at least Box 1b; for example 500 total against 600 qualified is
             // reported.
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", s, false, ref ret, errorMessage + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
-            return s;
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, errorMessage + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            return rin;
         }
 
         /// <summary>

@@ -28,17 +28,17 @@ namespace Bratalin.Validator.Supplemental.FY2017 {
         /// Shared checks run first so the comparisons reuse their result string.
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret) {
-            string s = base.ValidateRow(row, header, ref ret);
+            string rin = base.ValidateRow(row, header, ref ret);
 
-            string errorMessage = row["RecptName1"]?.Value + ": " + s;
+            string errorMessage = row["RecptName1"]?.Value + ": " + rin;
             
             // Box 1 must be at least Box 2a; for example a 1,000 gross distribution with a 1,200
             // taxable amount is reported.
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", s, false, ref ret, errorMessage + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, errorMessage + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // The flag is true here and false in the Box 1 check, and no message text is passed;
             // the effect depends on CompareDecimals.
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", s, true, ref ret, "");
-            return s;
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
+            return rin;
         }
     }
 }

@@ -18,21 +18,21 @@ namespace Bratalin.Validator.Supplemental.FY2018
         public override string StateWithholding => "DIV1 State Withheld";
 
         /// <summary>
-        /// Runs the shared row checks first and uses the string they return as the module label in
-        /// its own message.
+        /// Runs the shared row checks first and uses the recipient TIN they return in its own
+        /// message.
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            var module = base.ValidateRow(row, header, ref ret);
+            var rin = base.ValidateRow(row, header, ref ret);
 
             // The message prefix leads with the recipient name.
-            var prefix = row["RecptName1"]?.Value + ": " + module;
+            var prefix = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1a must be at least Box 1b. For example, 100.00 total against 120.00 qualified
             // adds this error, while 120.00 against 120.00 passes.
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", module, false, ref ret, prefix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, prefix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
 
-            return module;
+            return rin;
         }
 
         /// <summary>
@@ -205,23 +205,23 @@ namespace Bratalin.Validator.Supplemental.FY2018
         }
 
         /// <summary>
-        /// Adds the R box rules on top of the base checks, using the module label that the base
+        /// Adds the R box rules on top of the base checks, using the recipient TIN that the base
         /// returns.
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            var mod = base.ValidateRow(row, header, ref ret);
+            var rin = base.ValidateRow(row, header, ref ret);
 
-            var prefix = row["RecptName1"]?.Value + ": " + mod;
+            var prefix = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1 must be at least Box 2a. For example, 5000 gross against 6000 taxable adds
             // this error.
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", mod, false, ref ret, prefix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, prefix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Passes true and an empty message, unlike the check above. The comparison requires
             // taxable amount to be strictly greater than federal withheld.
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", mod, true, ref ret, "");
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
 
-            return mod;
+            return rin;
         }
     }
 

@@ -52,11 +52,11 @@ namespace Bratalin.Validator.Supplemental.FY2019
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string ValidateDiv = base.ValidateRow(row, header, ref ret);
+            string rin = base.ValidateRow(row, header, ref ret);
             // The recipient name is prefixed so the error names the payee row it came from.
-            string name = row["RecptName1"]?.Value + ": " + ValidateDiv;
-            this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", ValidateDiv, false, ref ret, name + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
-            return ValidateDiv;
+            string name = row["RecptName1"]?.Value + ": " + rin;
+            this.CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, name + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            return rin;
         }
         /// <summary>
         /// Only WI, LA, NC, VT and MT count as checkable. The match is exact and case-sensitive, so

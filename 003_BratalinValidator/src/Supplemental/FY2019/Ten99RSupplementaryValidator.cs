@@ -64,15 +64,15 @@ namespace Bratalin.Validator.Supplemental.FY2019
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string ValidateR = base.ValidateRow(row, header, ref ret);
-            string name = row["RecptName1"]?.Value + ": " + ValidateR;
+            string rin = base.ValidateRow(row, header, ref ret);
+            string name = row["RecptName1"]?.Value + ": " + rin;
             // Gross Distribution (Box 1) may equal Taxable Amount (Box 2a), but it may not be
             // below it.
-            this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", ValidateR, false, ref ret, name + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            this.CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, name + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // Taxable Amount must be strictly above Federal Withheld. This call passes true and an
             // empty message, unlike the Box 1 check.
-            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", ValidateR, true, ref ret, "");
-            return ValidateR;
+            this.CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
+            return rin;
         }
     }
 }

@@ -39,10 +39,10 @@ namespace Bratalin.Validator.Supplemental.FY2020
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string mess = base.ValidateRow(row, header, ref ret);
-            string prefix = row["RecptName1"]?.Value + ": " + mess;
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", mess, false, ref ret, prefix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
-            return mess;
+            string rin = base.ValidateRow(row, header, ref ret);
+            string prefix = row["RecptName1"]?.Value + ": " + rin;
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, prefix + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            return rin;
         }
         
         /// <summary>

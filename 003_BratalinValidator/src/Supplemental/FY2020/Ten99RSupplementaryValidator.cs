@@ -46,13 +46,13 @@ namespace Bratalin.Validator.Supplemental.FY2020
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            string mess = base.ValidateRow(row, header, ref ret);
-            string prefix = row["RecptName1"]?.Value + ": " + mess;
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", mess, false, ref ret, prefix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            string rin = base.ValidateRow(row, header, ref ret);
+            string prefix = row["RecptName1"]?.Value + ": " + rin;
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, prefix + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // This call passes true and an empty message, unlike the gross-versus-taxable check
             // above, so its reporting differs from that rule.
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", mess, true, ref ret, "");
-            return mess;
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
+            return rin;
         }
     }
 }

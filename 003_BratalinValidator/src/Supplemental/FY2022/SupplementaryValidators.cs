@@ -22,14 +22,14 @@ namespace Bratalin.Validator.Supplemental.FY2022
     {
       // The base checks run first, and their return string is both passed into the extra
       // comparison and returned unchanged.
-      var retString = base.ValidateRow(row, header, ref ret);
-      var locationOfError = row["RecptName1"]?.Value + ": " + retString;
+      var rin = base.ValidateRow(row, header, ref ret);
+      var locationOfError = row["RecptName1"]?.Value + ": " + rin;
 
       // A row whose Total Dividends is below Qualified Dividends gets an error; for example, 500
       // total against 600 qualified fails.
-      CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", retString, false,
+      CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false,
           ref ret, locationOfError + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
-      return retString;
+      return rin;
     }
 
     /// <summary>
@@ -203,19 +203,19 @@ namespace Bratalin.Validator.Supplemental.FY2022
     }
     protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
     {
-      var retString = base.ValidateRow(row, header, ref ret);
-      var locationOfError = row["RecptName1"]?.Value + ": " + retString;
+      var rin = base.ValidateRow(row, header, ref ret);
+      var locationOfError = row["RecptName1"]?.Value + ": " + rin;
 
       // Gross Distribution must be at least the Taxable Amount; for example, 1000 gross with 1200
       // taxable is flagged.
-      CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", retString, false,
+      CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false,
           ref ret, locationOfError + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
 
       // Compares Taxable Amount with Federal Withheld using the true flag and an empty message,
       // unlike the Box 1 check above.
-      CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", retString, true, ref ret, "");
+      CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
 
-      return retString;
+      return rin;
     }
   }
 

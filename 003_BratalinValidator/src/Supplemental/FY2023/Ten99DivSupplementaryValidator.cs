@@ -18,14 +18,14 @@ namespace Bratalin.Validator.Supplemental.FY2023
 
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            var val = base.ValidateRow(row, header, ref ret);
-            string fileLoc = row["RecptName1"]?.Value + ": " + val;
+            var rin = base.ValidateRow(row, header, ref ret);
+            string fileLoc = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1a must be at least Box 1b, so equal values pass and 100 total against 120
             // qualified fails.
-            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", val, false, ref ret, fileLoc + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
+            CompareDecimals(row, "Div Total Dividends", "Div Qualified Dividends", ">=", rin, false, ref ret, fileLoc + " has Total Dividends that are less than the Qualified Dividends. Box 1a must be equal to or greater than Box 1b.");
 
-            return val;
+            return rin;
         }
         /// <summary>
         /// Only rows whose state is one of these four codes get state checks; comparison is exact

@@ -27,16 +27,16 @@ namespace Bratalin.Validator.Supplemental.FY2023
         /// </summary>
         protected override string ValidateRow(FormRow row, XmlDocument header, ref ExecutionResult ret)
         {
-            var val = base.ValidateRow(row, header, ref ret);
-            string fileLoc = row["RecptName1"]?.Value + ": " + val;
+            var rin = base.ValidateRow(row, header, ref ret);
+            string fileLoc = row["RecptName1"]?.Value + ": " + rin;
 
             // Box 1 must be at least Box 2a; equal amounts pass.
-            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", val, false, ref ret, fileLoc + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
+            CompareDecimals(row, "R Gross Distribution", "R Taxable Amount", ">=", rin, false, ref ret, fileLoc + " has Gross Distribution that is less than the Taxable Amount. Box 1 must be equal to or greater than Box 2a.");
             // The taxable amount must strictly exceed federal withholding; the true flag and empty
             // message differ from the Box 1 check.
-            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", val, true, ref ret, "");
+            CompareDecimals(row, "R Taxable Amount", "R Federal Withheld", ">", rin, true, ref ret, "");
 
-            return val;
+            return rin;
         }
     }
 }
